@@ -3,6 +3,7 @@ using System.IO;
 using System.Globalization;
 using System.Threading;
 using System.Windows.Forms;
+using Convert2Rinex;
 
 namespace CoordTool
 {
@@ -27,7 +28,7 @@ namespace CoordTool
                 StreamReader rSetting = new StreamReader(appDir + "CoordSettings.txt");
                 try
                 {
-                    Document.Instance.Read(rSetting);
+                    Document.Read(rSetting);
                 }
                 catch (Exception ex)
                 {
@@ -42,10 +43,10 @@ namespace CoordTool
 
             // Culture setup runs even when the settings file is missing or failed to read, so
             // Document must supply its language strings without a successful Read.
-            Thread.CurrentThread.CurrentUICulture = CultureInfo.CreateSpecificCulture(Document.GetLanguageString());
+            Thread.CurrentThread.CurrentUICulture = CultureInfo.CreateSpecificCulture(Document.GetUILanguageString());
             // UI culture picks the display language, while CurrentCulture separately controls
             // number parsing and formatting of coordinates.
-            Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(Document.GetTheadLanguageString());
+            Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(Document.GetThreadLanguageString());
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new frmMain());

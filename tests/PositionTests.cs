@@ -1,0 +1,38 @@
+using System;
+using Position;
+using QUADATIA.CoordLib;
+using Xunit;
+
+namespace GnssSuite.Tests
+{
+    public class PositionTests
+    {
+        [Fact]
+        public void GeodeticToSpatialAndBack()
+        {
+            GeoPosition geo = new GeoPosition(Math.PI / 4, Math.PI / 3, 100);
+            SpatialPosition xyz = geo.ConvertToSpatialPosition();
+            // Known WGS84 point: 45°N, 60°E, 100 m.
+            Assert.Equal(2258830.795, xyz.x, 3);
+            Assert.Equal(3912409.702, xyz.y, 3);
+            Assert.Equal(4487419.120, xyz.z, 3);
+            GeoPosition back = xyz.ConvertToGeoPosition();
+            Assert.Equal(geo.b, back.b, 10);
+            Assert.Equal(geo.l, back.l, 10);
+            Assert.Equal(geo.h, back.h, 4);
+        }
+
+        [Fact]
+        public void AngleTextRoundTripsForLatitudeAndNegativeLongitude()
+        {
+            double b = 39.6085838 * Math.PI / 180, l = -115.8924884 * Math.PI / 180;
+            string bText = Coord.Radian2DMS(7, b, false, true);
+            string lText = Coord.Radian2DMS(7, l, false, false);
+            Assert.Equal("39°36'30.9016800\"N", bText);
+            Assert.EndsWith("W", lText);
+            Assert.Equal(b, Coord.DMSParser(7, bText), 12);
+            Assert.Equal(l, Coord.DMSParser(7, lText), 12);
+            Assert.Equal(l, Coord.DMSParser(7, "-115 53 32.9582"), 9);
+        }
+    }
+}
