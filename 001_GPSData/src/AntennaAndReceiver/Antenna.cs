@@ -730,6 +730,21 @@ namespace AntennaAndReceiver
             B_N[1].biasU = 0.128;
 
         }
+        /// <summary>
+        /// Survey-antenna data of a raw-data record: manufacturer, radius and bottom offset in
+        /// metres, from the receiver antenna tables (AntennaManager). Not serialized.
+        /// </summary>
+        public string Manufacturer = "";
+        public double Radius;
+        public double ShmpEccentricity;
+
+        public string getManiFator() { return Manufacturer; }
+        public string getModel() { return TYPE; }
+        public double getRadius() { return Radius; }
+        public double getShmpEccentricity() { return ShmpEccentricity; }
+        /// <summary>The L1 phase-centre height above the bottom, in metres.</summary>
+        public double getLPhaseBias() { return B_N[0].biasU; }
+
         #region ISerializable 成员
 
         /// <summary>

@@ -142,9 +142,9 @@ namespace AntennaAndReceiver
             //路径
             double PhaseHeight = 0.0;
             string localpath = Application.ExecutablePath;
-            // Keeps the trailing backslash of the program folder; Windows also accepts the "/"
-            // added after it.
-            localpath = localpath.Substring(0, localpath.LastIndexOf('\\') + 1);
+            // Keeps the trailing separator of the program folder; the "/" added after it is
+            // accepted too.
+            localpath = localpath.Substring(0, localpath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
             string s = localpath + "/LanteRia.arl";
             ReadArlFile(s, ref PhaseHeight);
             s = localpath + "/VelmeNia.arl";
@@ -166,7 +166,7 @@ namespace AntennaAndReceiver
             // Any iType outside 0 to 3 returns the reading unchanged.
             dTrueHigh = dAntHighReaded;
             string localpath = Application.ExecutablePath;
-            localpath = localpath.Substring(0, localpath.LastIndexOf('\\') + 1);
+            localpath = localpath.Substring(0, localpath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
             double AHR_Target = 0.0;
             double PhaseHeight = 0.0;
             double aotfuheight = 0.0;
@@ -298,7 +298,7 @@ namespace AntennaAndReceiver
             //路径
             double PhaseHeight = 0.0;
             string localpath = Application.ExecutablePath;
-            localpath = localpath.Substring(0, localpath.LastIndexOf('\\') + 1);
+            localpath = localpath.Substring(0, localpath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
             string s = localpath + "/LanteRia.arl";
             ReadArlFile_whole(s, ref PhaseHeight, ref L1Bias, ref L2Bias);
             s = localpath + "/VelmeNia.arl";
@@ -328,7 +328,7 @@ namespace AntennaAndReceiver
         {
             dTrueHigh = dAntHighReaded;
             string localpath = Application.ExecutablePath;
-            localpath = localpath.Substring(0, localpath.LastIndexOf('\\') + 1);
+            localpath = localpath.Substring(0, localpath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
             double AHR_Target = 0.0;
             double aotfuheight = 0.0;
             bool bFound = false;

@@ -1,7 +1,4 @@
-using CMathAligorithm;
 using System;
-using QUADATIA.Extensions;
-using QUADATIA.Foundation;
 
 namespace BaseGPSData {
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using QUADATIA.Data;
 using GPSData;
-using QUADATIA.Coordinates.Static.Struct;
 
 namespace BaseObsData
 {

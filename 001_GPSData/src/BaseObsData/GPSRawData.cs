@@ -1,8 +1,8 @@
 using System;
-using BaseDll;
 using BaseObsData;
-using QUADATIA.Aligorithm;
 using QUADATIA.Data;
+using BaseGPSData;
+using AntennaAndReceiver;
 
 
 namespace BaseObsData
@@ -170,12 +170,12 @@ namespace BaseObsData
     /// <summary>
     /// 坐标修正点
     /// </summary>
-    private Blh mRegulatePt = new Blh();
+    private BLH mRegulatePt = new BLH();
   
     /// <summary>
     /// 基准点
     /// </summary>
-    private Blh mBaseBlh = new Blh();
+    private BLH mBaseBlh = new BLH();
     /// <summary>
     /// 虚拟基准站ID
     /// </summary>
@@ -206,11 +206,11 @@ namespace BaseObsData
     /// <summary>
     /// 倾斜改正后BLH
     /// </summary>
-    private Blh mCorrectedBLH;
+    private BLH mCorrectedBLH;
     /// <summary>
     /// 局部BLH
     /// </summary>
-    private Blh mLocalBLH;
+    private BLH mLocalBLH;
     /// <summary>
     /// 是否使用坡度改正
     /// </summary>
@@ -257,7 +257,7 @@ namespace BaseObsData
     public GPSRawData()
     {
         this.setDevice(Device.TYPE_GPS);
-        this.setObs(new Blh());
+        this.setObs(new BLH());
         // The static header byte arrays are rebuilt on every construction, so every instance sees
         // fresh arrays.
         HEAD_ENABLE = System.Text.Encoding.Default.GetBytes("HSD");
@@ -412,21 +412,21 @@ namespace BaseObsData
     /// 重写设置观测量
     /// </summary>
     /// <param name="blh"></param>
-    public new void setObs(Blh blh)
+    public new void setObs(BLH blh)
     {
-        // The value is cloned before being stored, so the caller's Blh is not shared. A null
+        // The value is cloned before being stored, so the caller's BLH is not shared. A null
         // argument is not accepted here.
-        base.setObs((Blh)blh.clone());
+        base.setObs((BLH)blh.clone());
     }
 
     /// <summary>
     /// 设置修正点
     /// </summary>
     /// <param name="regulatePt"></param>
-    public void setRegulatePt(Blh regulatePt)
+    public void setRegulatePt(BLH regulatePt)
     {
         // The value is cloned, so the three-value overload below edits this record's own copy.
-        this.mRegulatePt = (Blh)regulatePt.clone();
+        this.mRegulatePt = (BLH)regulatePt.clone();
     }
 
     /// <summary>
@@ -448,9 +448,9 @@ namespace BaseObsData
     /// 设置基准点坐标
     /// </summary>
     /// <param name="blh"></param>
-    public void setBaseBlh(Blh blh)
+    public void setBaseBlh(BLH blh)
     {
-        this.mBaseBlh = (Blh)blh.clone();
+        this.mBaseBlh = (BLH)blh.clone();
     }
 
     /// <summary>
@@ -568,7 +568,7 @@ namespace BaseObsData
     /// 获取修改点
     /// </summary>
     /// <returns></returns>
-    public Blh getRegulatePt()
+    public BLH getRegulatePt()
     {
         // This returns the internal instance rather than a copy.
         return this.mRegulatePt;
@@ -578,19 +578,19 @@ namespace BaseObsData
     /// 获取坐标
     /// </summary>
     /// <returns></returns>
-    public new Blh getObs()
+    public new BLH getObs()
     {
-        return (Blh)base.getObs();
+        return (BLH)base.getObs();
     }
     /// <summary>
     /// 获取BLH坐标
     /// </summary>
     /// <returns></returns>
-    public Blh getGroundBLH()
+    public BLH getGroundBLH()
     {
         // The ground point removes the regulate offset from all three axes, and also removes the
         // antenna height from H.
-        return new Blh(getObs().B - mRegulatePt.B, getObs().L - mRegulatePt.L, getObs().H - mRegulatePt.H - getAntH());
+        return new BLH(getObs().B - mRegulatePt.B, getObs().L - mRegulatePt.L, getObs().H - mRegulatePt.H - getAntH());
     }
 
     /// <summary>
@@ -613,7 +613,7 @@ namespace BaseObsData
     /// 获取基准点坐标
     /// </summary>
     /// <returns></returns>
-    public Blh getBaseBlh()
+    public BLH getBaseBlh()
     {
         return mBaseBlh;
     }
@@ -961,7 +961,7 @@ namespace BaseObsData
     /// 设置倾斜改正后的BLH
     /// </summary>
     /// <param name="correctedBLH"></param>
-    public void setCorrectedBLH(Blh correctedBLH)
+    public void setCorrectedBLH(BLH correctedBLH)
     {
         // The corrected BLH is stored by reference. When it is non-null, the B, L and HEIGHT
         // export fields switch to it.
@@ -972,7 +972,7 @@ namespace BaseObsData
     /// 设置局部BLH
     /// </summary>
     /// <param name="localBLH"></param>
-    public void setLocalBLH(Blh localBLH)
+    public void setLocalBLH(BLH localBLH)
     {
         // The local BLH is stored by reference. The LOCAL_* fields are blank while it is null.
         mLocalBLH = localBLH;
@@ -1748,7 +1748,7 @@ namespace BaseObsData
         //天线高量测方式，其后为三个坐标，类型为double
         data[ANTHTYPE_START_POS] = (byte)getAntHType();
         //获取坐标
-        Blh blh = getObs();
+        BLH blh = getObs();
         //获取按字节顺序的大小存储颠倒数组，再使用datagram中的数据添加在data数组中
         Array.Copy(U.swap(BitConverter.GetBytes(blh.B)), 0, data, ANTHTYPE_START_POS + 1, 8);
         Array.Copy(U.swap(BitConverter.GetBytes(blh.L)), 0, data, ANTHTYPE_START_POS + 9, 8);
@@ -1778,7 +1778,7 @@ namespace BaseObsData
         Array.Copy(U.swap(BitConverter.GetBytes(e)), 0, data, REGULATEPT_START_POS + 41, 4);
         Array.Copy(U.swap(BitConverter.GetBytes(z)), 0, data, REGULATEPT_START_POS + 45, 4);
         //复制基准站的三维坐标
-        Blh blhBase = getBaseBlh();
+        BLH blhBase = getBaseBlh();
         Array.Copy(U.swap(BitConverter.GetBytes(blhBase.B)), 0, data, REGULATEPT_START_POS + 49, 8);
         Array.Copy(U.swap(BitConverter.GetBytes(blhBase.L)), 0, data, REGULATEPT_START_POS + 57, 8);
         Array.Copy(U.swap(BitConverter.GetBytes(blhBase.H)), 0, data, REGULATEPT_START_POS + 65, 8);
@@ -1941,7 +1941,7 @@ namespace BaseObsData
             double tempD3 = BitConverter.ToDouble(U.swap(bt8), 0);
             Array.Copy(bytes, ANTHTYPE_START_POS + 17, bt8, 0, 8);
             double tempD4 = BitConverter.ToDouble(U.swap(bt8), 0);
-            Blh blh = new Blh(tempD2, tempD3, tempD4);
+            BLH blh = new BLH(tempD2, tempD3, tempD4);
             gpsData.setObs(blh);
             //获取修正坐标，设置修改坐标
             Array.Copy(bytes, REGULATEPT_START_POS, bt8, 0, 8);
@@ -1950,7 +1950,7 @@ namespace BaseObsData
             tempD3 = BitConverter.ToDouble(U.swap(bt8), 0);
             Array.Copy(bytes, REGULATEPT_START_POS + 16, bt8, 0, 8);
             tempD4 = BitConverter.ToDouble(U.swap(bt8), 0);
-            Blh regulatePt = new Blh(tempD2, tempD3, tempD4);
+            BLH regulatePt = new BLH(tempD2, tempD3, tempD4);
             gpsData.setRegulatePt(regulatePt);
             //平均次数，设置截取卫星高度角
             gpsData.setAveTimes(bytes[REGULATEPT_START_POS + 24]);
@@ -1991,7 +1991,7 @@ namespace BaseObsData
             tempD2 = BitConverter.ToDouble(U.swap(bt8), 0);
             Array.Copy(bytes, REGULATEPT_START_POS + 65, bt8, 0, 8);
             tempD3 = BitConverter.ToDouble(U.swap(bt8), 0);
-            Blh blhBase = new Blh(tempD1, tempD2, tempD3);
+            BLH blhBase = new BLH(tempD1, tempD2, tempD3);
             gpsData.setBaseBlh(blhBase);
 
             //解析开始时间,新添加的

@@ -5,6 +5,8 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.IO;
 using QUADATIA.Data;
+using BaseGPSData;
+using AntennaAndReceiver;
 using QUADATIA.BaseMath;
 
 /**

@@ -1,5 +1,4 @@
 using System;
-using QUADATIA.Foundation;
 
 namespace BaseObsData {
     /// <summary>

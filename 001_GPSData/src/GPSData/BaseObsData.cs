@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using GPSData.Position;
-using GPSData.TropAndIon;
+using Position;
+using TropAndIon;
 
 namespace GPSData
 {

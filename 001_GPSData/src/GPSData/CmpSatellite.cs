@@ -65,7 +65,7 @@ namespace GPSData
 
             for (n = 0; n < broadcastEphemeris.Count; n++)
             {
-                if (broadcastEphemeris[n].ulPRN == prn)
+                if ((long)broadcastEphemeris[n].ulPRN == prn)
                 {
                     // Satellites with PRN 18 and above are accepted whatever their health flag
                     // says. Below that, only healthy records with iSatHealth 0 are used.
@@ -218,7 +218,7 @@ namespace GPSData
 
             for (n = 0; n < broadcastEphemeris.Count; n++)
             {
-                if (broadcastEphemeris[n].ulPRN == prn && broadcastEphemeris[n].iSatHealth == 0)
+                if ((long)broadcastEphemeris[n].ulPRN == prn && broadcastEphemeris[n].iSatHealth == 0)
                 {
 
                     GPStime ephemeristime = broadcastEphemeris[n].referenceTime.Clone();
@@ -367,7 +367,7 @@ namespace GPSData
 
             for (n = 0; n < broadcastEphemeris.Count; n++)
             {
-                if (broadcastEphemeris[n].ulPRN == prn && broadcastEphemeris[n].iSatHealth == 0)
+                if ((long)broadcastEphemeris[n].ulPRN == prn && broadcastEphemeris[n].iSatHealth == 0)
                 {
 
                     GPStime ephemeristime = broadcastEphemeris[n].referenceTime.Clone();
@@ -520,7 +520,7 @@ namespace GPSData
 
             for (n = 0; n < broadcastEphemeris.Count; n++)
             {
-                if (broadcastEphemeris[n].ulPRN == prn && broadcastEphemeris[n].iSatHealth == 0)
+                if ((long)broadcastEphemeris[n].ulPRN == prn && broadcastEphemeris[n].iSatHealth == 0)
                 {
                     GPStime ephemeristime = broadcastEphemeris[n].referenceTime.Clone();
                     double dtEP = ReferenceTime - ephemeristime;
@@ -569,7 +569,7 @@ namespace GPSData
 
             for (n = 0; n < broadcastEphemeris.Count; n++)
             {
-                if (broadcastEphemeris[n].ulPRN == prn && broadcastEphemeris[n].iSatHealth == 0)
+                if ((long)broadcastEphemeris[n].ulPRN == prn && broadcastEphemeris[n].iSatHealth == 0)
                 {
                     GPStime ephemeristime = broadcastEphemeris[n].referenceTime.Clone();
                     if (ephemeristime >= gLastTime)

@@ -130,7 +130,7 @@ namespace GPSData
                         // With no full reference time, only the time of day Tb is known. tk is
                         // wrapped into [-43200, 43200] s, so a query just after midnight matches a
                         // message from just before it.
-                        tk = GPS_Solution.Constant.GetTKFromUTC(gt - (double)GloSatellite.EphemerisLists[i].leapseconds) - GloSatellite.EphemerisLists[i].Tb;
+                        tk = Constant.GetTKFromUTC(gt - (double)GloSatellite.EphemerisLists[i].leapseconds) - GloSatellite.EphemerisLists[i].Tb;
                         if (tk < -43200)
                             tk += 86400;
                         if (tk > 43200)
@@ -162,7 +162,7 @@ namespace GPSData
             }
             else
             {
-                tk = GPS_Solution.Constant.GetTKFromUTC(Time) - g.Tb;
+                tk = Constant.GetTKFromUTC(Time) - g.Tb;
                 if (tk < -43200)
                     tk += 86400;
                 if (tk > 43200)
@@ -302,7 +302,7 @@ namespace GPSData
 					}
 					else
 					{
-						tk = GPS_Solution.Constant.GetTKFromUTC(gt - (double)GloSatellite.EphemerisLists[i].leapseconds) - GloSatellite.EphemerisLists[i].Tb;
+						tk = Constant.GetTKFromUTC(gt - (double)GloSatellite.EphemerisLists[i].leapseconds) - GloSatellite.EphemerisLists[i].Tb;
 						if (tk < -43200)
 							tk += 86400;
 						if (tk > 43200)
@@ -329,7 +329,7 @@ namespace GPSData
 			}
 			else
 			{
-				tk = GPS_Solution.Constant.GetTKFromUTC(Time) - g.Tb;
+				tk = Constant.GetTKFromUTC(Time) - g.Tb;
 				if (tk < -43200)
 					tk += 86400;
 				if (tk > 43200)
@@ -368,7 +368,7 @@ namespace GPSData
 					}
 					else
 					{
-						tk = GPS_Solution.Constant.GetTKFromUTC(gt - (double)GloSatellite.EphemerisLists[i].leapseconds) - GloSatellite.EphemerisLists[i].Tb;
+						tk = Constant.GetTKFromUTC(gt - (double)GloSatellite.EphemerisLists[i].leapseconds) - GloSatellite.EphemerisLists[i].Tb;
 						if (tk < -43200)
 							tk += 86400;
 						if (tk > 43200)
@@ -395,7 +395,7 @@ namespace GPSData
 			}
 			else
 			{
-				tk = GPS_Solution.Constant.GetTKFromUTC(Time) - g.Tb;
+				tk = Constant.GetTKFromUTC(Time) - g.Tb;
 				if (tk < -43200)
 					tk += 86400;
 				if (tk > 43200)

@@ -1,10 +1,7 @@
-using CMathAligorithm;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
-using System.Windows.Forms;
-using QUADATIA.Foundation;
 
 namespace GPSData {
     /// <summary>
@@ -142,7 +139,7 @@ namespace GPSData {
                     sr.Close();
                     fs.Close();
                 } catch (Exception e) {
-                    MessageBox.Show("Failed to Read SP3 File!" + e.Message);
+                    Console.Error.WriteLine("Failed to Read SP3 File!" + e.Message);
                 }
             }
             return prnl;

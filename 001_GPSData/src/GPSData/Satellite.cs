@@ -69,7 +69,7 @@ namespace GPSData
             bool isFinded = false;
             for (int i = 0; i < broadcastEphemeris.Count; i++)
             {
-                if (broadcastEphemeris[i].ulPRN == prn && broadcastEphemeris[i].iSatHealth == 0)
+                if ((long)broadcastEphemeris[i].ulPRN == prn && broadcastEphemeris[i].iSatHealth == 0)
                 {
                     // The reference time is cloned before the subtraction, so the stored record's
                     // time object is never handed to the subtraction operator.
@@ -175,7 +175,7 @@ namespace GPSData
             bool isFinded = false;
             for (int i = 0; i < QZSSBroadcastEphemeris.Count; i++)
             {
-                if (QZSSBroadcastEphemeris[i].ulPRN == prn && QZSSBroadcastEphemeris[i].iSatHealth == 0)
+                if ((long)QZSSBroadcastEphemeris[i].ulPRN == prn && QZSSBroadcastEphemeris[i].iSatHealth == 0)
                 {
                     GPStime temp0 = (GPStime)QZSSBroadcastEphemeris[i].referenceTime.Clone();
                     double dTime = epochTime - temp0;
@@ -257,7 +257,7 @@ namespace GPSData
             bool isFinded = false;
             for (int i = 0; i < broadcastEphemeris.Count; i++)
             {
-                if (broadcastEphemeris[i].ulPRN == prn && broadcastEphemeris[i].iSatHealth == 0)
+                if ((long)broadcastEphemeris[i].ulPRN == prn && broadcastEphemeris[i].iSatHealth == 0)
                 {
                     GPStime temp0 = (GPStime)broadcastEphemeris[i].referenceTime.Clone();
                     double dTime = epochTime - temp0;
@@ -366,7 +366,7 @@ namespace GPSData
             bool isFinded = false;
             for (int i = 0; i < broadcastEphemeris.Count; i++)
             {
-                if (broadcastEphemeris[i].ulPRN == prn && broadcastEphemeris[i].iSatHealth == 0)
+                if ((long)broadcastEphemeris[i].ulPRN == prn && broadcastEphemeris[i].iSatHealth == 0)
                 {
                     GPStime temp0 = (GPStime)broadcastEphemeris[i].referenceTime.Clone();
                     if (temp0 >= lastRef)
@@ -478,7 +478,7 @@ namespace GPSData
             bool isFinded = false;
             for (int i = 0; i < broadcastEphemeris.Count; i++)
             {
-                if (broadcastEphemeris[i].ulPRN == prn && broadcastEphemeris[i].iSatHealth == 0)
+                if ((long)broadcastEphemeris[i].ulPRN == prn && broadcastEphemeris[i].iSatHealth == 0)
                 {
                     GPStime temp0 = (GPStime)broadcastEphemeris[i].referenceTime.Clone();
                     double dT = epochTime - temp0;
@@ -512,7 +512,7 @@ namespace GPSData
             bool isFinded = false;
             for (int i = 0; i < broadcastEphemeris.Count; i++)
             {
-                if (broadcastEphemeris[i].ulPRN == prn && broadcastEphemeris[i].iSatHealth == 0)
+                if ((long)broadcastEphemeris[i].ulPRN == prn && broadcastEphemeris[i].iSatHealth == 0)
                 {
                     GPStime temp0 = (GPStime)broadcastEphemeris[i].referenceTime.Clone();
                     if (temp0 >= lastRef)

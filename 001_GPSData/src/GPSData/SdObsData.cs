@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using GPSData.Position;
-using GPSData.TropAndIon;
+using Position;
+using TropAndIon;
 
 namespace GPSData
 {

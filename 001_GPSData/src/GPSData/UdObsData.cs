@@ -88,7 +88,7 @@ namespace GPSData
 
                 // When a substitute L2 code is present with a non-zero range, it replaces P2, the
                 // L2 phase and the SNR.
-                if (rawobs.Gps.GpsObsevN[i].Ch2A != RinexObservationMessage.FreqChannel.CHANNEL_NONE && Math.Abs(rawobs.Gps.GpsObsevN[i].C2A) > 0.0) // Y码的替代值
+                if (rawobs.Gps.GpsObsevN[i].Ch2A != Channel.UnKnown && Math.Abs(rawobs.Gps.GpsObsevN[i].C2A) > 0.0) // Y码的替代值
                 {
                     CY[prn] = rawobs.Gps.GpsObsevN[i].C2A;
                     L2[prn] = rawobs.Gps.GpsObsevN[i].L2A;
@@ -248,7 +248,7 @@ namespace GPSData
 
                 // The starting travel time is taken from the raw pseudorange, which includes clock
                 // terms. The loop below refines it.
-                double trvl = CA[prn] / Constant.SpeedOfLight;//观测伪距初始传播时间, 站址伪距
+                double trvl = CA[prn] / Constant.C;//观测伪距初始传播时间, 站址伪距
                 double dis = 0;//卫星与测站几何距离
                 double devClk = 0;//卫星钟差改正量
                 double clkSum = 0;
@@ -278,8 +278,8 @@ namespace GPSData
                                 // clkSum is the combined clock term implied by the pseudorange
                                 // minus the geometry, plus the satellite clock. It is added back
                                 // to the geometric travel time.
-                                clkSum = (CA[prn] - dis) / Constant.SpeedOfLight + devClk;
-                                trvl = dis / Constant.SpeedOfLight + clkSum;
+                                clkSum = (CA[prn] - dis) / Constant.C + devClk;
+                                trvl = dis / Constant.C + clkSum;
                                 tm = EpochTime - trvl;
                                 if (Math.Abs(tm - lasttm) < 1e-8)
                                 {
@@ -302,8 +302,8 @@ namespace GPSData
                             {
                                 dis = SpatialPosition.Distance(Pos, StationPos);
                                 lasttm = tm.Clone();
-                                clkSum = (CA[prn] - dis) / Constant.SpeedOfLight + devClk;
-                                trvl = dis / Constant.SpeedOfLight + clkSum;
+                                clkSum = (CA[prn] - dis) / Constant.C + devClk;
+                                trvl = dis / Constant.C + clkSum;
                                 tm = EpochTime - trvl;
                                 if (Math.Abs(tm - lasttm) < 1e-8)
                                 {
@@ -343,7 +343,7 @@ namespace GPSData
                     // Rotation about Z by the Earth rotation rate 7.2921151467e-5 rad/s over the
                     // travel time, which moves the satellite into the Earth-fixed frame at
                     // reception.
-                    double toe = dis / Constant.SpeedOfLight;
+                    double toe = dis / Constant.C;
                     PosR.x = Math.Cos(7.2921151467e-5 * toe) * Pos.x + Math.Sin(7.2921151467e-5 * toe) * Pos.y;
                     PosR.y = -1 * Math.Sin(7.2921151467e-5 * toe) * Pos.x + Math.Cos(7.2921151467e-5 * toe) * Pos.y;
                     PosR.z = Pos.z;
@@ -363,8 +363,8 @@ namespace GPSData
                             {
                                 dis = SpatialPosition.Distance(Pos, StationPos);
                                 lasttm = tm.Clone();
-                                clkSum = (CA[prn] - dis) / Constant.SpeedOfLight + devClk;
-                                trvl = dis / Constant.SpeedOfLight + clkSum;
+                                clkSum = (CA[prn] - dis) / Constant.C + devClk;
+                                trvl = dis / Constant.C + clkSum;
                                 tm = EpochTime - trvl;
                                 if (Math.Abs(tm - lasttm) < 1e-8)
                                 {
@@ -386,7 +386,7 @@ namespace GPSData
                         Vy[prn] = (Pos.y - Pos1.y) / tspan;
                         Vz[prn] = (Pos.z - Pos1.z) / tspan;
                         // Glonass地球自转改正需要另外网上有表明不用改正...
-                        double toe = dis / Constant.SpeedOfLight;
+                        double toe = dis / Constant.C;
                         // Pos.x is saved first because the y rotation needs the unrotated x.
                         double X1Wr = Pos.x;
                         Pos.x = Math.Cos(7.292115e-5 * toe) * Pos.x + Math.Sin(7.292115e-5 * toe) * Pos.y;
@@ -410,8 +410,8 @@ namespace GPSData
                             {
                                 dis = SpatialPosition.Distance(Pos, StationPos);
                                 lasttm = tm.Clone();
-                                clkSum = (CA[prn] - dis) / Constant.SpeedOfLight + devClk;
-                                trvl = dis / Constant.SpeedOfLight + clkSum;
+                                clkSum = (CA[prn] - dis) / Constant.C + devClk;
+                                trvl = dis / Constant.C + clkSum;
                                 tm = EpochTime - trvl;
                                 if (Math.Abs(tm - lasttm) < 1e-8)
                                 {
@@ -436,7 +436,7 @@ namespace GPSData
 
                         //对SP3格式星历进行地球自转效应改正，当使用IGS星历时，自转效应改正恰好抵消Glonass卫星的偏心改正
                         //故历元时刻计算出的卫星位置不作偏心改正
-                        double toe = dis / Constant.SpeedOfLight;
+                        double toe = dis / Constant.C;
                         double X1Wr = Pos.x;
                         Pos.x = Math.Cos(7.2921151467e-5 * toe) * Pos.x + Math.Sin(7.2921151467e-5 * toe) * Pos.y;
                         Pos.y = -1 * Math.Sin(7.2921151467e-5 * toe) * X1Wr + Math.Cos(7.2921151467e-5 * toe) * Pos.y;
@@ -466,8 +466,8 @@ namespace GPSData
                             {
                                 dis = SpatialPosition.Distance(Pos, StationPos);
                                 lasttm = tm.Clone();
-                                clkSum = (CA[prn] - dis) / Constant.SpeedOfLight + devClk;
-                                trvl = dis / Constant.SpeedOfLight + clkSum;
+                                clkSum = (CA[prn] - dis) / Constant.C + devClk;
+                                trvl = dis / Constant.C + clkSum;
                                 tm = EpochTime - trvl;
                                 if (Math.Abs(tm - lasttm) < 1e-8)
                                 {
@@ -490,8 +490,8 @@ namespace GPSData
                             {
                                 dis = SpatialPosition.Distance(Pos, StationPos);
                                 lasttm = tm.Clone();
-                                clkSum = (CA[prn] - dis) / Constant.SpeedOfLight + devClk;
-                                trvl = dis / Constant.SpeedOfLight + clkSum;
+                                clkSum = (CA[prn] - dis) / Constant.C + devClk;
+                                trvl = dis / Constant.C + clkSum;
                                 tm = EpochTime - trvl;
                                 if (Math.Abs(tm - lasttm) < 1e-8)
                                 {
@@ -530,7 +530,7 @@ namespace GPSData
 
                     // 进行地球自转改正
                     SpatialPosition PosR = new SpatialPosition();
-                    double toe = dis / Constant.SpeedOfLight;
+                    double toe = dis / Constant.C;
                     PosR.x = Math.Cos(7.2921151467e-5 * toe) * Pos.x + Math.Sin(7.2921151467e-5 * toe) * Pos.y;
                     PosR.y = -1 * Math.Sin(7.2921151467e-5 * toe) * Pos.x + Math.Cos(7.2921151467e-5 * toe) * Pos.y;
                     PosR.z = Pos.z;
@@ -549,8 +549,8 @@ namespace GPSData
                             {
                                 dis = SpatialPosition.Distance(Pos, StationPos);
                                 lasttm = tm.Clone();
-                                clkSum = (CA[prn] - dis) / Constant.SpeedOfLight + devClk;
-                                trvl = dis / Constant.SpeedOfLight + clkSum;
+                                clkSum = (CA[prn] - dis) / Constant.C + devClk;
+                                trvl = dis / Constant.C + clkSum;
                                 tm = EpochTime - trvl;
                                 if (Math.Abs(tm - lasttm) < 1e-8)
                                 {
@@ -581,7 +581,7 @@ namespace GPSData
 
                     // 进行地球自转改正
                     SpatialPosition PosR = new SpatialPosition();
-                    double toe = dis / Constant.SpeedOfLight;
+                    double toe = dis / Constant.C;
                     PosR.x = Math.Cos(7.2921151467e-5 * toe) * Pos.x + Math.Sin(7.2921151467e-5 * toe) * Pos.y;
                     PosR.y = -1 * Math.Sin(7.2921151467e-5 * toe) * Pos.x + Math.Cos(7.2921151467e-5 * toe) * Pos.y;
                     PosR.z = Pos.z;
@@ -658,7 +658,7 @@ namespace GPSData
                 if (prn <= 35) //GPS
                 {
                     if (this.UsedSystem[0] == 0) continue;
-                    double trvl = CA[prn] / Constant.SpeedOfLight;
+                    double trvl = CA[prn] / Constant.C;
                     double devClk = 0;
                     SpatialPosition Pos = new SpatialPosition();
                     bool isGetPos = false;
@@ -700,7 +700,7 @@ namespace GPSData
                 else if (prn > 35 && prn < 67) // 格洛纳斯系统
                 {
                     if (this.UsedSystem[1] == 0) continue;
-                    double trvl = CA[prn] / Constant.SpeedOfLight;
+                    double trvl = CA[prn] / Constant.C;
 
                     if (OrbitType == 0) // 如果是广播星历
                     {
@@ -747,7 +747,7 @@ namespace GPSData
                 else if (prn > 67 && prn < 131) //北斗系统
                 {
                     if (this.UsedSystem[2] == 0) continue;
-                    double trvl = CA[prn] / Constant.SpeedOfLight;
+                    double trvl = CA[prn] / Constant.C;
                     bool isGetPos = false;
                     if (OrbitType == 0) // 如果是广播星历
                     {
@@ -779,7 +779,7 @@ namespace GPSData
                 else if (prn > 131)//伽利略系统
                 {
                     if (this.UsedSystem[3] == 0) continue;
-                    double trvl = CA[prn] / Constant.SpeedOfLight;
+                    double trvl = CA[prn] / Constant.C;
                     bool isGetPos = false;
                     int gsatPrn = prn - 35 - 32 - 64;
                     SpatialPosition Pos;
@@ -903,7 +903,7 @@ namespace GPSData
                     // Signal travel time from the satellite to the current receiver estimate, e.g.
                     // 2.2e7 m / c ≈ 0.073 s. It sets the angle of the Earth-rotation correction
                     // applied next.
-                    double dTtr = SpatialPosition.Distance(RecPos, Pos3) / Constant.SpeedOfLight;
+                    double dTtr = SpatialPosition.Distance(RecPos, Pos3) / Constant.C;
                     double X1t = Pos3.x;
                     // The satellite position is rotated about the Z axis by ω·dTtr. X1t keeps the
                     // unrotated x so the y line does not use the already rotated value.
@@ -971,7 +971,7 @@ namespace GPSData
 
                     }
                     //常数项矩阵
-                    l[i, 0] = r0 - this.CA[prn] - Constant.SpeedOfLight * this.SateClk[prn] + T + I + relativeDev - trueAntiHeight * Math.Sin(ele1) + systmD;
+                    l[i, 0] = r0 - this.CA[prn] - Constant.C * this.SateClk[prn] + T + I + relativeDev - trueAntiHeight * Math.Sin(ele1) + systmD;
                 }
 
                 // 解算参数

@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using GPSData;
+using Position;
+using TropAndIon;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace GnssSuite.Tests
+{
+    /// <summary>
+    /// Synthetic GPS input for the tests: a 24-satellite broadcast constellation and
+    /// dual-frequency observations made with the library's own orbit and delay models.
+    /// </summary>
+    public static class Synthetic
+    {
+        public const int Week = 2200;
+        public const double Toe = 345600;
+        public static readonly SpatialPosition StationA =
+            new GeoPosition(30.5 * Math.PI / 180, 114.3 * Math.PI / 180, 30).ConvertToSpatialPosition();
+
+        public static void LoadConstellation()
+        {
+            new Satellite();
+            for (int plane = 0; plane < 6; plane++)
+                for (int slot = 0; slot < 4; slot++)
+                {
+                    Satellite.PutinBroadcastEphemeris(new NavData
+                    {
+                        referenceTime = new GPStime(Week, Toe),
+                        lToe = Toe,
+                        lToc = Toe,
+                        ulPRN = (ulong)(plane * 4 + slot + 1),
+                        dSqr_A = 5153.7,
+                        dE = 0.005,
+                        dI = 55 * Math.PI / 180,
+                        dOmega = plane * Math.PI / 3,
+                        dOmegaDot = -8e-9,
+                        dM0 = slot * Math.PI / 2 + plane * Math.PI / 12,
+                        dW = 0.3,
+                    });
+                }
+        }
+
+        /// <summary>
+        /// One epoch's observations at a station, for satellites above 10°: code C1 = ρ+T+I and
+        /// P2 = ρ+T+γI, phase L1 = (ρ+T−I)/λ1 + N1 and L2 = (ρ+T−γI)/λ2 + N2, where ρ is the
+        /// range to the satellite at transmit time rotated by the earth's turn during travel.
+        /// </summary>
+        public static EpochObserv Epoch(GPStime t, SpatialPosition station, TropType trop, Func<int, int> ambiguity = null)
+        {
+            double gamma = Math.Pow(Constant.F1 / Constant.F2, 2);
+            List<GpsObsev> obs = new List<GpsObsev>();
+            for (int prn = 1; prn <= 24; prn++)
+            {
+                double tau = 0.075, dis = 0;
+                SpatialPosition sat = null;
+                for (int k = 0; k < 5; k++)
+                {
+                    Satellite.GetPositionBRDC(t - tau, prn, out sat, out double clk);
+                    dis = SpatialPosition.Distance(sat, station);
+                    tau = dis / Constant.C;
+                }
+                double w = 7.2921151467e-5 * tau;
+                SpatialPosition rot = new SpatialPosition(Math.Cos(w) * sat.x + Math.Sin(w) * sat.y,
+                    -Math.Sin(w) * sat.x + Math.Cos(w) * sat.y, sat.z);
+                PlanePosition enu = rot.ConvertToZxdp(station);
+                double ele = Math.Atan(enu.u / Math.Sqrt(enu.n * enu.n + enu.e * enu.e));
+                if (ele < 10 * Math.PI / 180)
+                    continue;
+                double rho = SpatialPosition.Distance(rot, station);
+                double T = TropDelay.GetTropDelay(trop, station, ele);
+                double I = IonDelay.GetIon(station, t.Second, ele, Constant.GetAziRad(enu.n, enu.e));
+                int n = ambiguity == null ? 0 : ambiguity(prn);
+                obs.Add(new GpsObsev
+                {
+                    Prn = (short)prn,
+                    C1 = rho + T + I,
+                    P2 = rho + T + gamma * I,
+                    L1 = (rho + T - I) / Constant.B1 + n,
+                    L2 = (rho + T - gamma * I) / Constant.B2 + 2 * n,
+                    S1 = 45,
+                    S2 = 40,
+                });
+            }
+            EpochObserv epoch = new EpochObserv { EpochTime = t };
+            epoch.Gps = new Observ { Gpstime = t, GpsObsevN = obs.ToArray(), obsnum = obs.Count };
+            return epoch;
+        }
+    }
+}
