@@ -23,10 +23,17 @@ namespace GnssSuite.Tests
         public static void LoadConstellation()
         {
             new Satellite();
+            foreach (NavData nav in Constellation())
+                Satellite.PutinBroadcastEphemeris(nav);
+        }
+
+        public static List<NavData> Constellation()
+        {
+            List<NavData> list = new List<NavData>();
             for (int plane = 0; plane < 6; plane++)
                 for (int slot = 0; slot < 4; slot++)
                 {
-                    Satellite.PutinBroadcastEphemeris(new NavData
+                    list.Add(new NavData
                     {
                         referenceTime = new GPStime(Week, Toe),
                         lToe = Toe,
@@ -41,6 +48,7 @@ namespace GnssSuite.Tests
                         dW = 0.3,
                     });
                 }
+            return list;
         }
 
         /// <summary>

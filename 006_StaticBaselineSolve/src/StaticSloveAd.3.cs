@@ -22,7 +22,7 @@ namespace StaticBaselineSolve
             // Phase standard deviation in metres for an epoch-differenced double difference, with
             // a factor of 2√2 from two differencings. For example, PhaseStd 0.01 gives 0.01 ×
             // 0.1903 × 2.828 ≈ 0.0054. It serves as the unit weight for the prior and for FCB.
-            double s = Staticline.SolveConfig.PhaseStd * Constant.WAVELENGTH_L1 * 2 * Math.Sqrt(2);// L1波长0.19029367279836486   // L2波长0.24421021342456824
+            double s = Staticline.SolveConfig.PhaseStd * Constant.B1 * 2 * Math.Sqrt(2);// L1波长0.19029367279836486   // L2波长0.24421021342456824
 
             // Iterations work on this copy. PosB changes only after a successful solve.
             SpatialPosition lastPosB = PosB.Clone();//上一次迭代的坐标
@@ -134,7 +134,7 @@ namespace StaticBaselineSolve
                         {
                             u1 = 1;
                             SdEpochList[i].GetPhaseModSdf(u1, useprn1, PosA, lastPosB, out Pos1, out phase1);
-                            double phase_errors = GetSdAntiCorrection(1, 0, Constant.WAVELENGTH_L1, Constant.WAVELENGTH_L2, SdEpochList[i].AEle[useprn1], SdEpochList[i].BEle[useprn1]);
+                            double phase_errors = GetSdAntiCorrection(1, 0, Constant.B1, Constant.B2, SdEpochList[i].AEle[useprn1], SdEpochList[i].BEle[useprn1]);
                             phase1 -= phase_errors;
                             is_ref_phase1 = true;
                         }
@@ -142,7 +142,7 @@ namespace StaticBaselineSolve
 
                         if (SdEpochList[i].prnForSolve.Contains(useprn2))
                         {
-                            u1 = 1.0 * Constant.C1_8 * Constant.C1_8 / (Constant.GetGloL1Fre(SdEpochList[i].channel[useprn2]) * Constant.GetGloL1Fre(SdEpochList[i].channel[useprn2]));
+                            u1 = 1.0 * Constant.F1 * Constant.F1 / (Constant.GetGloL1Fre(SdEpochList[i].channel[useprn2]) * Constant.GetGloL1Fre(SdEpochList[i].channel[useprn2]));
 
                             SdEpochList[i].GetPhaseModSdf(u1, useprn2, PosA, lastPosB, out Pos2, out phase2);//计算改正数后的相位值
                             double phase_errors = GetSdAntiCorrection(1, 0, Constant.GetGloL1B1(SdEpochList[i].channel[useprn2]), Constant.GetGloL2B2(SdEpochList[i].channel[useprn2]), SdEpochList[i].AEle[useprn2], SdEpochList[i].BEle[useprn2]);
@@ -156,7 +156,7 @@ namespace StaticBaselineSolve
                         {
                             u1 = 1.0184327918525378;
                             SdEpochList[i].GetPhaseModSdf(u1, useprn3, PosA, lastPosB, out Pos3, out phase3);
-                            double phase_errors = GetSdAntiCorrection(1, 0, Constant.WAVELENGTH_L1C, Constant.WAVELENGTH_L2C, SdEpochList[i].AEle[useprn3], SdEpochList[i].BEle[useprn3]);
+                            double phase_errors = GetSdAntiCorrection(1, 0, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[i].AEle[useprn3], SdEpochList[i].BEle[useprn3]);
                             phase3 -= phase_errors;
                             is_ref_phase3 = true;
                         }
@@ -193,7 +193,7 @@ namespace StaticBaselineSolve
                             {
                                 u1 = 1;
                                 SdEpochList[i].GetPhaseModSdf(u1, prn_c, PosA, lastPosB, out curPos, out curPha);
-                                double phase_errors1 = GetSdAntiCorrection(1, 0, Constant.WAVELENGTH_L1, Constant.WAVELENGTH_L2, SdEpochList[i].AEle[prn_c], SdEpochList[i].BEle[prn_c]);
+                                double phase_errors1 = GetSdAntiCorrection(1, 0, Constant.B1, Constant.B2, SdEpochList[i].AEle[prn_c], SdEpochList[i].BEle[prn_c]);
 
                                 curPha -= phase_errors1;
 
@@ -202,7 +202,7 @@ namespace StaticBaselineSolve
                                 dp[2] = curPos[2] - Pos1[2];
 
 
-                                lTemp = Constant.WAVELENGTH_L1;
+                                lTemp = Constant.B1;
                                 // Observed single-difference phase in metres minus the modelled
                                 // value, taken relative to the same quantity for the reference.
                                 // This gives a double-difference residual.
@@ -211,7 +211,7 @@ namespace StaticBaselineSolve
                             }
                             else if (prn_c > 35 && prn_c < 67 && is_ref_phase2 == true)
                             {
-                                u1 = 1.0 * Constant.C1_8 * Constant.C1_8 / (Constant.GetGloL1Fre(SdEpochList[i].channel[prn_c]) * Constant.GetGloL1Fre(SdEpochList[i].channel[prn_c]));
+                                u1 = 1.0 * Constant.F1 * Constant.F1 / (Constant.GetGloL1Fre(SdEpochList[i].channel[prn_c]) * Constant.GetGloL1Fre(SdEpochList[i].channel[prn_c]));
                                 SdEpochList[i].GetPhaseModSdf(u1, prn_c, PosA, lastPosB, out curPos, out curPha);
                                 double phase_errors1 = GetSdAntiCorrection(1, 0, Constant.GetGloL1B1(SdEpochList[i].channel[prn_c]), Constant.GetGloL2B2(SdEpochList[i].channel[prn_c]), SdEpochList[i].AEle[prn_c], SdEpochList[i].BEle[prn_c]);
 
@@ -233,7 +233,7 @@ namespace StaticBaselineSolve
                             {
                                 u1 = 1.0184327918525378;
                                 SdEpochList[i].GetPhaseModSdf(u1, prn_c, PosA, lastPosB, out curPos, out curPha);
-                                double phase_errors1 = GetSdAntiCorrection(1, 0, Constant.WAVELENGTH_L1C, Constant.WAVELENGTH_L2C, SdEpochList[i].AEle[prn_c], SdEpochList[i].BEle[prn_c]);
+                                double phase_errors1 = GetSdAntiCorrection(1, 0, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[i].AEle[prn_c], SdEpochList[i].BEle[prn_c]);
 
                                 curPha -= phase_errors1;
 
@@ -243,7 +243,7 @@ namespace StaticBaselineSolve
                                 dp[2] = curPos[2] - Pos3[2];
 
 
-                                lTemp = Constant.WAVELENGTH_L1C;
+                                lTemp = Constant.B1_CMP;
                                 superb = lTemp * SdEpochList[i].L1[prn_c] - curPha - (lTemp * SdEpochList[i].L1[useprn3] - phase3);
 
 
@@ -345,7 +345,7 @@ namespace StaticBaselineSolve
                         {
                             u2 = Constant.C1_5;
                             SdEpochList[i].GetPhaseModSdf(u2, useprn1, PosA, lastPosB, out Pos1, out phase1);
-                            double phase_errors = GetSdAntiCorrection(0, 1, Constant.WAVELENGTH_L1, Constant.WAVELENGTH_L2, SdEpochList[i].AEle[useprn1], SdEpochList[i].BEle[useprn1]);
+                            double phase_errors = GetSdAntiCorrection(0, 1, Constant.B1, Constant.B2, SdEpochList[i].AEle[useprn1], SdEpochList[i].BEle[useprn1]);
                             phase1 -= phase_errors;
                             is_ref_phase1 = true;
                         }
@@ -353,7 +353,7 @@ namespace StaticBaselineSolve
 
                         if (SdEpochList[i].prnForSolve.Contains(useprn2))
                         {
-                            u2 = 1.0 * Constant.C1_8 * Constant.C1_8 / (Constant.GetGloL2Fre(SdEpochList[i].channel[useprn2]) * Constant.GetGloL2Fre(SdEpochList[i].channel[useprn2]));
+                            u2 = 1.0 * Constant.F1 * Constant.F1 / (Constant.GetGloL2Fre(SdEpochList[i].channel[useprn2]) * Constant.GetGloL2Fre(SdEpochList[i].channel[useprn2]));
 
                             SdEpochList[i].GetPhaseModSdf(u2, useprn2, PosA, lastPosB, out Pos2, out phase2);
                             double phase_errors = GetSdAntiCorrection(0, 1, Constant.GetGloL1B1(SdEpochList[i].channel[useprn2]), Constant.GetGloL2B2(SdEpochList[i].channel[useprn2]), SdEpochList[i].AEle[useprn2], SdEpochList[i].BEle[useprn2]);
@@ -367,7 +367,7 @@ namespace StaticBaselineSolve
                         {
                             u2 = 1.7032461936225223;
                             SdEpochList[i].GetPhaseModSdf(u2, useprn3, PosA, lastPosB, out Pos3, out phase3);
-                            double phase_errors = GetSdAntiCorrection(0, 1, Constant.WAVELENGTH_L1C, Constant.WAVELENGTH_L2C, SdEpochList[i].AEle[useprn3], SdEpochList[i].BEle[useprn3]);
+                            double phase_errors = GetSdAntiCorrection(0, 1, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[i].AEle[useprn3], SdEpochList[i].BEle[useprn3]);
                             phase3 -= phase_errors;
                             is_ref_phase3 = true;
                         }
@@ -397,7 +397,7 @@ namespace StaticBaselineSolve
                             {
                                 u2 = Constant.C1_5;
                                 SdEpochList[i].GetPhaseModSdf(u2, prn_c, PosA, lastPosB, out curPos, out curPha);
-                                double phase_errors1 = GetSdAntiCorrection(0, 1, Constant.WAVELENGTH_L1, Constant.WAVELENGTH_L2, SdEpochList[i].AEle[prn_c], SdEpochList[i].BEle[prn_c]);
+                                double phase_errors1 = GetSdAntiCorrection(0, 1, Constant.B1, Constant.B2, SdEpochList[i].AEle[prn_c], SdEpochList[i].BEle[prn_c]);
 
                                 curPha -= phase_errors1;
 
@@ -407,12 +407,12 @@ namespace StaticBaselineSolve
                                 dp[2] = curPos[2] - Pos1[2];
 
 
-                                lTemp = Constant.WAVELENGTH_L2;
+                                lTemp = Constant.B2;
                                 superb = lTemp * SdEpochList[i].L2[prn_c] - curPha - (lTemp * SdEpochList[i].L2[useprn1] - phase1);
                             }
                             else if (prn_c > 35 && prn_c < 67 && is_ref_phase2 == true)
                             {
-                                u2 = 1.0 * Constant.C1_8 * Constant.C1_8 / (Constant.GetGloL2Fre(SdEpochList[i].channel[prn_c]) * Constant.GetGloL2Fre(SdEpochList[i].channel[prn_c]));
+                                u2 = 1.0 * Constant.F1 * Constant.F1 / (Constant.GetGloL2Fre(SdEpochList[i].channel[prn_c]) * Constant.GetGloL2Fre(SdEpochList[i].channel[prn_c]));
                                 SdEpochList[i].GetPhaseModSdf(u2, prn_c, PosA, lastPosB, out curPos, out curPha);
                                 double phase_errors1 = GetSdAntiCorrection(0, 1, Constant.GetGloL1B1(SdEpochList[i].channel[prn_c]), Constant.GetGloL2B2(SdEpochList[i].channel[prn_c]), SdEpochList[i].AEle[prn_c], SdEpochList[i].BEle[prn_c]);
 
@@ -430,7 +430,7 @@ namespace StaticBaselineSolve
                             {
                                 u2 = 1.7032461936225223;
                                 SdEpochList[i].GetPhaseModSdf(u2, prn_c, PosA, lastPosB, out curPos, out curPha);
-                                double phase_errors1 = GetSdAntiCorrection(0, 1, Constant.WAVELENGTH_L1C, Constant.WAVELENGTH_L2C, SdEpochList[i].AEle[prn_c], SdEpochList[i].BEle[prn_c]);
+                                double phase_errors1 = GetSdAntiCorrection(0, 1, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[i].AEle[prn_c], SdEpochList[i].BEle[prn_c]);
 
                                 curPha -= phase_errors1;
 
@@ -439,7 +439,7 @@ namespace StaticBaselineSolve
                                 dp[1] = curPos[1] - Pos3[1];
                                 dp[2] = curPos[2] - Pos3[2];
 
-                                lTemp = Constant.WAVELENGTH_L2C;
+                                lTemp = Constant.B2_CMP;
                                 superb = lTemp * SdEpochList[i].L2[prn_c] - curPha - (lTemp * SdEpochList[i].L2[useprn3] - phase3);
 
                             }

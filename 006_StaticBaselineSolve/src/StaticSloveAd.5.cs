@@ -8,7 +8,7 @@ namespace StaticBaselineSolve
     /// <summary>
     /// 静态基线结算
     /// </summary>
-    public class StaticSloveAd
+    public partial class StaticSloveAd
     {
         private const double SpeedLight = 2.99792458e8;
 
@@ -21,14 +21,6 @@ namespace StaticBaselineSolve
         private const int PossibleCounts = 5;
 
         private const double SValueTrust = 3;
-
-        public PostProcess.StaticLine Staticline;
-
-        private List<GPSData.SdObsData> SdEpochList;
-
-        private List<PostProcess.StaticSolvePeriod> SolvePeriodList;
-
-        private List<PostProcess.AmbiguityParm> AmbiguityList;
 
 
         /// <summary>

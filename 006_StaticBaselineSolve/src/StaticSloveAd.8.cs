@@ -38,7 +38,7 @@ namespace StaticBaselineSolve
             // check below.
             StaticSloveFixedResult FixedResult=Staticline.SolveResultManage.GetFixedResult(StaticSloveMode.L0MWandL1Fix);
             {
-                if (SolvModeUsed == StaticSloveMode.L1Float | SolvModeUsed == StaticSloveMode.L1Fix)
+                if (SolvModeUsed == StaticSloveMode.L1Float | SolvModeUsed == StaticSloveMode.NoIonAm)
                 {
                     VDcombine_Li_A1 = 1;
                     VDcombine_Li_A2 = 0;
@@ -428,10 +428,10 @@ namespace StaticBaselineSolve
                     WaveLenthlist.Add(Lambda);
                     Alist.Add(B);
 
-                    // In L1Fix a second block is built for the same satellites using the second
+                    // In NoIonAm a second block is built for the same satellites using the second
                     // frequency alone (coefficients 0 and 1), so each epoch adds two entries to
                     // every list.
-                    if (SolvModeUsed==StaticSloveMode.L1Fix)
+                    if (SolvModeUsed==StaticSloveMode.NoIonAm)
                     {
                         isHasRefL1 = isHasRefL2 = isHasRefCmp = false;
                         if (sdepoch.prnForSolve.Contains(prn))

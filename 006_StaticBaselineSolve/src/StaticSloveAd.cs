@@ -8,8 +8,6 @@ using Position;
 using System.Runtime.Serialization.Formatters.Binary;
 using TropAndIon;
 using System.IO;
-using BasePrj;
-using CoordLib;
 
 namespace StaticBaselineSolve
 {

@@ -94,6 +94,10 @@ namespace GPSData
         /// gps_l5频率光速=波长×频率 0.254828048790851
         /// </summary>
         public const double B5 = C / F5;
+        /// <summary>
+        /// (F1/F2)², the GPS L2 ionospheric delay in units of the L1 delay.
+        /// </summary>
+        public const double C1_5 = F1 / F2 * (F1 / F2);
 
         /// <summary>
         /// 北斗b1载波频率1561.098 ---------

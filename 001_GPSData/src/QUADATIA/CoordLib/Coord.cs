@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using Position;
 
 namespace QUADATIA.CoordLib
 {
@@ -59,6 +60,45 @@ namespace QUADATIA.CoordLib
                 degrees += v / Math.Pow(60, i);
             }
             return (negative ? -degrees : degrees) * Math.PI / 180.0;
+        }
+
+        /// <summary>
+        /// WGS84 latitude and longitude (radians) and ellipsoidal height (m) to the project's grid
+        /// northing x, easting y and height h: the seven-parameter shift of the datum, then the
+        /// datum's ellipsoid, then the transverse Mercator projection.
+        /// </summary>
+        public static void BLHtoxyh(QUADATIADatumPar datum, QUADATIATempPar projection, double b, double l, double h,
+            ref double x, ref double y, ref double hh)
+        {
+            SpatialPosition p = PositionTransform.Geo2Spatial(new GeoPosition(b, l, h));
+            double k = 1 + datum.Scale * 1e-6;
+            double X = datum.DX + k * (p.x + datum.RZ * p.y - datum.RY * p.z);
+            double Y = datum.DY + k * (-datum.RZ * p.x + p.y + datum.RX * p.z);
+            double Z = datum.DZ + k * (datum.RY * p.x - datum.RX * p.y + p.z);
+
+            double a = datum.A, f = 1 / datum.InverseFlattening, e2 = f * (2 - f);
+            double r = Math.Sqrt(X * X + Y * Y), lat = Math.Atan2(Z, r * (1 - e2)), n = a;
+            for (int i = 0; i < 10; i++)
+            {
+                n = a / Math.Sqrt(1 - e2 * Math.Sin(lat) * Math.Sin(lat));
+                lat = Math.Atan2(Z + n * e2 * Math.Sin(lat), r);
+            }
+            n = a / Math.Sqrt(1 - e2 * Math.Sin(lat) * Math.Sin(lat));
+            hh = r / Math.Cos(lat) - n;
+
+            double dl = Math.Atan2(Y, X) - projection.CentralMeridian;
+            double t = Math.Tan(lat), c = Math.Cos(lat), eta2 = e2 / (1 - e2) * c * c;
+            double m = a * ((1 - e2 / 4 - 3 * e2 * e2 / 64 - 5 * e2 * e2 * e2 / 256) * lat
+                - (3 * e2 / 8 + 3 * e2 * e2 / 32 + 45 * e2 * e2 * e2 / 1024) * Math.Sin(2 * lat)
+                + (15 * e2 * e2 / 256 + 45 * e2 * e2 * e2 / 1024) * Math.Sin(4 * lat)
+                - 35 * e2 * e2 * e2 / 3072 * Math.Sin(6 * lat));
+            double lc = dl * c, t2 = t * t;
+            x = projection.FalseNorthing + projection.ScaleFactor * (m + n * t * (lc * lc / 2
+                + (5 - t2 + 9 * eta2 + 4 * eta2 * eta2) * Math.Pow(lc, 4) / 24
+                + (61 - 58 * t2 + t2 * t2) * Math.Pow(lc, 6) / 720));
+            y = projection.FalseEasting + projection.ScaleFactor * n * (lc
+                + (1 - t2 + eta2) * Math.Pow(lc, 3) / 6
+                + (5 - 18 * t2 + t2 * t2 + 14 * eta2 - 58 * eta2 * t2) * Math.Pow(lc, 5) / 120);
         }
     }
 }

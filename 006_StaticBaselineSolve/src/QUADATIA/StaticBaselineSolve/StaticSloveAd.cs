@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 
-using QUADATIA.Algorithm;
-using QUADATIA.Position;
+using Algorithm;
+using Position;
 using QUADATIA.CoordLib;
-using QUADATIA.GPSData;
-using QUADATIA.PostProcess;
+using GPSData;
+using PostProcess;
 
-namespace QUADATIA.StaticBaselineSolve
+namespace StaticBaselineSolve
 {
     public partial class StaticSloveAd
     {
@@ -90,16 +90,16 @@ namespace QUADATIA.StaticBaselineSolve
             double Rn2 = 0.56204379562043794;
             double Pn2 = 1.9836839845427220;
 
-            double WLf1c = this.GetCombinedWavelength(FL1c, FL2c, 1.57542E+9, 1.2276E+9);
+            double WLf1c = GetCombinedWavelength(FL1c, FL2c, 1.57542E+9, 1.2276E+9);
 
             double WLs2c = 0;
-            double WLy3c = this.GetCombinedWavelength(BL1c, BL2c, 1.561098E+9, 1.20714E+9);
+            double WLy3c = GetCombinedWavelength(BL1c, BL2c, 1.561098E+9, 1.20714E+9);
 
-            double f1c = this.GetCombinedIoef(FL1c, FL2c, 1.57542E+9, 1.2276E+9);
+            double f1c = GetCombinedIoef(FL1c, FL2c, 1.57542E+9, 1.2276E+9);
             double s2c = 0;
-            double f3c = this.GetCombinedIoef(BL1c, BL2c, 1.561098E+9, 1.20714E+9);
+            double f3c = GetCombinedIoef(BL1c, BL2c, 1.561098E+9, 1.20714E+9);
             // The iteration moves a copy; PosB is written only after a successful solve.
-            QUADATIA.Position.SpatialPosition mPosB = this.PosB.Clone();
+            Position.SpatialPosition mPosB = this.PosB.Clone();
             // A-priori phase sigma scaled by the combined wavelength and the coefficient norm. For
             // example, PhaseStd 0.01 with wavelength 0.2 and coefficients (0, 1) gives
             // 0.01·0.2·2·1 = 0.004.
@@ -252,7 +252,7 @@ namespace QUADATIA.StaticBaselineSolve
                             SL2c = -SL1cChanel * SL2cChanel / (SL1cChanel * SL1cChanel - SL2cChanel * SL2cChanel);
                         }
 
-                        s2c = this.GetCombinedIoef(SL1c, SL2c, SL1cChanel, SL2cChanel);
+                        s2c = GetCombinedIoef(SL1c, SL2c, SL1cChanel, SL2cChanel);
                         this.SdEpochList[i].GetPhaseModSdf(s2c, NRPrnGlo, this.PosA, mPosB, out SSdEM, out SSdA1);
 
                         double sAntiCorrectionS = this.GetSdAntiCorrection(SL1c, SL2c,
@@ -262,7 +262,7 @@ namespace QUADATIA.StaticBaselineSolve
                             this.SdEpochList[i].BEle[NRPrnGlo]);
                         SSdA1 = SSdA1 - sAntiCorrectionS;
 
-                        RefWaveGlo = this.GetCombinedWavelength(SL1c, SL2c, SL1cChanel, SL2cChanel);
+                        RefWaveGlo = GetCombinedWavelength(SL1c, SL2c, SL1cChanel, SL2cChanel);
 
                         SdSatisfiedGlo = true;
                         // The reference's coefficients are kept separately because SL1c and SL2c
@@ -442,9 +442,9 @@ namespace QUADATIA.StaticBaselineSolve
                                 SL2c = -FL1cChanel * FL2cChanel / (FL1cChanel * FL1cChanel - FL2cChanel * FL2cChanel);
                             }
 
-                            WLs2c = this.GetCombinedWavelength(SL1c, SL2c, FL1cChanel, FL2cChanel);
+                            WLs2c = GetCombinedWavelength(SL1c, SL2c, FL1cChanel, FL2cChanel);
 
-                            s2c = this.GetCombinedIoef(SL1c, SL2c, FL1cChanel, FL2cChanel);
+                            s2c = GetCombinedIoef(SL1c, SL2c, FL1cChanel, FL2cChanel);
                             this.SdEpochList[i].GetPhaseModSdf(s2c, svPrn, this.PosA, mPosB, out CurSdEM, out CurSdA1);
 
                             double sAntiCorrectionS = this.GetSdAntiCorrection(SL1c, SL2c,
@@ -630,7 +630,7 @@ namespace QUADATIA.StaticBaselineSolve
                             double SL1cChanel = Constant.GetGloL1Fre((int)this.SdEpochList[i].channel[NRPrnGlo]);
                             double SL2cChanel = Constant.GetGloL2Fre((int)this.SdEpochList[i].channel[NRPrnGlo]);
 
-                            double WaveGloSca = this.GetCombinedIoef(0.0, 1.0, SL1cChanel, SL2cChanel);
+                            double WaveGloSca = GetCombinedIoef(0.0, 1.0, SL1cChanel, SL2cChanel);
 
                             this.SdEpochList[i].GetPhaseModSdf(WaveGloSca, NRPrnGlo, this.PosA, mPosB, out SSdEM, out SSdA1);
                             double tro = this.GetSdAntiCorrection(0, 1,
@@ -641,7 +641,7 @@ namespace QUADATIA.StaticBaselineSolve
 
                             SSdA1 = SSdA1 - tro;
 
-                            RefWaveGlo = this.GetCombinedWavelength(0.0, 1.0, SL1cChanel, SL2cChanel);
+                            RefWaveGlo = GetCombinedWavelength(0.0, 1.0, SL1cChanel, SL2cChanel);
 
                             SdSatisfiedGlo = true;
                         }
@@ -713,9 +713,9 @@ namespace QUADATIA.StaticBaselineSolve
                                 double FL1cChanel = Constant.GetGloL1Fre((int)this.SdEpochList[i].channel[svPrn]);
                                 double FL2cChanel = Constant.GetGloL2Fre((int)this.SdEpochList[i].channel[svPrn]);
 
-                                double ChL1m = this.GetCombinedIoef(0.0, 1.0, FL1cChanel, FL2cChanel);
+                                double ChL1m = GetCombinedIoef(0.0, 1.0, FL1cChanel, FL2cChanel);
 
-                                double WL1m = this.GetCombinedWavelength(0.0, 1.0, FL1cChanel, FL2cChanel);
+                                double WL1m = GetCombinedWavelength(0.0, 1.0, FL1cChanel, FL2cChanel);
 
                                 this.SdEpochList[i].GetPhaseModSdf(ChL1m, svPrn, this.PosA, mPosB, out CurSdEM, out CurSdA1);
 
@@ -970,8 +970,8 @@ namespace QUADATIA.StaticBaselineSolve
                 }
             }
 
-            QUADATIA.Position.GeoPosition pGeo = mPosB.ConvertToGeoPosition();
-            QUADATIA.Algorithm.Matrix m_EK = QUADATIA.Position.PositionTransform.GetXYZToxyHDiffMatrix(pGeo);
+            Position.GeoPosition pGeo = mPosB.ConvertToGeoPosition();
+            Algorithm.Matrix m_EK = Position.PositionTransform.GetXYZToxyHDiffMatrix(pGeo);
             // Rotates the coordinate covariance into local plane and height components at the B
             // position.
             sFloatResult.DxyH = m_EK * sFloatResult.DXYZ * m_EK.Transpose();
@@ -990,9 +990,9 @@ namespace QUADATIA.StaticBaselineSolve
                                                          + sFloatResult.DY * sFloatResult.DY / sFloatResult.Linelength / sFloatResult.Linelength * sFloatResult.DXYZ[1, 1]
                                                          + sFloatResult.DZ * sFloatResult.DZ / sFloatResult.Linelength / sFloatResult.Linelength * sFloatResult.DXYZ[2, 2]);
 
-            QUADATIA.Position.PlanePosition ADXYZ = new QUADATIA.Position.PlanePosition();
-            QUADATIA.Position.PlanePosition BDXYZ = new QUADATIA.Position.PlanePosition();
-            QUADATIA.Position.GeoPosition pGeoA = this.PosA.ConvertToGeoPosition();
+            Position.PlanePosition ADXYZ = new Position.PlanePosition();
+            Position.PlanePosition BDXYZ = new Position.PlanePosition();
+            Position.GeoPosition pGeoA = this.PosA.ConvertToGeoPosition();
 
             QUADATIA.CoordLib.Coord.BLHtoxyh(this.Staticline.ProDoc.ProInfo.myDatumPar, this.Staticline.ProDoc.ProInfo.myTempPar, pGeoA.b, pGeoA.l, pGeoA.h, ref ADXYZ.n, ref  ADXYZ.e, ref ADXYZ.u);
             QUADATIA.CoordLib.Coord.BLHtoxyh(this.Staticline.ProDoc.ProInfo.myDatumPar, this.Staticline.ProDoc.ProInfo.myTempPar, pGeo.b, pGeo.l, pGeo.h, ref BDXYZ.n, ref  BDXYZ.e, ref  BDXYZ.u);
