@@ -1,4 +1,5 @@
 using System;
+using BaselineExample;
 using GPSData;
 using Position;
 using TropAndIon;
@@ -13,7 +14,7 @@ namespace GnssSuite.Tests
         public void TroposphereAndIonosphereDelaysGrowTowardsTheHorizon()
         {
             TropDelay.SetAtmosphereParameter(20, 1013.25, 50);
-            SpatialPosition station = Synthetic.StationA;
+            SpatialPosition station = Program.StationA;
             double hopfield = TropDelay.GetTropDelay(TropType.Hopfield, station, Math.PI / 2);
             double saastamoinen = TropDelay.GetTropDelay(TropType.Saatamoinen, station, Math.PI / 2);
             Assert.InRange(hopfield, 2.3, 2.6);
@@ -31,20 +32,18 @@ namespace GnssSuite.Tests
         [Fact]
         public void SinglePointPositionFromOneEpoch()
         {
-            Synthetic.LoadConstellation();
-            IonDelay.ReSetIonParameter();
-            TropDelay.SetAtmosphereParameter(20, 1013.25, 50);
-            GPStime t = new GPStime(Synthetic.Week, Synthetic.Toe + 600);
+            SyntheticObservations.LoadConstellation();
+            GPStime t = new GPStime(SyntheticObservations.Week, SyntheticObservations.Toe + 600);
             UdObsData ud = new UdObsData(0, new[] { 1, 0, 0, 0, 0, 0 }, TropType.Hopfield);
-            ud.GetFromRaw(Synthetic.Epoch(t, Synthetic.StationA, TropType.Hopfield));
+            ud.GetFromRaw(SyntheticObservations.Epoch(t, Program.StationA, TropType.Hopfield, prn => 0));
             Assert.True(ud.prnAll.Count >= 6);
-            ud.UpdateDetailInfo(Synthetic.StationA, 10 * Math.PI / 180);
+            ud.UpdateDetailInfo(Program.StationA, 10 * Math.PI / 180);
             Assert.Equal(ud.prnAll.Count, ud.prnForL1L2AboveCutAngle.Count);
             Assert.True(ud.GetSinglePosition(0, out EpochPosResult result));
             // The synthetic code leaves out the relativistic clock term that the solution removes,
             // a few metres.
             SpatialPosition solved = new GeoPosition(result.b, result.l, result.h).ConvertToSpatialPosition();
-            Assert.InRange(SpatialPosition.Distance(solved, Synthetic.StationA), 0, 6);
+            Assert.InRange(SpatialPosition.Distance(solved, Program.StationA), 0, 6);
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using GPSData;
 using Position;
 using PostProcess;
+using BaselineExample;
 using StaticBaselineSolve;
 using TropAndIon;
 using Xunit;
@@ -14,45 +15,22 @@ namespace GnssSuite.Tests
     /// <summary>The static baseline solution (006).</summary>
     public class SolverTests
     {
-        public static readonly SpatialPosition StationB = new SpatialPosition(Synthetic.StationA.x + 612.345, Synthetic.StationA.y - 704.321, Synthetic.StationA.z + 398.765);
+        private static readonly SpatialPosition StationA = Program.StationA, StationB = Program.StationB;
 
-        /// <summary>A line from A to B with both stations' epochs, 121 epochs 30 s apart.</summary>
-        public static StaticLine Line(StaticSloveMode mode, out List<EpochObserv> a, out List<EpochObserv> b, int epochs = 121)
+        private static StaticLine Line(StaticSloveMode mode, out List<EpochObserv> a, out List<EpochObserv> b, int epochs = 121)
         {
-            Synthetic.LoadConstellation();
-            IonDelay.ReSetIonParameter();
-            TropDelay.SetAtmosphereParameter(20, 1013.25, 50);
-            a = new List<EpochObserv>();
-            b = new List<EpochObserv>();
-            for (int k = 0; k < epochs; k++)
-            {
-                GPStime t = new GPStime(Synthetic.Week, Synthetic.Toe - 1800 + 30 * k);
-                a.Add(Synthetic.Epoch(t, Synthetic.StationA, TropType.Hopfield, prn => 3 * prn - 20));
-                b.Add(Synthetic.Epoch(t, StationB, TropType.Hopfield, prn => 7 - 2 * prn));
-            }
-            StaticLine line = new StaticLine { LineName = "A-B", LineLength = SpatialPosition.Distance(Synthetic.StationA, StationB), EpochInternal = 30 };
-            line.SolveConfig.SloveMode = mode;
-            foreach (ObsFile file in new[] { line.RefObsfile, line.MovObsfile })
-            {
-                file.EphInfo.GPSEphemeris = Synthetic.Constellation();
-                file.OFileHeader.GPSObsType[5] = 1;
-            }
-            line.RefObsfile.ObsStation.WGSSpatialPosition = Synthetic.StationA.Clone();
-            line.RefObsfile.OFileHeader.ApproxPos = Synthetic.StationA.Clone();
-            line.MovObsfile.ObsStation.WGSSpatialPosition = new SpatialPosition(StationB.x + 2.1, StationB.y - 1.7, StationB.z + 2.9);
-            line.MovObsfile.OFileHeader.ApproxPos = StationB.Clone();
-            return line;
+            return Program.Line(mode, epochs, out a, out b);
         }
 
-        public static void AssertFixedNearTruth(StaticLine line)
+        private static void AssertFixedNearTruth(StaticLine line)
         {
             StaticSloveFixedResult result = line.SolveResultManage.GetLastResult() as StaticSloveFixedResult;
             Assert.NotNull(result);
             Assert.True(line.SolveResultManage.IsSolveCorrect);
             Assert.InRange(result.Ratio, line.SolveConfig.MinRatio, 99);
-            Assert.InRange(Math.Abs(result.DX - (StationB.x - Synthetic.StationA.x)), 0, 0.01);
-            Assert.InRange(Math.Abs(result.DY - (StationB.y - Synthetic.StationA.y)), 0, 0.01);
-            Assert.InRange(Math.Abs(result.DZ - (StationB.z - Synthetic.StationA.z)), 0, 0.01);
+            Assert.InRange(Math.Abs(result.DX - (StationB.x - StationA.x)), 0, 0.01);
+            Assert.InRange(Math.Abs(result.DY - (StationB.y - StationA.y)), 0, 0.01);
+            Assert.InRange(Math.Abs(result.DZ - (StationB.z - StationA.z)), 0, 0.01);
         }
 
         [Fact]
@@ -82,6 +60,19 @@ namespace GnssSuite.Tests
                     formatter.Serialize(stream, epoch);
             }
             return path;
+        }
+
+        [Fact]
+        public void QuickModeEndsInAFixedSolution()
+        {
+            // A ratio no search reaches makes quick mode run the candidate search after LAMBDA.
+            StaticLine line = Line(StaticSloveMode.L1, out List<EpochObserv> a, out List<EpochObserv> b);
+            line.SolveConfig.MinRatio = 1000;
+            new StaticSloveAd(line).SolveStaticLine(true, a, b);
+            StaticSloveFixedResult result = (StaticSloveFixedResult)line.SolveResultManage.GetLastResult();
+            Assert.InRange(Math.Abs(result.DX - (StationB.x - StationA.x)), 0, 0.01);
+            Assert.InRange(Math.Abs(result.DZ - (StationB.z - StationA.z)), 0, 0.01);
+            Assert.False(line.SolveResultManage.IsEligible);
         }
 
         [Fact]

@@ -3,36 +3,23 @@ using System.Collections.Generic;
 using GPSData;
 using Position;
 using TropAndIon;
-using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
-namespace GnssSuite.Tests
+namespace BaselineExample
 {
     /// <summary>
-    /// Synthetic GPS input for the tests: a 24-satellite broadcast constellation and
-    /// dual-frequency observations made with the library's own orbit and delay models.
+    /// Dual-frequency GPS observations made with the library's own models: a 24-satellite
+    /// broadcast constellation, orbits from Satellite, delays from TropDelay and IonDelay.
     /// </summary>
-    public static class Synthetic
+    public static class SyntheticObservations
     {
         public const int Week = 2200;
         public const double Toe = 345600;
-        public static readonly SpatialPosition StationA =
-            new GeoPosition(30.5 * Math.PI / 180, 114.3 * Math.PI / 180, 30).ConvertToSpatialPosition();
-
-        public static void LoadConstellation()
-        {
-            new Satellite();
-            foreach (NavData nav in Constellation())
-                Satellite.PutinBroadcastEphemeris(nav);
-        }
 
         public static List<NavData> Constellation()
         {
             List<NavData> list = new List<NavData>();
             for (int plane = 0; plane < 6; plane++)
                 for (int slot = 0; slot < 4; slot++)
-                {
                     list.Add(new NavData
                     {
                         referenceTime = new GPStime(Week, Toe),
@@ -47,16 +34,25 @@ namespace GnssSuite.Tests
                         dM0 = slot * Math.PI / 2 + plane * Math.PI / 12,
                         dW = 0.3,
                     });
-                }
             return list;
         }
 
+        /// <summary>Loads the constellation into Satellite and resets the delay models.</summary>
+        public static void LoadConstellation()
+        {
+            new Satellite();
+            foreach (NavData nav in Constellation())
+                Satellite.PutinBroadcastEphemeris(nav);
+            IonDelay.ReSetIonParameter();
+            TropDelay.SetAtmosphereParameter(20, 1013.25, 50);
+        }
+
         /// <summary>
-        /// One epoch's observations at a station, for satellites above 10°: code C1 = ρ+T+I and
-        /// P2 = ρ+T+γI, phase L1 = (ρ+T−I)/λ1 + N1 and L2 = (ρ+T−γI)/λ2 + N2, where ρ is the
-        /// range to the satellite at transmit time rotated by the earth's turn during travel.
+        /// One epoch at a station, satellites above 10°: code C1 = ρ+T+I and P2 = ρ+T+γI, phase
+        /// L1 = (ρ+T−I)/λ1 + N and L2 = (ρ+T−γI)/λ2 + 2N, where ρ is the range to the satellite
+        /// at transmit time turned with the earth during the travel, and N = ambiguity(prn).
         /// </summary>
-        public static EpochObserv Epoch(GPStime t, SpatialPosition station, TropType trop, Func<int, int> ambiguity = null)
+        public static EpochObserv Epoch(GPStime t, SpatialPosition station, TropType trop, Func<int, int> ambiguity)
         {
             double gamma = Math.Pow(Constant.F1 / Constant.F2, 2);
             List<GpsObsev> obs = new List<GpsObsev>();
@@ -70,7 +66,7 @@ namespace GnssSuite.Tests
                     dis = SpatialPosition.Distance(sat, station);
                     tau = dis / Constant.C;
                 }
-                double w = 7.2921151467e-5 * tau;
+                double w = Constant.we * tau;
                 SpatialPosition rot = new SpatialPosition(Math.Cos(w) * sat.x + Math.Sin(w) * sat.y,
                     -Math.Sin(w) * sat.x + Math.Cos(w) * sat.y, sat.z);
                 PlanePosition enu = rot.ConvertToZxdp(station);
@@ -80,7 +76,7 @@ namespace GnssSuite.Tests
                 double rho = SpatialPosition.Distance(rot, station);
                 double T = TropDelay.GetTropDelay(trop, station, ele);
                 double I = IonDelay.GetIon(station, t.Second, ele, Constant.GetAziRad(enu.n, enu.e));
-                int n = ambiguity == null ? 0 : ambiguity(prn);
+                int n = ambiguity(prn);
                 obs.Add(new GpsObsev
                 {
                     Prn = (short)prn,
