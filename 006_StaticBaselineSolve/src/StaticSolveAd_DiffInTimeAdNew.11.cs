@@ -57,7 +57,7 @@ namespace StaticBaselineSolve
             StaticSloveFixedResult FixedResultall = (StaticSloveFixedResult)Staticline.SolveResultManage.GetFixedResult(StaticSloveMode.L3Float);
 
             //解算线性组合系数
-            if (SolvModeUsed == StaticSloveMode.L1Float || SolvModeUsed == StaticSloveMode.L1Fixed)
+            if (SolvModeUsed == StaticSloveMode.L1Float || SolvModeUsed == StaticSloveMode.Mode3)
             {
                 DD1 = 1;
                 DD2 = 0;
@@ -84,7 +84,7 @@ namespace StaticBaselineSolve
                 DD5 = 1;
                 DD6 = -1;
             }
-            else if (SolvModeUsed == StaticSloveMode.IF)
+            else if (SolvModeUsed == StaticSloveMode.Sum_FIXSolution)
             {
                 DD1 = 1;
                 DD2 = 1;
@@ -467,9 +467,9 @@ namespace StaticBaselineSolve
 
 
 
-                // L1Fixed mode adds a second observation block per epoch from the second carrier
+                // Mode3 (two sets) adds a second observation block per epoch from the second carrier
                 // alone. It reuses the satellite set chosen for the first block.
-                if (SolvModeUsed == StaticSloveMode.L1Fixed)
+                if (SolvModeUsed == StaticSloveMode.Mode3)
                 {
                     haveGpsRef = false;
                     haveGloRef = false;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using GPSData;
-using CoordLib;
 using PostProcess;
 
 namespace StaticBaselineSolve

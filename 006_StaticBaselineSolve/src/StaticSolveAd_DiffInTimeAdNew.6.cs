@@ -2,8 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using CoordLib;
-using CMathAligorithm;
 using GPSData;
 using PostProcess;
 #endregion

@@ -42,10 +42,10 @@ namespace StaticBaselineSolve
                 fixAmresutNcur.Prn = PreResult.AmFloatList[nCur].Prn;
                 fixAmresutNcur.StartIndex = PreResult.AmFloatList[nCur].StartIndex;
                 fixAmresutNcur.EndIndex = PreResult.AmFloatList[nCur].EndIndex;
-                // Times are cloned so the fixed list does not share GpsTime objects with the float
+                // Times are cloned so the fixed list does not share GPStime objects with the float
                 // result.
-                fixAmresutNcur.StartGpsTime = (GpsTime)PreResult.AmFloatList[nCur].StartGpsTime.Clone();
-                fixAmresutNcur.EndGpsTime = (GpsTime)PreResult.AmFloatList[nCur].EndGpsTime.Clone();
+                fixAmresutNcur.StartGpsTime = (GPSData.GPStime)PreResult.AmFloatList[nCur].StartGpsTime.Clone();
+                fixAmresutNcur.EndGpsTime = (GPSData.GPStime)PreResult.AmFloatList[nCur].EndGpsTime.Clone();
                 sresult.AmFixedList.Add(fixAmresutNcur);
             }
             //将浮点解依据合适的时间段分块
@@ -418,7 +418,7 @@ namespace StaticBaselineSolve
                 {
                     try
                     {
-                        MLAMBDA.Slove(dN, Dam, nCandidate, ref pvv, ref result);
+                        LAMBDA.LAMBDA.Solve(dN, Dam, nCandidate, ref pvv, ref result);
                     }
                     catch (Exception ex)
                     {
@@ -599,8 +599,8 @@ namespace StaticBaselineSolve
                     info.Prn = OKstate[i].Prn;
                     info.StartIndex = OKstate[i].StartIndex;
                     info.EndIndex = OKstate[i].EndIndex;
-                    info.StartGpsTime = (GpsTime)OKstate[i].StartGpsTime.Clone();
-                    info.EndGpsTime = (GpsTime)OKstate[i].EndGpsTime.Clone();
+                    info.StartGpsTime = (GPSData.GPStime)OKstate[i].StartGpsTime.Clone();
+                    info.EndGpsTime = (GPSData.GPStime)OKstate[i].EndGpsTime.Clone();
                     sresult.AmFixedList.Add(info);
                 }
 
@@ -642,8 +642,8 @@ namespace StaticBaselineSolve
                     info.Prn = AMList[i].Prn;
                     info.StartIndex = AMList[i].StartIndex;
                     info.EndIndex = AMList[i].EndIndex;
-                    info.StartGpsTime = (GpsTime)AMList[i].StartGpsTime.Clone();
-                    info.EndGpsTime = (GpsTime)AMList[i].EndGpsTime.Clone();
+                    info.StartGpsTime = (GPSData.GPStime)AMList[i].StartGpsTime.Clone();
+                    info.EndGpsTime = (GPSData.GPStime)AMList[i].EndGpsTime.Clone();
                     sresult.AmFixedList.Add(info);
                 }
                 sresult.Ratio = preratio;
@@ -927,8 +927,8 @@ namespace StaticBaselineSolve
                     info.Prn = OKstate[i].Prn;
                     info.StartIndex = OKstate[i].StartIndex;
                     info.EndIndex = OKstate[i].EndIndex;
-                    info.StartGpsTime = (GpsTime)OKstate[i].StartGpsTime.Clone();
-                    info.EndGpsTime = (GpsTime)OKstate[i].EndGpsTime.Clone();
+                    info.StartGpsTime = (GPSData.GPStime)OKstate[i].StartGpsTime.Clone();
+                    info.EndGpsTime = (GPSData.GPStime)OKstate[i].EndGpsTime.Clone();
                     sresult.AmFixedList.Add(info);
                 }
 
@@ -966,8 +966,8 @@ namespace StaticBaselineSolve
                     info.Prn = AMList[i].Prn;
                     info.StartIndex = AMList[i].StartIndex;
                     info.EndIndex = AMList[i].EndIndex;
-                    info.StartGpsTime = (GpsTime)AMList[i].StartGpsTime.Clone();
-                    info.EndGpsTime = (GpsTime)AMList[i].EndGpsTime.Clone();
+                    info.StartGpsTime = (GPSData.GPStime)AMList[i].StartGpsTime.Clone();
+                    info.EndGpsTime = (GPSData.GPStime)AMList[i].EndGpsTime.Clone();
                     sresult.AmFixedList.Add(info);
                 }
                 sresult.Ratio = preratio;

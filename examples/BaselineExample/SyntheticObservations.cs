@@ -14,6 +14,7 @@ namespace BaselineExample
     {
         public const int Week = 2200;
         public const double Toe = 345600;
+        private static Random noise = new Random(1);
 
         public static List<NavData> Constellation()
         {
@@ -37,9 +38,10 @@ namespace BaselineExample
             return list;
         }
 
-        /// <summary>Loads the constellation into Satellite and resets the delay models.</summary>
+        /// <summary>Loads the constellation into Satellite and resets the delay models and the noise.</summary>
         public static void LoadConstellation()
         {
+            noise = new Random(1);
             new Satellite();
             foreach (NavData nav in Constellation())
                 Satellite.PutinBroadcastEphemeris(nav);
@@ -50,7 +52,8 @@ namespace BaselineExample
         /// <summary>
         /// One epoch at a station, satellites above 10°: code C1 = ρ+T+I and P2 = ρ+T+γI, phase
         /// L1 = (ρ+T−I)/λ1 + N and L2 = (ρ+T−γI)/λ2 + 2N, where ρ is the range to the satellite
-        /// at transmit time turned with the earth during the travel, and N = ambiguity(prn).
+        /// at transmit time turned with the earth during the travel, and N = ambiguity(prn);
+        /// plus white noise of 0.3 m on code and 2 mm on phase.
         /// </summary>
         public static EpochObserv Epoch(GPStime t, SpatialPosition station, TropType trop, Func<int, int> ambiguity)
         {
@@ -80,10 +83,10 @@ namespace BaselineExample
                 obs.Add(new GpsObsev
                 {
                     Prn = (short)prn,
-                    C1 = rho + T + I,
-                    P2 = rho + T + gamma * I,
-                    L1 = (rho + T - I) / Constant.B1 + n,
-                    L2 = (rho + T - gamma * I) / Constant.B2 + 2 * n,
+                    C1 = rho + T + I + Gauss(0.3),
+                    P2 = rho + T + gamma * I + Gauss(0.3),
+                    L1 = (rho + T - I + Gauss(0.002)) / Constant.B1 + n,
+                    L2 = (rho + T - gamma * I + Gauss(0.002)) / Constant.B2 + 2 * n,
                     S1 = 45,
                     S2 = 40,
                 });
@@ -91,6 +94,11 @@ namespace BaselineExample
             EpochObserv epoch = new EpochObserv { EpochTime = t };
             epoch.Gps = new Observ { Gpstime = t, GpsObsevN = obs.ToArray(), obsnum = obs.Count };
             return epoch;
+        }
+
+        private static double Gauss(double sigma)
+        {
+            return sigma * Math.Sqrt(-2 * Math.Log(1 - noise.NextDouble())) * Math.Cos(2 * Math.PI * noise.NextDouble());
         }
     }
 }

@@ -56,6 +56,14 @@ namespace LAMBDA
                     zIndex[i, k] = (int)Math.Round(Z[i, k]);
         }
 
+        /// <summary>Solve without the transformation outputs.</summary>
+        public static void Solve(double[] a, double[,] Qa, int ncand, ref double[,] afix, ref double[] sqnorm)
+        {
+            double[,] zTrans = null;
+            int[,] zIndex = null;
+            Solve(a, Qa, ncand, ref afix, ref sqnorm, ref zTrans, ref zIndex);
+        }
+
         /// <summary>Q = Lᵀ·diag(D)·L with L unit lower triangular.</summary>
         private static void Factorize(int n, double[,] Q, double[,] L, double[] D)
         {
