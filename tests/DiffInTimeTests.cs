@@ -28,6 +28,25 @@ namespace GnssSuite.Tests
         }
     
         [Fact]
+        public void SlipOnBothFrequenciesOfAGpsSatelliteIsRepaired()
+        {
+            StaticLine line = Program.Line(StaticSloveMode.SDFixed, 121, out List<EpochObserv> a, out List<EpochObserv> b);
+            // G05, seen in every epoch and not the reference satellite, slips by two cycles on L1
+            // and L2 halfway through.
+            const int prn = 5;
+            for (int k = 60; k < b.Count; k++)
+            {
+                GpsObsev o = Array.Find(b[k].Gps.GpsObsevN, x => x.Prn == prn);
+                o.L1 += 2;
+                o.L2 += 2;
+            }
+            new StaticSolveAd_DiffInTimeAdNew(line).SolveStaticLine(false, a, b);
+            StaticSloveFloatResult floatResult = (StaticSloveFloatResult)line.SolveResultManage.StaticResultList.Find(r => r is StaticSloveFloatResult);
+            Assert.Contains(floatResult.AmFloatList, am => am.Prn == prn && am.StartIndex == 0 && am.EndIndex == 120);
+            Assert.IsType<StaticSloveFixedResult>(line.SolveResultManage.GetLastResult());
+        }
+
+        [Fact]
         public void BlockLeastSquaresMatchesOneSolveOfTheWholeSystem()
         {
             // Two common unknowns; block 0 adds one of its own, block 1 adds two.

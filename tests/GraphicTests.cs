@@ -25,5 +25,25 @@ namespace GnssSuite.Tests
             Assert.Equal("(km):", Unit.GetLabel("(km):"));
             Assert.Equal("Width(km):", Unit.Replacelabel("Width(km):"));
         }
+    
+        [Fact]
+        public void DisplayUnitAndUnscaledPixels()
+        {
+            Unit.UnitType = 2;
+            try
+            {
+                Assert.Equal(1.5, Unit.Convert(1500), 9);
+            }
+            finally
+            {
+                Unit.UnitType = 0;
+            }
+            Convertor c = new Convertor(800, 600, 100, 200) { k = 2, xScale = 2, yScale = 0.5 };
+            double x = 0, y = 0;
+            c.Grid2ScreenInt(110, 230, ref x, ref y, false);
+            Assert.Equal(new[] { 460.0, 280.0 }, new[] { x, y });
+            c.Grid2ScreenInt(110, 230, ref x, ref y, true);
+            Assert.Equal(new[] { 920.0, 140.0 }, new[] { x, y });
+        }
     }
 }

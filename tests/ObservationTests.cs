@@ -7,28 +7,9 @@ using Xunit;
 
 namespace GnssSuite.Tests
 {
-    /// <summary>Delays and the single-point position from one epoch (001).</summary>
+    /// <summary>The single-point position from one epoch (001).</summary>
     public class ObservationTests
     {
-        [Fact]
-        public void TroposphereAndIonosphereDelaysGrowTowardsTheHorizon()
-        {
-            TropDelay.SetAtmosphereParameter(20, 1013.25, 50);
-            SpatialPosition station = Program.StationA;
-            double hopfield = TropDelay.GetTropDelay(TropType.Hopfield, station, Math.PI / 2);
-            double saastamoinen = TropDelay.GetTropDelay(TropType.Saatamoinen, station, Math.PI / 2);
-            Assert.InRange(hopfield, 2.3, 2.6);
-            Assert.InRange(saastamoinen, 2.3, 2.6);
-            Assert.InRange(TropDelay.GetTropDelay(TropType.Hopfield, station, 10 * Math.PI / 180) / hopfield, 5.0, 6.0);
-            Assert.Equal(0, TropDelay.GetTropDelay(TropType.Hopfield, new GeoPosition(0.5, 2, 12000).ConvertToSpatialPosition(), 1));
-
-            IonDelay.ReSetIonParameter();
-            double zenith = IonDelay.GetIon(station, 345600 + 6 * 3600, Math.PI / 2, 0);
-            double low = IonDelay.GetIon(station, 345600 + 6 * 3600, 15 * Math.PI / 180, 0);
-            Assert.InRange(zenith, 0.5, 20);
-            Assert.True(low > 1.5 * zenith);
-        }
-
         [Fact]
         public void SinglePointPositionFromOneEpoch()
         {

@@ -65,7 +65,7 @@ namespace GnssSuite.Tests
             Assert.Equal(5, channel);
         }
 
-        private static string Sp3(int epochs, string badLineAfterEpoch = null)
+        private static string Sp3(int epochs, string badLineAfterEpoch = null, bool withBds = false)
         {
             System.Text.StringBuilder sb = new System.Text.StringBuilder("#cP2020  1  1  0  0  0.00000000      12 ORBIT IGS14 HLM  IGS\n");
             for (int k = 0; k < epochs; k++)
@@ -74,6 +74,9 @@ namespace GnssSuite.Tests
                 sb.AppendFormat("*  2020  1  1 {0,2} {1,2}  0.00000000\n", minutes / 60, minutes % 60);
                 sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "PG01{0,14:0.000000}{1,14:0.000000}{2,14:0.000000}{3,14:0.000000}\n",
                     15000 + 10 * k, -20000 + 5 * k, 5000 - k, 100.5 + 0.001 * k);
+                if (withBds)
+                    sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "PC01{0,14:0.000000}{1,14:0.000000}{2,14:0.000000}{3,14:0.000000}\n",
+                        -32000 + 10 * k, 27000 + 5 * k, 1000 - k, 50.5);
                 if (k == 5 && badLineAfterEpoch != null)
                     sb.Append(badLineAfterEpoch);
             }
@@ -133,6 +136,38 @@ namespace GnssSuite.Tests
             leap = -1;
             Assert.Equal(0, Constant.GetLeapSecond(new GPStime(new DateTime(1981, 1, 1)), ref leap));
             Assert.Equal(-1, leap);
+        }
+    
+        [Fact]
+        public void OrbitAndConstantRules()
+        {
+            // BDS orbits use the BDS gravitational constant away from the ephemeris epoch too.
+            double toe = 345600, i = 55 * Math.PI / 180;
+            new CmpSatellite();
+            CmpSatellite.PutinBroadcastEphemeris(new CMPNav { referenceTime = new GPStime(2200, toe), lToe = toe, lToc = toe,
+                ulPRN = 10, dSqr_A = 5282.6, dI = i, dOmega = 2.0, dM0 = 1.0 });
+            Assert.True(CmpSatellite.GetPositionBRDC(new GPStime(2200, toe + 14 + 1800), 10, out SpatialPosition bds, out double clk));
+            Near(Circular(5282.6, i, 2.0, 1.0, toe, 1800, 3.986004418e14, 7.292115e-5), bds, 0.01);
+
+            // Antipodal GLONASS slots share a channel: slot 17 with slot 21.
+            Assert.Equal(4, Constant.GetGloChannel(17));
+            Assert.Equal(Constant.GetGloChannel(21), Constant.GetGloChannel(17));
+
+            // Transverse Mercator point scale at 60°N, 6° from the central meridian.
+            double e2 = Constant.ee / (1 - Constant.ee);
+            Assert.Equal(1.0009703474, Constant.GetUTMSacleFactor(new GeoPosition(Math.PI / 3, Math.PI / 30, 0), e2, 0), 8);
+
+            // With precise orbits a BDS satellite gets its own orbit, not the GPS one of the same number.
+            ClearSp3();
+            string path = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(path, Sp3(12, null, true));
+            PreciseSatellite.LoadSp3File(path);
+            UdObsData ud = new UdObsData(1, new[] { 0, 0, 1, 0, 0, 0 }, TropAndIon.TropType.Hopfield);
+            EpochObserv epoch = new EpochObserv { EpochTime = new GPStime(new DateTime(2020, 1, 1, 1, 22, 30)) };
+            epoch.Cmp = new CmpOneObserv { obsnum = 1, CmpObsevN = new[] { new CmpObsev { Prn = 1, C1 = 2.2e7, L1 = 1.1e8 } } };
+            ud.GetFromRaw(epoch);
+            ud.UpdateDetailInfo(new GeoPosition(0.5, 2.0, 0).ConvertToSpatialPosition(), 0);
+            Assert.InRange(SpatialPosition.Distance(ud.SatePos[68], new SpatialPosition(-31945000, 27027500, 994500)), 0, 5000);
         }
     }
 }

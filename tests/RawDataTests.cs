@@ -91,6 +91,7 @@ namespace GnssSuite.Tests
             Assert.Equal(1.5f, ppk.Dop);
             Assert.Equal(12, ppk.SatNum);
             Assert.Equal(2.5f, ppk.Hrms);
+            Assert.Equal(1.8f, ppk.Prms);
         }
     }
 }

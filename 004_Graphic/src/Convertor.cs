@@ -125,9 +125,8 @@ namespace Graphic
 			double outxf=0,outyf=0;
 
 			int IsCompute=1;
-			// The passed IsWithScale is overwritten here, so scaling is always applied and results
-			// are truncated to whole pixels.
-			IsWithScale = IsCompute!=0;
+			// Results are truncated to whole pixels.
+			IsCompute = IsWithScale ? 1 : 0;
 			if(IsCompute==1)
 				this.Grid2Screen(X, Y,ref outxf,ref outyf,true);
 			else

@@ -6,8 +6,8 @@ namespace Graphic
     public class Unit
     {
         /// <summary>
-        /// Not read by any code in this class; Convert and Con2Meter pick the unit from their
-        /// string argument, not from this field.
+        /// The unit of Convert(double); Convert(string, double) and Con2Meter pick the unit from
+        /// their string argument instead.
         /// </summary>
         public static int UnitType = 0;
         //单位下标 0=m, 1=mm, 2=km
@@ -144,7 +144,7 @@ namespace Graphic
         /// <returns></returns>
         public static double Convert(double value)
         {
-            return value / Unit.UnitRatio[0];
+            return value / Unit.UnitRatio[UnitType];
         }
     }
 }

@@ -537,10 +537,10 @@ namespace StaticBaselineSolve
                                 }
                                 if (Math.Abs(dL2mod) > dLimt)
                                 {
-                                    // L2 is repaired only for system 1. For any other system an L2
-                                    // jump removes the observation, and any L1 repair already
-                                    // counted is undone.
-                                    if (Math.Abs(dL2mod) > 0.7 && Constant.GetSatSys(prn) == 1)
+                                    // L2 is repaired for every system but GLONASS, as L1 is. A jump
+                                    // that cannot be repaired removes the observation, and any L1
+                                    // repair already counted is undone.
+                                    if (Math.Abs(dL2mod) > 0.7 && Constant.GetSatSys(prn) != 1)
                                     {
                                         dfixcountL2[prn] = Math.Round(dL2mod);
                                         count2[prn]++;

@@ -106,9 +106,7 @@ namespace BaseGPSData {
             s += 2;
             pt.Hrms = (float)(BitConverter.ToUInt16(bs, s) / 10.0);
             s += 2;
-            // Unlike Dop and Hrms, this value is not divided by ten, so it keeps the raw stored
-            // unit.
-            pt.Prms = BitConverter.ToUInt16(bs, s);
+            pt.Prms = (float)(BitConverter.ToUInt16(bs, s) / 10.0);
             return true;
         }
     }

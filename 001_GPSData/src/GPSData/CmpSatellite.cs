@@ -124,7 +124,7 @@ namespace GPSData
 
             // Mean motion n0 = sqrt(GM) / sqrt(A)^3. dSqr_A holds the square root of the
             // semi-major axis, so its cube equals A^1.5.
-            n0 = Math.Sqrt(3.986005e14) / Math.Pow(broadcastEphemeris[p].dSqr_A, 3);
+            n0 = Math.Sqrt(3.986004418e14) / Math.Pow(broadcastEphemeris[p].dSqr_A, 3);
             n1 = n0 + broadcastEphemeris[p].dDlta_N;
             mk = broadcastEphemeris[p].dM0 + n1 * tk;
             e0 = mk;

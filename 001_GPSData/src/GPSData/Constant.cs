@@ -977,7 +977,7 @@ namespace GPSData
                 dict.Add(14, -7);
                 dict.Add(15, 0);
                 dict.Add(16, -1);
-                dict.Add(17, -6);
+                dict.Add(17, 4);
                 dict.Add(18, -3);
                 dict.Add(19, 3);
                 dict.Add(20, 2);
@@ -1015,7 +1015,7 @@ namespace GPSData
             double l = point.l - L0;
             double k = 0;
             // Example: on the central meridian l = 0, so k = 1 and the factor is exactly 0.9996.
-            k = 1 + l * l * c * c * (1 + n) / 2 + Pow(l, 4) * Pow(c, 4) * (5 - 4 * Pow(t, 4)) / 24;
+            k = 1 + l * l * c * c * (1 + n) / 2 + Pow(l, 4) * Pow(c, 4) * (5 - 4 * Pow(t, 2)) / 24;
             f = 0.9996 * k;
             return f;
         }

@@ -486,7 +486,7 @@ namespace GPSData
                     {
                         for (int ti = 0; ti < 10; ti++)
                         {
-                            if (PreciseSatellite.GetPrecisePositionAndClk(tm, prn - 67, out Pos, out devClk))
+                            if (PreciseSatellite.GetPrecisePositionAndClk(tm, prn, out Pos, out devClk))
                             {
                                 dis = SpatialPosition.Distance(Pos, StationPos);
                                 lasttm = tm.Clone();

@@ -91,17 +91,17 @@ namespace TropAndIon
             }
             else //如果广播星历中的电子浓度参数可以获取，则必须使用广播星历中的参数
             {//方位角和高度角换算为半圆形单位
-                double eS = (Ele) / (2 * Math.PI);
+                double eS = (Ele) / Math.PI;
                 double aS = (Azi) / (2 * Math.PI);
-                double Phi_M = m_dLatitude / (2 * Math.PI);//纬度的单位变换为半圆周单位
-                double lambda_M = m_dLongitude / (2 * Math.PI);
+                double Phi_M = m_dLatitude / Math.PI;//纬度的单位变换为半圆周单位
+                double lambda_M = m_dLongitude / Math.PI;
                 double Psi_f = 0.0137 / (eS + 0.11) - 0.022;
                 double Phi_i = Phi_M + Psi_f * Math.Cos(aS * 2 * Math.PI);
                 // Clamps the pierce-point latitude to ±0.416 semicircles.
                 if (Phi_i > 0.416) Phi_i = 0.416;
                 if (Phi_i < -0.416) Phi_i = -0.416;
-                double lambda_i = lambda_M + Psi_f * Math.Sin(aS * 2 * Math.PI) / Math.Cos(Phi_i * 2 * Math.PI);
-                double Phi_m = Phi_i + 0.064 * Math.Cos((lambda_i - 1.617) * 2 * Math.PI);
+                double lambda_i = lambda_M + Psi_f * Math.Sin(aS * 2 * Math.PI) / Math.Cos(Phi_i * Math.PI);
+                double Phi_m = Phi_i + 0.064 * Math.Cos((lambda_i - 1.617) * Math.PI);
                 double A = 0, T = 0;
                 int n;
                 for (n = 0; n < 4; n++)
@@ -114,7 +114,7 @@ namespace TropAndIon
                 // model physical.
                 if (T < 72000) T = 72000;
                 //计算4点本地时
-                double tt = 43200 * lambda_i + t;
+                double tt = 43200 * lambda_i + t % 86400;
                 if (tt >= 86400) tt -= 86400;
                 if (tt < 0) tt += 86400;
                 double X = 2 * Math.PI * (tt - 50400) / T;

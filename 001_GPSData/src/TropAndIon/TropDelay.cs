@@ -155,7 +155,7 @@ namespace TropAndIon
             double tempRH = h / 100;
             double tempRWV = tempRH * Math.Exp(-37.2465 + 0.213166 * T0 - 2.56908E-4 * T0 * T0);
             double tempH = Height / 1000.0;
-            double tempe = (h / 100) * 6.11 * Math.Pow(10, 7.5 * t / (t + 273.3));
+            double tempe = (h / 100) * 6.11 * Math.Pow(10, 7.5 * t / (t + 237.3));
             // Gravity correction for latitude B (in radians) and height in km.
             double tempR = 1 - 0.00266 * Math.Cos(2 * B) - 0.00028 * tempH;
             double dHD = 0.002277 * p / tempR;			//zenith hydrostatic delay  单位为米
