@@ -34,5 +34,23 @@ namespace GnssSuite.Tests
             Assert.Equal(l, Coord.DMSParser(7, lText), 12);
             Assert.Equal(l, Coord.DMSParser(7, "-115 53 32.9582"), 9);
         }
+    
+        [Fact]
+        public void GridCoordinatesFromTheDatumAndTransverseMercator()
+        {
+            QUADATIADatumPar wgs84 = new QUADATIADatumPar();
+            QUADATIATempPar zone = new QUADATIATempPar { CentralMeridian = 117 * Math.PI / 180 };
+            double x = 0, y = 0, h = 0;
+            // References from the Krüger series of the transverse Mercator projection.
+            Coord.BLHtoxyh(wgs84, zone, 30 * Math.PI / 180, 117 * Math.PI / 180, 50, ref x, ref y, ref h);
+            Assert.Equal(new[] { 3320113.398, 500000, 50 }, new[] { Math.Round(x, 3), Math.Round(y, 3), Math.Round(h, 3) });
+            Coord.BLHtoxyh(wgs84, zone, 45 * Math.PI / 180, 120 * Math.PI / 180, 0, ref x, ref y, ref h);
+            Assert.Equal(4989325.235, x, 2);
+            Assert.Equal(736540.642, y, 2);
+            // A shift of the datum along the vertical moves the height by the shift.
+            QUADATIADatumPar shifted = new QUADATIADatumPar { DX = 10 };
+            Coord.BLHtoxyh(shifted, new QUADATIATempPar(), 0, 0, 0, ref x, ref y, ref h);
+            Assert.Equal(new[] { 0.0, 500000, 10 }, new[] { Math.Round(x, 6), Math.Round(y, 6), Math.Round(h, 6) });
+        }
     }
 }
