@@ -375,6 +375,12 @@ namespace StaticBaselineSolve
         /// </summary>
         public void SetTrueIonAndTropParms()
         {
+            SetTrueIonAndTropParms(Staticline);
+        }
+
+        /// <summary>The same for any line; the time-differenced solver shares it.</summary>
+        internal static void SetTrueIonAndTropParms(StaticLine Staticline)
+        {
             //优先采用测站观测数据文件中的电离层参数
             if (Staticline.RefObsfile.OFileHeader.IsHaveIonParameters)
             {
@@ -400,6 +406,13 @@ namespace StaticBaselineSolve
         /// 从流数据中获得每个共同观测历元信息,已知流数据读取
         /// </summary>
         public bool GetComData(List<EpochObserv> AObsList, List<EpochObserv> BObsList)
+        {
+            return GetComData(Staticline, PosA, PosB, SdEpochList, IniL1List, IniL2List, AObsList, BObsList);
+        }
+
+        /// <summary>The same with the solver's state handed in; the time-differenced solver shares it.</summary>
+        internal static bool GetComData(StaticLine Staticline, SpatialPosition PosA, SpatialPosition PosB, List<SdObsData> SdEpochList,
+            List<double[]> IniL1List, List<double[]> IniL2List, List<EpochObserv> AObsList, List<EpochObserv> BObsList)
         {
             try
             {

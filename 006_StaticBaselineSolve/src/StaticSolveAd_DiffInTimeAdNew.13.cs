@@ -1,180 +1,27 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Runtime.Serialization.Formatters.Binary;
 using Algorithm;
 using GPSData;
 using Position;
 using PostProcess;
-using TropAndIon;
 
 namespace StaticBaselineSolve
 {
     /// <summary>
-    /// The members of the time-differenced solver that its other pieces call: the same
-    /// preparation as StaticSloveAd for this class's fields, the code position with the Galileo
-    /// reference satellite, and the frequency choice of the native-engine path.
+    /// The members of the time-differenced solver that its other pieces call: StaticSloveAd's
+    /// preparation for this class's fields, the code position with the Galileo reference
+    /// satellite, and the frequency choice of the native-engine path.
     /// </summary>
     public partial class StaticSolveAd_DiffInTimeAdNew
     {
-        /// <summary>
-        ///  设置电离层，对流层参数等
-        /// </summary>
         public void SetTrueIonAndTropParms()
         {
-            //优先采用测站观测数据文件中的电离层参数
-            if (Staticline.RefObsfile.OFileHeader.IsHaveIonParameters)
-            {
-                IonDelay.SetIonParameter(Staticline.RefObsfile.OFileHeader.IonoAlpha,
-                    Staticline.RefObsfile.OFileHeader.IonoBeta);
-            }
-            else if (Staticline.MovObsfile.OFileHeader.IsHaveIonParameters)
-            {
-                IonDelay.SetIonParameter(Staticline.MovObsfile.OFileHeader.IonoAlpha,
-                    Staticline.MovObsfile.OFileHeader.IonoBeta);
-            }
-            else
-            {
-                IonDelay.ReSetIonParameter();
-            }          
-
-            TropDelay.SetAtmosphereParameter(Staticline.SolveConfig.Trop_TS,
-                Staticline.SolveConfig.Trop_PS,
-                Staticline.SolveConfig.Trop_HS);
+            StaticSloveAd.SetTrueIonAndTropParms(Staticline);
         }
 
-        /// <summary>
-        /// 从流数据中获得每个共同观测历元信息,已知流数据读取
-        /// </summary>
         public bool GetComData(List<EpochObserv> AObsList, List<EpochObserv> BObsList)
         {
-            try
-            {
-                int listmode = 0;
-                if (AObsList != null && BObsList != null)
-                {
-                    listmode = 1;
-                }
-                double mEpochGap = Staticline.SolveConfig.SloveEpochGap;
-                FileStream fs1 = null;
-                FileStream fs2 = null;
-                BinaryFormatter bf = new BinaryFormatter();
-
-                int countA = 0;
-                int countB = 0;
-                if (listmode == 0)
-                {
-                    fs1 = File.Open(Staticline.RefObsfile.FileProjectPath,
-                   FileMode.Open);
-                    fs2 = File.Open(Staticline.MovObsfile.FileProjectPath,
-                        FileMode.Open);
-                    double dInter1 = (double)bf.Deserialize(fs1);
-                    countA = (int)bf.Deserialize(fs1); //记录文件中流数据的个数
-                    double dInter2 = (double)bf.Deserialize(fs2);
-                    countB = (int)bf.Deserialize(fs2);
-                }
-                else
-                {
-                    countA = AObsList.Count;
-                    countB = BObsList.Count;
-                }
-
-                EpochObserv data_1 = new EpochObserv();
-                EpochObserv data_2 = new EpochObserv();
-                int m = 0, n = 0, flag = 0;
-
-                GPStime ti = new GPStime();
-
-                while (m < countA && n < countB)
-                {
-                    if (flag == 0 || flag == 2)
-                    {
-                        if (listmode == 0)
-                        {
-                            data_1 = (EpochObserv)bf.Deserialize(fs1);    //data中暂存的数据
-                        }
-                        else
-                        {
-                            data_1 = AObsList[m];
-                        }
-                        m++;
-                    }
-                    if (flag == 1 || flag == 2)
-                    {
-                        if (listmode == 0)
-                        {
-                            data_2 = (EpochObserv)bf.Deserialize(fs2);
-                        }
-                        else
-                        {
-                            data_2 = BObsList[n];
-                        }
-                        n++;
-                    }
-
-                    double dInterval = Staticline.EpochInternal;
-                    double dt_ab = data_1.EpochTime - data_2.EpochTime;
-                    if (dt_ab <= -1 * dInterval / 10.0)
-                    {
-                        flag = 0;
-                    }
-                    else if (dt_ab >= (dInterval / 10.0))
-                    {
-                        flag = 1;
-                    }
-                    else
-                    {
-                        flag = 2;
-                        GPStime tempT = new GPStime(data_1.EpochTime.Week, Math.Round((data_1.EpochTime.Second + data_2.EpochTime.Second) / 2));
-
-                        ////解算历元间隔门限阀值
-                        if (tempT - ti >= mEpochGap)
-                        {
-                            ////文件转换
-                            UdObsData UData = new UdObsData(Staticline.SolveConfig.OrbitType,
-                                Staticline.SolveConfig.UsedSystem,
-                                Staticline.SolveConfig.TroptypeUsed);
-                            UdObsData UData2 = new UdObsData(Staticline.SolveConfig.OrbitType,
-                                Staticline.SolveConfig.UsedSystem,
-                                Staticline.SolveConfig.TroptypeUsed);
-
-                            ////从原始转换成中间量
-                            UData.GetFromRaw(data_1);
-                            UData.UpdateDetailInfo(PosA, Staticline.SolveConfig.eleLimit);
-                            UData2.GetFromRaw(data_2);
-                            UData2.UpdateDetailInfo(PosB, Staticline.SolveConfig.eleLimit);
-
-                            SdObsData SData = new SdObsData(Staticline.SolveConfig.TroptypeUsed);
-                            ////输出共视星
-                            SData.GetDataFromUdObsData(UData, UData2);
-                            SdEpochList.Add(SData);
-                            ////记录当前历史点
-                            ti = tempT.Clone();
-                        }
-                    }
-                }
-                if (fs1 != null)
-                    fs1.Close();
-                if (fs2 != null)
-                    fs2.Close();
-            }
-            catch (System.Exception e)
-            {
-                return false;
-            }
-            if (SdEpochList.Count < Staticline.SolveConfig.MinSloveEpoch)
-                return false;
-            //初始化观测方程信息
-            IniL1List.Clear();
-            IniL2List.Clear();
-            for (int i = 0; i < SdEpochList.Count; i++)
-            {
-                double[] l1 = (double[])SdEpochList[i].L1.Clone();
-                double[] l2 = (double[])SdEpochList[i].L2.Clone();
-                IniL1List.Add(l1);
-                IniL2List.Add(l2);
-            }
-            return true;
+            return StaticSloveAd.GetComData(Staticline, PosA, PosB, SdEpochList, IniL1List, IniL2List, AObsList, BObsList);
         }
 
         /// <summary>
