@@ -31,15 +31,15 @@ namespace GnssSuite.Tests
             return "   NOAZI" + string.Concat(Enumerable.Range(0, 19).Select(k => (-0.1 * k).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture).PadLeft(8))) + "\n";
         }
 
-        private static string Atx(bool headerStyle)
+        /// <summary>One receiver antenna as an ANTEX file holds it: right-aligned values, a negative east offset.</summary>
+        private static string Atx()
         {
             string text = AtxLine("", "START OF ANTENNA") + AtxLine("TRM59800.00     NONE", "TYPE / SERIAL NO")
-                + AtxLine(headerStyle ? "     0.0" : "0.0000000", "DAZI") + AtxLine("     0.0  90.0   5.0", "ZEN1 / ZEN2 / DZEN")
-                + AtxLine("     2", "# OF FREQUENCIES") + (headerStyle ? "" : AtxLine("", "SINEX CODE"));
+                + AtxLine("     0.0", "DAZI") + AtxLine("     0.0  90.0   5.0", "ZEN1 / ZEN2 / DZEN")
+                + AtxLine("     2", "# OF FREQUENCIES") + AtxLine("", "SINEX CODE");
             foreach (string f in new[] { "G01", "G02" })
             {
-                text += AtxLine("   " + f, "START OF FREQUENCY")
-                    + AtxLine(headerStyle ? "      1.06     -0.36     66.81" : "       1.06       0.36      66.81", "NORTH / EAST / UP")
+                text += AtxLine("   " + f, "START OF FREQUENCY") + AtxLine("      1.06     -0.36     66.81", "NORTH / EAST / UP")
                     + Noazi() + AtxLine("   " + f, "END OF FREQUENCY");
             }
             return text + AtxLine("", "END OF ANTENNA");
@@ -50,7 +50,7 @@ namespace GnssSuite.Tests
         {
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName + Path.DirectorySeparatorChar;
             File.WriteAllText(dir + "ANTINFO_NGS.txt", Ngs);
-            File.WriteAllText(dir + "igs_14.atx", Atx(true));
+            File.WriteAllText(dir + "igs_14.atx", Atx());
             Antenna.Read(dir);
             Assert.Equal(2, Antenna.Antcal.Count);
 
@@ -64,10 +64,10 @@ namespace GnssSuite.Tests
 
             Assert.False(new Antenna("NOSUCH.ANT").isHaveAntaData);
 
-            File.WriteAllText(dir + "single.atx", Atx(false));
-            Antenna direct = new Antenna(dir + "single.atx", "TRM59800.00");
+            Antenna direct = new Antenna(dir + "igs_14.atx", "TRM59800.00");
             Assert.True(direct.isHaveAntaData);
             Assert.Equal(0.06681, direct.B_N[0].biasU, 9);
+            Assert.Equal(-0.00036, direct.B_N[1].biasE, 9);
             Assert.Equal(-0.0005, direct.B_N[1].NOAZI[5], 9);
         }
 

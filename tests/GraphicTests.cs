@@ -15,6 +15,13 @@ namespace GnssSuite.Tests
             c.Screen2Grid((int)Math.Round(sx), (int)Math.Round(sy), ref x, ref y, false);
             Assert.Equal(110, x, 0);
             Assert.Equal(230, y, 0);
+
+            // With the x and y scales the flagged pair are inverses too.
+            c = new Convertor(1000, 700, 3385000, 512000) { k = 2, r = Math.Atan2(0.6, 0.8), xScale = 1.5, yScale = 0.8 };
+            c.Grid2Screen(3385100, 512050, ref sx, ref sy, true);
+            Assert.Equal(new[] { 1050.0, 200.0 }, new[] { Math.Round(sx, 6), Math.Round(sy, 6) });
+            c.Screen2Grid(1050, 200, ref x, ref y, true);
+            Assert.Equal(new[] { 3385100.0, 512050.0 }, new[] { Math.Round(x, 6), Math.Round(y, 6) });
         }
 
         [Fact]

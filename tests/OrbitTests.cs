@@ -136,6 +136,13 @@ namespace GnssSuite.Tests
             leap = -1;
             Assert.Equal(0, Constant.GetLeapSecond(new GPStime(new DateTime(1981, 1, 1)), ref leap));
             Assert.Equal(-1, leap);
+
+            // Each offset holds from 00:00 of the day it takes effect, not the day before.
+            foreach (var (day, expected) in new[] { (new DateTime(1997, 6, 30, 18, 0, 0), 11), (new DateTime(2016, 12, 31, 12, 0, 0), 17), (new DateTime(2017, 1, 1), 18) })
+            {
+                Assert.Equal(1, Constant.GetLeapSecond(new GPStime(day), ref leap));
+                Assert.Equal(expected, leap);
+            }
         }
     
         [Fact]
@@ -148,6 +155,15 @@ namespace GnssSuite.Tests
                 ulPRN = 10, dSqr_A = 5282.6, dI = i, dOmega = 2.0, dM0 = 1.0 });
             Assert.True(CmpSatellite.GetPositionBRDC(new GPStime(2200, toe + 14 + 1800), 10, out SpatialPosition bds, out double clk));
             Near(Circular(5282.6, i, 2.0, 1.0, toe, 1800, 3.986004418e14, 7.292115e-5), bds, 0.01);
+
+            // A BDS GEO satellite turns with the BDS earth rotation in both broadcast overloads.
+            CmpSatellite.PutinBroadcastEphemeris(new CMPNav { referenceTime = new GPStime(2200, toe), lToe = toe, lToc = toe,
+                ulPRN = 4, dSqr_A = 6493.4, dI = 0.05, dOmega = 2.0, dM0 = 1.0 });
+            GPStime geoTime = new GPStime(2200, toe + 14 + 2400);
+            Assert.True(CmpSatellite.GetPositionBRDC(geoTime, 4, out SpatialPosition geo, out clk));
+            Assert.True(CmpSatellite.GetPositionBRDC(geoTime, 4, out SpatialPosition geoNear, out clk, out double toc, out double tk,
+                out double af0, out double relative, out int iode, out GPStime satTime, false, out int health));
+            Near(geoNear, geo, 0.001);
 
             // Antipodal GLONASS slots share a channel: slot 17 with slot 21.
             Assert.Equal(4, Constant.GetGloChannel(17));

@@ -210,7 +210,12 @@ namespace Graphic
 			double ix,iy;
 			ix=ix0; iy=iy0;
 
-			// IsWithScale is not read, so xScale and yScale are never undone by this overload.
+			//according to the x,y scale
+			if(IsWithScale)
+			{
+				ix=ix/xScale;
+				iy=iy/yScale;
+			}
 			double iyy = (_MapHeight / 2 - iy )/ k ;
 			double ixx = (ix - _MapWidth / 2 )/ k;
 			if(r==0)

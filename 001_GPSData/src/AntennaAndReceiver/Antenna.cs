@@ -617,7 +617,7 @@ namespace AntennaAndReceiver
                             str = streamR.ReadLine();
                             if (str.Contains("DAZI"))
                             {
-                                DAZI = Double.Parse(str.Substring(0, 9),
+                                DAZI = Double.Parse(str.Substring(0, 9).Trim(),
                                     System.Globalization.NumberStyles.AllowDecimalPoint,
                                     System.Globalization.NumberFormatInfo.InvariantInfo);
                             }
@@ -665,13 +665,13 @@ namespace AntennaAndReceiver
                                 // Offsets sit in 11-character columns starting at 0, 11 and 22,
                                 // and are divided by 1000.
                                 B_N[i].biasN = Double.Parse(str1.Substring(0, 11).Trim().Replace(',', '.'),
-                                        System.Globalization.NumberStyles.AllowDecimalPoint,
+                                        System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowLeadingSign,
                                         System.Globalization.NumberFormatInfo.InvariantInfo) / 1000.0; ;
                                 B_N[i].biasE = Double.Parse(str1.Substring(11, 11).Trim().Replace(',', '.'),
-                                        System.Globalization.NumberStyles.AllowDecimalPoint,
+                                        System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowLeadingSign,
                                         System.Globalization.NumberFormatInfo.InvariantInfo) / 1000.0;
                                 B_N[i].biasU = Double.Parse(str1.Substring(22, 11).Trim().Replace(',', '.'),
-                                        System.Globalization.NumberStyles.AllowDecimalPoint,
+                                        System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowLeadingSign,
                                         System.Globalization.NumberFormatInfo.InvariantInfo) / 1000.0;
                             }
                             if (str2.Contains("NOAZI"))

@@ -174,7 +174,7 @@ namespace GPSData
                 Zk = yk * Math.Sin(ik);
                 // The fix is then rotated about Z by the earth rotation over tk, and about X by -5
                 // degrees, into the earth-fixed frame.
-                double eomega = 7.2921151467e-5 * tk;
+                double eomega = 7.292115e-5 * tk;
                 double tta = -5 * Math.PI / 180; //[-5度]*bpi
                 double Xk1 = Xk * Math.Cos(eomega) + Yk * Math.Cos(tta) * Math.Sin(eomega) + Zk * Math.Sin(eomega) * Math.Sin(tta);
                 double Yk1 = -Xk * Math.Sin(eomega) + Yk * Math.Cos(tta) * Math.Cos(eomega) + Zk * Math.Cos(eomega) * Math.Sin(tta);

@@ -897,14 +897,14 @@ namespace GPSData
         /// </summary>
         private static leapseconds[] leap = 
 		{
-			new leapseconds(30, 06, 1981, 20),new leapseconds(30, 06, 1982, 21),new leapseconds(30, 06, 1983, 22),
-			new leapseconds(30, 06, 1985, 23),new leapseconds(31, 12, 1987, 24),new leapseconds(31, 12, 1989, 25),
-			new leapseconds(31, 12, 1990, 26),new leapseconds(30, 06, 1992, 27),new leapseconds(30, 06, 1993, 28),
+			new leapseconds(01, 07, 1981, 20),new leapseconds(01, 07, 1982, 21),new leapseconds(01, 07, 1983, 22),
+			new leapseconds(01, 07, 1985, 23),new leapseconds(01, 01, 1988, 24),new leapseconds(01, 01, 1990, 25),
+			new leapseconds(01, 01, 1991, 26),new leapseconds(01, 07, 1992, 27),new leapseconds(01, 07, 1993, 28),
             
-			new leapseconds(30, 06, 1994, 29),new leapseconds(31, 12, 1995, 30),new leapseconds(30, 06, 1997, 31),
-			new leapseconds(31, 12, 1998, 32),new leapseconds(31, 12, 2005, 33),new leapseconds(31, 12, 2008, 34),
+			new leapseconds(01, 07, 1994, 29),new leapseconds(01, 01, 1996, 30),new leapseconds(01, 07, 1997, 31),
+			new leapseconds(01, 01, 1999, 32),new leapseconds(01, 01, 2006, 33),new leapseconds(01, 01, 2009, 34),
             
-			new leapseconds(01, 07, 2012, 35),new leapseconds(01, 07, 2015, 36), new leapseconds(31, 12, 2016, 37),new leapseconds(01, 1, 1, 0)
+			new leapseconds(01, 07, 2012, 35),new leapseconds(01, 07, 2015, 36), new leapseconds(01, 01, 2017, 37),new leapseconds(01, 1, 1, 0)
         };
 
         /// <summary>
@@ -926,14 +926,13 @@ namespace GPSData
             // short so leap[i + 1] stays in range.
             for (int i = 0; i < leap.GetLength(0) - 1; i++)
             {
-                // Both comparisons are strict, so a time exactly on a table date matches no
-                // interval and leapsec is not set for it.
-                if (date.datetime > leap[i].date && date.datetime < leap[i + 1].date)
+                // Each entry is dated on the day its offset takes effect, from 00:00 of that day.
+                if (date.datetime >= leap[i].date && date.datetime < leap[i + 1].date)
                 {
                     leapsec = leap[i].LeapSec;
                     return 1;
                 }
-                else if (date.datetime > leap[i].date && date.datetime > leap[i + 1].date && leap[i + 1].date.Year == 1)
+                else if (date.datetime >= leap[i].date && date.datetime > leap[i + 1].date && leap[i + 1].date.Year == 1)
                 {
                     leapsec = leap[i].LeapSec; //当前时间已经大于最后一个时间表
                     return 1;
