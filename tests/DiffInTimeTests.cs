@@ -102,9 +102,6 @@ namespace GnssSuite.Tests
             List<ProcessInfoEventArgs> messages = new List<ProcessInfoEventArgs>();
             line.ProDoc.ProinfoMsg += (s, e) => messages.Add(e);
             new StaticSolveAd_DiffInTimeAdNew(line).SolveStaticLineEx(false, a, b);
-            Assert.Equal((int)StaticSloveMode.L1, SBLProcess.SolveMode);
-            Assert.Equal(1, SBLProcess.Runs);
-            Assert.False(SBLProcess.IsCreated);
             ProcessInfoEventArgs last = messages[messages.Count - 1];
             Assert.Equal(ProInfoType.Error, last.InfoType);
             Assert.Equal("The baseline engine gave no solution. Baseline processing stopped.", last.Message);

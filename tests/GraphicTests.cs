@@ -29,8 +29,18 @@ namespace GnssSuite.Tests
         {
             Assert.Equal(1500, Unit.Convert("mm", 1.5), 9);
             Assert.Equal(1.5, Unit.Con2Meter("km", 0.0015), 9);
-            Assert.Equal("(km):", Unit.GetLabel("(km):"));
-            Assert.Equal("Width(km):", Unit.Replacelabel("Width(km):"));
+            // A translated screen sets its own label text; the labels come out with it.
+            string[] labels = Unit.Unitlable;
+            Unit.Unitlable = new[] { "米", "毫米", "千米" };
+            try
+            {
+                Assert.Equal("(千米):", Unit.GetLabel("(km):"));
+                Assert.Equal("Width(千米):", Unit.Replacelabel("Width(km):"));
+            }
+            finally
+            {
+                Unit.Unitlable = labels;
+            }
         }
     
         [Fact]

@@ -315,39 +315,28 @@ namespace StaticBaselineSolve
         }
 
         /// <summary>
-        /// GetComData with the chosen second frequencies: BDS B3 (P5, L5) for cmpfreq 3 and
-        /// Galileo E5b (C7, L7) for galfreq 3 take the place of the second frequency that
-        /// UdObsData reads (BDS B2, Galileo E5a).
+        /// GetComData with the chosen BDS second frequency: B3 (P5, L5) for cmpfreq 3 takes the
+        /// place of the B2 that UdObsData reads. The Galileo observations pass through unchanged.
         /// </summary>
         public bool GetComDataEx(List<EpochObserv> AObsList, List<EpochObserv> BObsList, int cmpfreq, int galfreq)
         {
-            if (AObsList != null && BObsList != null && (cmpfreq == 3 || galfreq == 3))
+            if (AObsList != null && BObsList != null && cmpfreq == 3)
             {
-                AObsList = AObsList.ConvertAll(e => SecondFrequency(e, cmpfreq, galfreq));
-                BObsList = BObsList.ConvertAll(e => SecondFrequency(e, cmpfreq, galfreq));
+                AObsList = AObsList.ConvertAll(SecondFrequency);
+                BObsList = BObsList.ConvertAll(SecondFrequency);
             }
             return GetComData(AObsList, BObsList);
         }
 
-        /// <summary>A copy of the epoch with the fields UdObsData reads taken from the chosen frequencies.</summary>
-        private static EpochObserv SecondFrequency(EpochObserv epoch, int cmpfreq, int galfreq)
+        /// <summary>A copy of the epoch whose BDS second frequency is taken from B3.</summary>
+        private static EpochObserv SecondFrequency(EpochObserv epoch)
         {
-            EpochObserv copy = new EpochObserv { EpochTime = epoch.EpochTime, Gps = epoch.Gps, Glo = epoch.Glo, QZS = epoch.QZS };
+            EpochObserv copy = new EpochObserv { EpochTime = epoch.EpochTime, Gps = epoch.Gps, Glo = epoch.Glo, Gal = epoch.Gal, QZS = epoch.QZS };
             copy.Cmp = new CmpOneObserv { Gpstime = epoch.Cmp.Gpstime, obsnum = epoch.Cmp.obsnum, CmpObsevN = new CmpObsev[epoch.Cmp.obsnum] };
             for (int i = 0; i < epoch.Cmp.obsnum; i++)
             {
                 CmpObsev o = epoch.Cmp.CmpObsevN[i];
-                bool b3 = cmpfreq == 3;
-                copy.Cmp.CmpObsevN[i] = new CmpObsev { Prn = o.Prn, C1 = o.C1, L1 = o.L1, S1 = o.S1,
-                    P2 = b3 ? o.P5 : o.P2, L2 = b3 ? o.L5 : o.L2, S2 = b3 ? o.S5 : o.S2 };
-            }
-            copy.Gal = new GALOneObserv { Gpstime = epoch.Gal.Gpstime, obsnum = epoch.Gal.obsnum, GALObsevN = new GALObsev[epoch.Gal.obsnum] };
-            for (int i = 0; i < epoch.Gal.obsnum; i++)
-            {
-                GALObsev o = epoch.Gal.GALObsevN[i];
-                bool e5b = galfreq == 3;
-                copy.Gal.GALObsevN[i] = new GALObsev { Prn = o.Prn, C1 = o.C1, L1 = o.L1, S1 = o.S1,
-                    C5 = e5b ? o.C7 : o.C5, L5 = e5b ? o.L7 : o.L5, S5 = e5b ? o.S7 : o.S5 };
+                copy.Cmp.CmpObsevN[i] = new CmpObsev { Prn = o.Prn, C1 = o.C1, L1 = o.L1, S1 = o.S1, P2 = o.P5, L2 = o.L5, S2 = o.S5 };
             }
             return copy;
         }

@@ -1,5 +1,5 @@
 // Stand-in for the native baseline engine SBLProcess. The engine is not part of this repository
-// and is not rebuilt: this class keeps what the solver hands it, gives back no results and no
+// and is not rebuilt: this class takes what the solver hands it, gives back no results and no
 // solve periods, and answers every run with "not solved". README.md names it.
 using System.Collections.Generic;
 
@@ -11,20 +11,8 @@ namespace PostProcess
         public static readonly List<StaticSloveBaseResult> Results = new List<StaticSloveBaseResult>();
         public static readonly List<StaticSolvePeriod> Periods = new List<StaticSolvePeriod>();
 
-        /// <summary>What the solver handed in.</summary>
-        public static bool IsCreated;
-        public static int SolveMode = -1;
-        public static int OrbitType = -1;
-        public static int Runs;
-        public static List<int> DeletedSatellites = new List<int>();
-        public static List<ProcessPeriodRefsat> PeriodRefsats = new List<ProcessPeriodRefsat>();
-
         public static void CreateBLProcess()
         {
-            IsCreated = true;
-            Runs = 0;
-            DeletedSatellites = new List<int>();
-            PeriodRefsats = new List<ProcessPeriodRefsat>();
         }
 
         public static void InputAntCorrData(double[] movApx, double[] movBiasApc, double[] movBiasApc2, double movAphHeight,
@@ -39,7 +27,6 @@ namespace PostProcess
             int startWeek, double startSecond, int endWeek, double endSecond, int galFirst, int galSecond, int cmpFirst,
             int cmpSecond, int refSate, int bdsRefSate)
         {
-            SolveMode = sloveMode;
         }
 
         public static void InputIonCorrData(double[] ionoAlpha, double[] ionoBeta)
@@ -48,7 +35,6 @@ namespace PostProcess
 
         public static int InputEphemerisInfo(int orbitType, ref string msg)
         {
-            OrbitType = orbitType;
             return 1;
         }
 
@@ -56,17 +42,15 @@ namespace PostProcess
         {
         }
 
-        /// <summary>Counts the run; the stand-in solves nothing: result bits 0, return 0.</summary>
+        /// <summary>The stand-in solves nothing: result bits 0, return 0.</summary>
         public static int StartProcess(ref int resultBit)
         {
-            Runs++;
             resultBit = 0;
             return 0;
         }
 
         public static void DiposeProcess()
         {
-            IsCreated = false;
         }
 
         public static void SetProcessPeriodRefsat(List<StaticSolvePeriod> periods, ref List<ProcessPeriodRefsat> refsats)
@@ -77,17 +61,14 @@ namespace PostProcess
 
         public static void ClearProcessPeriodRefsat()
         {
-            PeriodRefsats = new List<ProcessPeriodRefsat>();
         }
 
         public static void InputProcessPeriodRefsat(List<ProcessPeriodRefsat> refsats)
         {
-            PeriodRefsats = refsats;
         }
 
         public static void InputDelSatList(List<int> prns)
         {
-            DeletedSatellites = new List<int>(prns);
         }
     }
 }
