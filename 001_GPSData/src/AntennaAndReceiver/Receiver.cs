@@ -56,6 +56,8 @@ namespace AntennaAndReceiver
                     if (ReceiverType == "")
                         break;
                     string tempT1 = df.ReadLine();
+                    if (tempT1 == null)
+                        break;
                     string[] tempT2 = null;
                     tempT2 = tempT1.Split(',');
                     // Lines with fewer than seven fields, such as blank lines, are skipped.
@@ -101,9 +103,11 @@ namespace AntennaAndReceiver
                     if (ReceiverType == "")
                         break;
                     string tempT1 = df.ReadLine();
+                    if (tempT1 == null)
+                        break;
                     string[] tempT2 = null;
                     tempT2 = tempT1.Split(',');
-                    if (tempT2 != null && tempT2.Length > 6)
+                    if (tempT2 != null && tempT2.Length > 10)
                     {
                         if (tempT2[0].Trim() == ReceiverType || tempT2[0].Replace(" ", "") == ReceiverType.Replace(" ", ""))
                         {
@@ -179,6 +183,8 @@ namespace AntennaAndReceiver
                     if (ReceiverType == "")
                         break;
                     string tempT1 = df.ReadLine();
+                    if (tempT1 == null)
+                        break;
                     string[] tempT2 = null;
                     tempT2 = tempT1.Split(',');
                     if (tempT2 != null && tempT2.Length > 6)
@@ -207,6 +213,8 @@ namespace AntennaAndReceiver
                 do
                 {
                     string tempT1 = df.ReadLine();
+                    if (tempT1 == null)
+                        break;
                     string[] tempT2 = null;
                     tempT2 = tempT1.Split(',');
                     if (tempT2 != null && tempT2.Length > 6)
@@ -232,6 +240,8 @@ namespace AntennaAndReceiver
                 do
                 {
                     string tempT1 = df.ReadLine();
+                    if (tempT1 == null)
+                        break;
                     string[] tempT2 = null;
                     tempT2 = tempT1.Split(',');
                     if (tempT2 != null && tempT2.Length > 6)
@@ -338,6 +348,8 @@ namespace AntennaAndReceiver
                 do
                 {
                     string tempT1 = df.ReadLine();
+                    if (tempT1 == null)
+                        break;
                     string[] tempT2 = null;
                     tempT2 = tempT1.Split(',');
                     if (tempT2 != null && tempT2.Length > 6)
@@ -362,6 +374,8 @@ namespace AntennaAndReceiver
                 do
                 {
                     string tempT1 = df.ReadLine();
+                    if (tempT1 == null)
+                        break;
                     string[] tempT2 = null;
                     tempT2 = tempT1.Split(',');
                     if (tempT2 != null && tempT2.Length > 6)
@@ -386,6 +400,8 @@ namespace AntennaAndReceiver
                 do
                 {
                     string tempT1 = df.ReadLine();
+                    if (tempT1 == null)
+                        break;
                     string[] tempT2 = null;
                     tempT2 = tempT1.Split(',');
                     if (tempT2 != null && tempT2.Length > 6)
