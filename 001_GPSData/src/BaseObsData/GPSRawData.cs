@@ -1821,6 +1821,10 @@ namespace BaseObsData
             {
                 str = str.Substring(0, PTNAME_MAXLENGTH);
             }
+            while (System.Text.Encoding.Default.GetByteCount(str) > PTNAME_MAXLENGTH)
+            {
+                str = str.Substring(0, str.Length - 1);
+            }
             bt = System.Text.Encoding.Default.GetBytes(str);
             Array.Copy(bt, 0, data, PTNAME_START_POS, bt.Length);
         }
