@@ -109,15 +109,15 @@ namespace BaseObsData
         /// Opens a file and reads its header. A file shorter than a version 1 header gets a fresh
         /// current header. A file with a foreign tag, or a version that is zero, negative or newer
         /// than this code supports, is left alone, and a new empty file named name_1, name_2, ...
-        /// is created next to it. Older versions are loaded and upgraded in memory.
+        /// is created next to it. Older versions are loaded, upgraded in memory and saved in the current
+        /// layout.
         /// </summary>
         private void setRawFile(string filePath)
         {
             clear();
             mFileUploadId = -1;
-            // FileMode.Open throws if the file is missing, so the file must already exist. Every
-            // caller in this class either checks for it first or catches the exception.
-            mRawFile = new FileStream(filePath, FileMode.Open, FileAccess.ReadWrite);
+            // FileMode.OpenOrCreate creates a missing file, which then gets a fresh header below.
+            mRawFile = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
             mRawFile.Seek(0, SeekOrigin.Begin);
             if (mRawFile.Length >= getHeadLength(1))
             {
@@ -205,8 +205,7 @@ namespace BaseObsData
                     // 2.
                     mTotal = (int)((length - i_length) / GPSRawData.DATA_LENGTH[v - 1]);
                     // An older file is read with its own version's record size and offsets, then
-                    // the data is fixed in memory. Nothing is written back here. The disk file
-                    // keeps the old layout until it is saved.
+                    // the data is fixed in memory and the file is rewritten in the current layout.
                     if (v < BaseObsData.GPSRawData.VERSION)
                     {//需要先转换
                         mVersion = v;
@@ -234,6 +233,8 @@ namespace BaseObsData
                             }
                         }
                         mVersion = BaseObsData.GPSRawData.VERSION;
+                        saveFile();
+                        length = mRawFile.Length;
                     }
                     // Leaves the stream at the end so that later appends land after the last
                     // record.
@@ -380,10 +381,8 @@ namespace BaseObsData
                     // it is 9, the last record.
                     int index = mTotal - start - count- 1;
 
-                    // Offsets are measured from the end of the file rather than from the header.
-                    // This only lines up when the file length is exactly header + mTotal * record
-                    // size, with no trailing partial record.
-                    mRawFile.Seek(len - (start + count + 1) * iy_Length, SeekOrigin.Begin);
+                    // Offsets are measured from the header, so a trailing partial record is ignored.
+                    mRawFile.Seek(getHeadLength(mVersion) + (long)index * iy_Length, SeekOrigin.Begin);
                     mRawFile.Read(iy, 0, iy.Length);
                     raw = GPSRawData.tryParse(iy, index, mVersion);
                     if (raw != null)
@@ -419,10 +418,11 @@ namespace BaseObsData
                 {//最多只取 PTNAME_MAXLENGTH 位字符
                     name = name.Substring(0, BaseObsData.GPSRawData.PTNAME_MAXLENGTH);
                 }
-                // Truncation above counts characters, but the bytes come from the system default
-                // code page. A multi-byte character can therefore take more bytes than
-                // PTNAME_MAXLENGTH. Shorter text does not clear bytes left over from a longer old
-                // value.
+                while (System.Text.Encoding.Default.GetByteCount(name) > BaseObsData.GPSRawData.PTNAME_MAXLENGTH)
+                {
+                    name = name.Substring(0, name.Length - 1);
+                }
+                // Shorter text does not clear bytes left over from a longer old value.
                 byte[] nameBytes = System.Text.Encoding.Default.GetBytes(name);//Other Chinese language
                 mRawFile.Seek(position * BaseObsData.GPSRawData.DATA_LENGTH[GPSRawData.VERSION - 1] + BaseObsData.GPSRawData.PTNAME_START_POS + HEAD_Length, SeekOrigin.Begin);
                 mRawFile.Write(nameBytes, 0, nameBytes.Length);
@@ -613,11 +613,11 @@ namespace BaseObsData
                 // the value saved before the switch.
                 if (isConvert != isConvertOnLine())
                 {// 不同的
-                    setIsConvertOnLine(isConvert);
                     if (mTotal > 0)
                     {// 已经记录的文件
                         return false;
                     }
+                    setIsConvertOnLine(isConvert);
                     // 还没写入数据和仅加解流的执行拼改写文件头
                     WriteHeadInfo();
                 }
@@ -632,7 +632,7 @@ namespace BaseObsData
         /// Rewrites the open file from memory: it truncates it, writes a fresh header, then writes
         /// only records whose device is TYPE_GPS, in the configured order. The header's valid count
         /// is mValidTotal as it was before the write, not the number of records written. mTotal is
-        /// not updated here.
+        /// then set to the number of records written.
         /// </summary>
         public override bool saveFile()
         {
@@ -681,6 +681,7 @@ namespace BaseObsData
                         }
                     }
                 }
+                mTotal = (int)((mRawFile.Length - HEAD_Length) / GPSRawData.DATA_LENGTH[GPSRawData.VERSION - 1]);
                 flag = true;
             }
             catch (Exception e)
@@ -912,8 +913,8 @@ namespace BaseObsData
         /// <summary>
         /// Loads every record from path using that file's own version layout, then marks the
         /// collection as current-version in memory. Unlike setRawFile it does not shift timestamps
-        /// or rebuild the truck point. The finally block always closes the stream, and the mRawFile
-        /// reference is kept in both the success and error paths.
+        /// or rebuild the truck point. The finally block closes a stream for another path and
+        /// clears mRawFile; the stream of the current file stays open.
         /// </summary>
         public override bool loadFile(string path)
         {//加载
@@ -988,7 +989,7 @@ namespace BaseObsData
                 flag = false;
             }
             finally { 
-                if (mRawFile != null)
+                if (mRawFile != null && !path.Equals(mFileFullPath))
                 {
                     try
                     {
@@ -997,14 +998,15 @@ namespace BaseObsData
                     catch (IOException e)
                     {
                     }
+                    mRawFile = null;
                 }
             }
             return flag;
         }
         /// <summary>
         /// Returns the version stored in the header, or 0 for an empty path, a missing file or a
-        /// foreign tag. It closes mRawFile in every case, including the stream already held for the
-        /// current file, but does not set it to null.
+        /// foreign tag. A stream it opens is closed and cleared on success, while the stream already
+        /// held for the current file stays open. On error mRawFile is closed.
         /// </summary>
         public int readVersion(string path)
         {//返回版本号 无效返回0
@@ -1018,6 +1020,7 @@ namespace BaseObsData
             }
             try
             {
+                bool isOpen = path.Equals(mFileFullPath) && mRawFile != null;
                 if (!path.Equals(mFileFullPath) || mRawFile == null)
                 {
                     mRawFile = new FileStream(path, FileMode.Open, FileAccess.ReadWrite);
@@ -1036,7 +1039,15 @@ namespace BaseObsData
                 mRawFile.Read(iy, 0, iy.Length);
                 int version = BitConverter.ToInt16(U.swap(iy), 0);
                 // 关闭流
-                mRawFile.Close();
+                if (isOpen)
+                {
+                    mRawFile.Seek(mRawFile.Length, SeekOrigin.Begin);
+                }
+                else
+                {
+                    mRawFile.Close();
+                    mRawFile = null;
+                }
                 return version;
             }
             catch
