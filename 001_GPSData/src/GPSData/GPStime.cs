@@ -287,11 +287,14 @@ namespace GPSData
                 throw new ArgumentOutOfRangeException();
             }
 
-            // Two-digit years below 80 are treated as 20xx; 80 to 99 pass through unchanged and
-            // are not mapped to 19xx.
+            // Two-digit years below 80 are treated as 20xx; 80 to 99 are treated as 19xx.
             if (year < 80)
             {
                 year += 2000;
+            }
+            else if (year < 100)
+            {
+                year += 1900;
             }
             DateTime dt = new DateTime(year, month, day, hour, minute, second1, 0);
             DateTime datumTime = new DateTime(1980, 1, 6, 0, 0, 0);
