@@ -49,7 +49,7 @@ namespace Position
                 tmp2 = Math.Sqrt(1 - 0.0066943799901413165 * Math.Sin(B) * Math.Sin(B));
                 N = 6378137 / tmp2;
                 // Each step solves tan B = (z + N·e²·sin B) / p; a / tmp2 equals N.
-                B = Math.Atan(Math.Tan(tmp1) * (1 + 6378137 * 0.0066943799901413165 * Math.Sin(B) / carPosition.z / tmp2));
+                B = Math.Atan((carPosition.z + N * 0.0066943799901413165 * Math.Sin(B)) / Math.Sqrt(carPosition.x * carPosition.x + carPosition.y * carPosition.y));
             }
             while (Math.Abs(B - B0) > 0.00000000001);
             // r·cos(tmp1) equals p, so H = p / cos B − N.
