@@ -657,12 +657,12 @@ namespace StaticBaselineSolve
 
                             // NumZj counts how many nonzero residuals went into sigma1. It is the
                             // divisor for the RMS taken after the pass. The L2 term counts only
-                            // when both frequencies are in use.
+                            // when the L2 double difference is in use.
                             if (Math.Abs(ddMWa) != 0)
                             {
                                 NumZj[i_prn]++;
                             }
-                            if (SdSign == 2 && (Math.Abs(ddMWb) != 0))
+                            if ((SdSign == 2 || SolvModeSelected == StaticSloveMode.L632) && (Math.Abs(ddMWb) != 0))
                             {
                                 NumZj[i_prn]++;
                             }
