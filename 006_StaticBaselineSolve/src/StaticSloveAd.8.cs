@@ -488,7 +488,7 @@ namespace StaticBaselineSolve
                                 double ioeftmp = 1.6469444444444445;
                                 double wave_l_tmp = 0.24421021342456825;
                                 sdepoch.GetPhaseModSdf(ioeftmp, proveprn, PosA, Po, out roverpos, out Cdis);
-                                double AFltvalue1_Rove = GetSdAntiCorrection(VDcombine_Li_A1, VDcombine_Li_A2, 0.19029367279836487,
+                                double AFltvalue1_Rove = GetSdAntiCorrection(0, 1, 0.19029367279836487,
                                                             0.24421021342456825, sdepoch.AEle[proveprn], sdepoch.BEle[proveprn]);
                                 Cdis -= AFltvalue1_Rove;
                                 B[ia, 0] = (roverpos[0] - RefSatePos[0]);
@@ -508,7 +508,7 @@ namespace StaticBaselineSolve
                                 wave_l_glo = GetCombinedWavelength(0, 1, L1fre, L2fre);
 
                                 sdepoch.GetPhaseModSdf(ioeftmpGlo, proveprn, PosA, Po, out roverpos, out Cdis);
-                                double AFltvalue1Glo1 = GetSdAntiCorrection(VDcombine_Lo_A1, VDcombine_Lo_A2, 299792458.0 / L1fre,
+                                double AFltvalue1Glo1 = GetSdAntiCorrection(0, 1, 299792458.0 / L1fre,
                                     299792458.0 / L2fre, sdepoch.AEle[proveprn], sdepoch.BEle[proveprn]);
                                 Cdis -= AFltvalue1Glo1;
 
