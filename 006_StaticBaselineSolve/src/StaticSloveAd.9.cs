@@ -198,6 +198,8 @@ namespace StaticBaselineSolve
                                                 }
                                             }
                                         }
+                                        // The closed arc ends just before the removed run.
+                                        arcEnd[prn] = epoch - goodRun[prn] - 1;
                                         goodRun[prn] = 1;
                                         badRun[prn] = 0;
                                         l1Last[prn, 0] = epoch;
@@ -206,10 +208,6 @@ namespace StaticBaselineSolve
                                         l2Last[prn, 4] = l2Diff;
                                         l1Change = 0d;
                                         l2Change = 0d;
-                                        // goodRun was set to 1 just above, so the closed arc ends
-                                        // two epochs back. For example, a slip found at epoch 50
-                                        // gives arcEnd 48.
-                                        arcEnd[prn] = epoch - goodRun[prn] - 1;
                                         // end minus start of at least min minus 1 means the arc
                                         // covers at least dMinOccSolveEpoch epochs, counting both
                                         // ends. With a minimum of 10, an arc from 0 to 9
@@ -235,6 +233,7 @@ namespace StaticBaselineSolve
                                                 }
                                             }
                                         }
+                                        arcEnd[prn] = epoch - badRun[prn] - 1;
                                         goodRun[prn] = 1;
                                         badRun[prn] = 0;
                                         l1Last[prn, 0] = epoch;
@@ -243,7 +242,6 @@ namespace StaticBaselineSolve
                                         l2Last[prn, 4] = l2Diff;
                                         l1Change = 0d;
                                         l2Change = 0d;
-                                        arcEnd[prn] = epoch - goodRun[prn] - 1;
                                         if ((arcEnd[prn] - arcStart[prn]) >= (dMinOccSolveEpoch - 1.0))
                                         {
                                             var ambiguity = new AmbiguityParm(prn, arcStart[prn], arcEnd[prn]);
