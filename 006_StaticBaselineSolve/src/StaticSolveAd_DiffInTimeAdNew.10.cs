@@ -49,7 +49,7 @@ namespace StaticBaselineSolve
             }
             else if (SolvModeUsed == StaticSloveMode.Sum_FIXSolution)
             {
-                IoefL1 = 1; IoefL2 = 1; IoefL1Glo = 1; IoefL2Glo = 1;
+                IoefL1 = 1; IoefL2 = 1; IoefL1Glo = 1; IoefL2Glo = 1; IoefL1Cmp = 1; IoefL2Cmp = 1;
                 IoefL3 = 1; IoefL4 = 1;
             }
             else if (SolvModeUsed == StaticSloveMode.NL_FIXSolution)
