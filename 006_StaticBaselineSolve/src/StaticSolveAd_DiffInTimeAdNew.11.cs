@@ -527,10 +527,9 @@ namespace StaticBaselineSolve
                             double IoefL2Gps = 1.6469444444444445;
                             double WaveL2Gps = 0.24421021342456825;
                             SdEpochList[i].GetPhaseModSdf(IoefL2Gps, prn, PosA, TheSP, out AE, out M);
-                            // The antenna correction here uses DD1/DD2, which are 1/0 in this
-                            // mode. The GLONASS branch likewise uses DD3/DD4, while the BeiDou
-                            // branch passes 0/1.
-                            double SdAngularCorrection1 = GetSdAntiCorrection(DD1, DD2, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
+                            // The antenna correction here passes 0/1, as do the GLONASS and
+                            // BeiDou branches.
+                            double SdAngularCorrection1 = GetSdAntiCorrection(0, 1, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
                             M -= SdAngularCorrection1;
                             ccc[0] = AE[0] - posrcopy[0];
                             ccc[1] = AE[1] - posrcopy[1];
@@ -548,7 +547,7 @@ namespace StaticBaselineSolve
                             double IoefL2Glo = StaticSloveAd.GetCombinedIoef(0, 1, f1, f2);
                             double WaveL2Glo = StaticSloveAd.GetCombinedWavelength(0, 1, f1, f2);
                             SdEpochList[i].GetPhaseModSdf(IoefL2Glo, prn, PosA, TheSP, out AE, out M);
-                            double SdAngularCorrection2a = GetSdAntiCorrection(DD3, DD4,
+                            double SdAngularCorrection2a = GetSdAntiCorrection(0, 1,
                                 2.99792458e+08 / f1, 2.99792458e+08 / f2, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
                             M -= SdAngularCorrection2a;
                             ccc[0] = AE[0] - posbcopy[0];
