@@ -81,6 +81,8 @@ namespace StaticBaselineSolve
                         // computes no difference for this satellite.
                         dPhDevAndMb1[j,0] = -1;
                         dPhDevAndMb2[j,0] = -1;
+                        AmFloatEpNum[j] = 0;
+                        SoluteMode[j] = 0;
                     }
                 }
                 lastperiod_listindex = period;
@@ -338,6 +340,7 @@ namespace StaticBaselineSolve
                         else if (AmFloatEpNum[prn] >= minEpoch)
                         {
                             slipa = i - AmFloatEpNum[prn];
+                            SoluteMode_tmp = AmFloatEpNum[prn];
                             for (k = slipa; k < i; k++)
                             {
                                 if (SdEpochList[k].prnForSolve.Contains(prn))
@@ -360,10 +363,14 @@ namespace StaticBaselineSolve
                 }
                 // Satellites that return after a gap are re-voted against the epoch where they
                 // were last seen. Only GLONASS satellites present at both epochs take part.
+                double[] phdevbase = (double[])phdevlist.Clone();
+                double[] phdevbase1 = (double[])phdevlist1.Clone();
                 for (j = 0; j < GLO_Iinterval_List.Count; j++)
                 {
                     L1slipgroup =L2slipgroup= 1;
                     int intgerslip = GLO_Iinterval_List[j][0];
+                    phdevlist[intgerslip] = phdevbase[intgerslip];
+                    phdevlist1[intgerslip] = phdevbase1[intgerslip];
                     int smpperiod = GLO_Iinterval_List[j][1];
                     // A copy is used so that the removals below do not change the epoch's own
                     // list.
