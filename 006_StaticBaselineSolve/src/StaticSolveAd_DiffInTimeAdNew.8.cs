@@ -55,7 +55,7 @@ namespace StaticBaselineSolve
             }
             else if (SolvModeUsed == PostProcess.StaticSloveMode.WideLaneSolveII)////CMC
             {
-                A1 = 1; B1 = 1; A2 = 1; B2 = 1; A3 = 0; B3 = 0; A4 = 1; B4 = 1;
+                A1 = 1; B1 = 1; A2 = 1; B2 = 1; A3 = 1; B3 = 1; A4 = 1; B4 = 1;
             }
             else if (SolvModeUsed == PostProcess.StaticSloveMode.CoupleSolve)
             {
