@@ -75,7 +75,8 @@ namespace GnssSuite.Tests
         public void ReceiverHeightsComeFromTheTablesBesideTheProgram()
         {
             string folder = Path.GetDirectoryName(Application.ExecutablePath);
-            string lanteria = Path.Combine(folder, "LanteRia.arl"), user = Path.Combine(folder, "Userdefine.arl");
+            string lanteria = Path.Combine(folder, "LanteRia.arl"), user = Path.Combine(folder, "Userdefine.arl"), velmenia = Path.Combine(folder, "VelmeNia.arl");
+            File.WriteAllText(velmenia, "");
             File.WriteAllText(lanteria, "TRM41249.00,Trimble Zephyr Geodetic,0.120,0.030,0.070,0.060,x,0.001,0.002,0.003,0.004\n");
             File.WriteAllText(user, "MY ANT,user antenna,0.100,0.020,0.050,0.040,x,0,0,0,0\n");
             try
@@ -97,6 +98,7 @@ namespace GnssSuite.Tests
             finally
             {
                 File.Delete(lanteria);
+                File.Delete(velmenia);
                 File.Delete(user);
             }
         }

@@ -126,6 +126,9 @@ namespace GnssSuite.Tests
             Assert.Equal(2086, t.Week);
             Assert.Equal(259230, t.Second, 6);
             Assert.Equal(new DateTime(2020, 1, 1, 0, 0, 30), t.datetime);
+            // Two-digit years: below 80 are 20xx, 80 to 99 are 19xx.
+            Assert.Equal(t.ToString(), new GPStime(20, 1, 1, 0, 0, 30).ToString());
+            Assert.Equal(new GPStime(new DateTime(1999, 12, 31, 12, 0, 0)).ToString(), new GPStime(99, 12, 31, 12, 0, 0).ToString());
             Assert.Equal(60, (t + 90) - (t + 30), 9);
             GPStime wrapped = new GPStime(2086, 604790) + 20;
             Assert.Equal(2087, wrapped.Week);

@@ -20,6 +20,10 @@ namespace GnssSuite.Tests
             Assert.Equal(geo.b, back.b, 10);
             Assert.Equal(geo.l, back.l, 10);
             Assert.Equal(geo.h, back.h, 4);
+
+            // A point on the equator, where z is zero.
+            GeoPosition equator = new SpatialPosition(6378237, 0, 0).ConvertToGeoPosition();
+            Assert.Equal(new[] { 0.0, 0.0, 100.0 }, new[] { equator.b, equator.l, Math.Round(equator.h, 6) });
         }
 
         [Fact]

@@ -59,6 +59,28 @@ namespace GnssSuite.Tests
         }
 
         [Fact]
+        public void NewSurveyFileTakesAppendsAfterALoad()
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            string path = Path.Combine(folder, GPSRawdataCollection.GPS_RAWDATA_FILE_NAME);
+            FolderCollection opened = new FolderCollection();
+            opened.Open(folder);
+            Assert.True(opened.appendFile(Record("P1", 0.5, 2.0, 10)));
+            Assert.True(opened.loadFile(path));
+            GPSRawData named = Record(new string('测', 24), 0.5, 2.0, 11);
+            named.setDescription("tree");
+            Assert.True(opened.appendFile(named));
+            opened.Close();
+
+            GPSRawdataCollection loaded = new GPSRawdataCollection();
+            Assert.True(loaded.loadFile(path));
+            Assert.Equal(2, loaded.size());
+            // A name longer than its 24 bytes is cut at a whole character and leaves the description alone.
+            Assert.StartsWith(loaded.get(1).getName(), named.getName());
+            Assert.Equal("tree", loaded.get(1).getDescription());
+        }
+
+        [Fact]
         public void RemovedOrForeignRecordsAreSkipped()
         {
             string path = Path.GetTempFileName();
