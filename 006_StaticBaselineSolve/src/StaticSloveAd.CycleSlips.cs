@@ -185,16 +185,16 @@ namespace StaticBaselineSolve
                             SdEpochList[k].GetPhaseModSdf(Freq, RefSate, PosA, PosVal, out temp, out dlval);
                             double temp_ElAntiCorrL1 = GetSdAntiCorrection(1.0, 0.0,
                                 LamL1, LamL2,
-                                 ((SdObsData)SdEpochList[k]).AEle[RefSate],
-                                 ((SdObsData)SdEpochList[k]).BEle[RefSate]);
+                                 SdEpochList[k].AEle[RefSate],
+                                 SdEpochList[k].BEle[RefSate]);
                             dlval = dlval - temp_ElAntiCorrL1;
 
                             Freq = FreqL2;
                             SdEpochList[k].GetPhaseModSdf(Freq, RefSate, PosA, PosVal, out temp_ddWL, out dlval_ddWL);
                             double temp_ElAntiCorrL2 = GetSdAntiCorrection(0.0, 1.0,
                                 LamL1, LamL2,
-                                 ((SdObsData)SdEpochList[k]).AEle[RefSate],
-                                 ((SdObsData)SdEpochList[k]).BEle[RefSate]);
+                                 SdEpochList[k].AEle[RefSate],
+                                 SdEpochList[k].BEle[RefSate]);
                             dlval_ddWL = dlval_ddWL - temp_ElAntiCorrL2;
 
                             isCalRefStarSd = true;
@@ -217,29 +217,29 @@ namespace StaticBaselineSolve
                         if (SdEpochList[k].prnForSolve.Contains(RefSateGlo))
                         {
                             //求UnDiff
-                            Freq = 2.48194817640000E+018 / (Constant.GetGloL1Fre((int)((SdObsData)SdEpochList[k]).channel[RefSateGlo]) * Constant.GetGloL1Fre((int)((SdObsData)SdEpochList[k]).channel[RefSateGlo]));
+                            Freq = 2.48194817640000E+018 / (Constant.GetGloL1Fre((int)SdEpochList[k].channel[RefSateGlo]) * Constant.GetGloL1Fre((int)SdEpochList[k].channel[RefSateGlo]));
                             SdEpochList[k].GetPhaseModSdf(Freq, RefSateGlo, PosA, PosVal, out temp_glo, out dlval_glo);
 
                             double temp_ElAntiCorrL1_glo = GetSdAntiCorrection(1.0, 0.0,
-                                Constant.GetGloL1B1((int)((SdObsData)SdEpochList[k]).channel[RefSateGlo]),
-                                Constant.GetGloL2B2((int)((SdObsData)SdEpochList[k]).channel[RefSateGlo]),
-                                 ((SdObsData)SdEpochList[k]).AEle[RefSateGlo],
-                                 ((SdObsData)SdEpochList[k]).BEle[RefSateGlo]);
+                                Constant.GetGloL1B1((int)SdEpochList[k].channel[RefSateGlo]),
+                                Constant.GetGloL2B2((int)SdEpochList[k].channel[RefSateGlo]),
+                                 SdEpochList[k].AEle[RefSateGlo],
+                                 SdEpochList[k].BEle[RefSateGlo]);
 
                             dlval_glo = dlval_glo - temp_ElAntiCorrL1_glo;
-                            LamGloRefL1 = Constant.GetGloL1B1((int)((SdObsData)SdEpochList[k]).channel[RefSateGlo]);
+                            LamGloRefL1 = Constant.GetGloL1B1((int)SdEpochList[k].channel[RefSateGlo]);
 
-                            Freq = 2.4819481764000E+18 / (Constant.GetGloL2Fre((int)((SdObsData)SdEpochList[k]).channel[RefSateGlo]) * Constant.GetGloL2Fre((int)((SdObsData)SdEpochList[k]).channel[RefSateGlo]));
+                            Freq = 2.4819481764000E+18 / (Constant.GetGloL2Fre((int)SdEpochList[k].channel[RefSateGlo]) * Constant.GetGloL2Fre((int)SdEpochList[k].channel[RefSateGlo]));
                             SdEpochList[k].GetPhaseModSdf(Freq, RefSateGlo, PosA, PosVal, out temp_glo_ddWL, out dlval_glo_ddWL);
 
                             double temp_ElAntiCorrL2_glo = GetSdAntiCorrection(0.0, 1.0,
-                                Constant.GetGloL1B1((int)((SdObsData)SdEpochList[k]).channel[RefSateGlo]),
-                                Constant.GetGloL2B2((int)((SdObsData)SdEpochList[k]).channel[RefSateGlo]),
-                                 ((SdObsData)SdEpochList[k]).AEle[RefSateGlo],
-                                 ((SdObsData)SdEpochList[k]).BEle[RefSateGlo]);
+                                Constant.GetGloL1B1((int)SdEpochList[k].channel[RefSateGlo]),
+                                Constant.GetGloL2B2((int)SdEpochList[k].channel[RefSateGlo]),
+                                 SdEpochList[k].AEle[RefSateGlo],
+                                 SdEpochList[k].BEle[RefSateGlo]);
 
                             dlval_glo_ddWL = dlval_glo_ddWL - temp_ElAntiCorrL2_glo;
-                            LamGloRefL2 = Constant.GetGloL2B2((int)((SdObsData)SdEpochList[k]).channel[RefSateGlo]);
+                            LamGloRefL2 = Constant.GetGloL2B2((int)SdEpochList[k].channel[RefSateGlo]);
 
                             isCalRefStarSdGlo = true;
                         }
@@ -263,16 +263,16 @@ namespace StaticBaselineSolve
                             SdEpochList[k].GetPhaseModSdf(Freq, RefSateCmp, PosA, PosVal, out temp_Cmp, out dlval_Cmp);
                             double temp_ElAntiCorrL1 = GetSdAntiCorrection(1.0, 0.0,
                                 LamBD1, LamBD2,
-                                 ((SdObsData)SdEpochList[k]).AEle[RefSateCmp],
-                                 ((SdObsData)SdEpochList[k]).BEle[RefSateCmp]);
+                                 SdEpochList[k].AEle[RefSateCmp],
+                                 SdEpochList[k].BEle[RefSateCmp]);
                             dlval_Cmp = dlval_Cmp - temp_ElAntiCorrL1;
 
                             Freq = FreqBD2;
                             SdEpochList[k].GetPhaseModSdf(Freq, RefSateCmp, PosA, PosVal, out temp_Cmp_ddWL, out dlval_Cmp_ddWL);
                             double temp_ElAntiCorrL2 = GetSdAntiCorrection(0.0, 1.0,
                                 LamBD1, LamBD2,
-                                 ((SdObsData)SdEpochList[k]).AEle[RefSateCmp],
-                                 ((SdObsData)SdEpochList[k]).BEle[RefSateCmp]);
+                                 SdEpochList[k].AEle[RefSateCmp],
+                                 SdEpochList[k].BEle[RefSateCmp]);
                             dlval_Cmp_ddWL = dlval_Cmp_ddWL - temp_ElAntiCorrL2;
 
                             isCalRefStarSdCmp = true;
@@ -336,32 +336,32 @@ namespace StaticBaselineSolve
                                     SdEpochList[k].GetPhaseModSdf(Freq, i_prn, PosA, PosVal, out temp_sat, out dlval_sat);
                                     double temp_ElAntiCorr = GetSdAntiCorrection(1.0, 0.0,
                                         LamL1, LamL2,
-                                         ((SdObsData)SdEpochList[k]).AEle[i_prn],
-                                         ((SdObsData)SdEpochList[k]).BEle[i_prn]);
+                                         SdEpochList[k].AEle[i_prn],
+                                         SdEpochList[k].BEle[i_prn]);
                                     dlval_sat = dlval_sat - temp_ElAntiCorr;
 
-                                    dlvaldif = ((SdObsData)SdEpochList[k]).L1[i_prn] - dlval_sat / LambdaNow
-                                             - (((SdObsData)SdEpochList[k]).L1[RefSate] - dlval / LambdaNow);
+                                    dlvaldif = SdEpochList[k].L1[i_prn] - dlval_sat / LambdaNow
+                                             - (SdEpochList[k].L1[RefSate] - dlval / LambdaNow);
 
                                 }
                                 else if (i_prn > 35 && i_prn < 67 && isCalRefStarSdGlo)
                                 {
-                                    Freq = 2.4819481764000E+18 / (Constant.GetGloL1Fre((int)((SdObsData)SdEpochList[k]).channel[i_prn]) * Constant.GetGloL1Fre((int)((SdObsData)SdEpochList[k]).channel[i_prn]));
-                                    double LambdaNow = Constant.GetGloL1B1((int)((SdObsData)SdEpochList[k]).channel[i_prn]);
+                                    Freq = 2.4819481764000E+18 / (Constant.GetGloL1Fre((int)SdEpochList[k].channel[i_prn]) * Constant.GetGloL1Fre((int)SdEpochList[k].channel[i_prn]));
+                                    double LambdaNow = Constant.GetGloL1B1((int)SdEpochList[k].channel[i_prn]);
                                     SdEpochList[k].GetPhaseModSdf(Freq, i_prn, PosA, PosVal, out temp_sat, out dlval_sat);
                                     double temp_ElAntiCorr = GetSdAntiCorrection(1.0, 0.0,
-                                        Constant.GetGloL1B1((int)((SdObsData)SdEpochList[k]).channel[i_prn]),
-                                        Constant.GetGloL2B2((int)((SdObsData)SdEpochList[k]).channel[i_prn]),
-                                         ((SdObsData)SdEpochList[k]).AEle[i_prn],
-                                         ((SdObsData)SdEpochList[k]).BEle[i_prn]);
+                                        Constant.GetGloL1B1((int)SdEpochList[k].channel[i_prn]),
+                                        Constant.GetGloL2B2((int)SdEpochList[k].channel[i_prn]),
+                                         SdEpochList[k].AEle[i_prn],
+                                         SdEpochList[k].BEle[i_prn]);
                                     dlval_sat = dlval_sat - temp_ElAntiCorr;
 
                                     // GLONASS channels have different wavelengths, so the
                                     // difference is formed in metres and then divided by this
                                     // satellite's wavelength. The result stays in cycles of the
                                     // non-reference satellite.
-                                    dlvaldif = (LambdaNow * ((SdObsData)SdEpochList[k]).L1[i_prn] - dlval_sat
-                                             - (LamGloRefL1 * ((SdObsData)SdEpochList[k]).L1[RefSateGlo] - dlval_glo)) / LambdaNow;
+                                    dlvaldif = (LambdaNow * SdEpochList[k].L1[i_prn] - dlval_sat
+                                             - (LamGloRefL1 * SdEpochList[k].L1[RefSateGlo] - dlval_glo)) / LambdaNow;
                                 }
                                 else if (i_prn > 67 && isCalRefStarSdCmp)
                                 {
@@ -370,12 +370,12 @@ namespace StaticBaselineSolve
                                     SdEpochList[k].GetPhaseModSdf(Freq, i_prn, PosA, PosVal, out temp_sat, out dlval_sat);
                                     double temp_ElAntiCorr = GetSdAntiCorrection(1.0, 0.0,
                                         LamBD1, LamBD2,
-                                         ((SdObsData)SdEpochList[k]).AEle[i_prn],
-                                         ((SdObsData)SdEpochList[k]).BEle[i_prn]);
+                                         SdEpochList[k].AEle[i_prn],
+                                         SdEpochList[k].BEle[i_prn]);
                                     dlval_sat = dlval_sat - temp_ElAntiCorr;
 
-                                    dlvaldif = ((SdObsData)SdEpochList[k]).L1[i_prn] - dlval_sat / LambdaNow
-                                             - (((SdObsData)SdEpochList[k]).L1[RefSateCmp] - dlval_Cmp / LambdaNow);
+                                    dlvaldif = SdEpochList[k].L1[i_prn] - dlval_sat / LambdaNow
+                                             - (SdEpochList[k].L1[RefSateCmp] - dlval_Cmp / LambdaNow);
                                 }
                                 else
                                 {
@@ -404,27 +404,27 @@ namespace StaticBaselineSolve
                                     SdEpochList[k].GetPhaseModSdf(Freq, i_prn, PosA, PosVal, out temp_sat, out dlval_sat);
                                     double temp_ElAntiCorr = GetSdAntiCorrection(0.0, 1.0,
                                         LamL1, LamL2,
-                                         ((SdObsData)SdEpochList[k]).AEle[i_prn],
-                                         ((SdObsData)SdEpochList[k]).BEle[i_prn]);
+                                         SdEpochList[k].AEle[i_prn],
+                                         SdEpochList[k].BEle[i_prn]);
                                     dlval_sat = dlval_sat - temp_ElAntiCorr;
 
-                                    dl1valdif = ((SdObsData)SdEpochList[k]).L2[i_prn] - dlval_sat / LambdaNow
-                                               - (((SdObsData)SdEpochList[k]).L2[RefSate] - dlval_ddWL / LambdaNow);
+                                    dl1valdif = SdEpochList[k].L2[i_prn] - dlval_sat / LambdaNow
+                                               - (SdEpochList[k].L2[RefSate] - dlval_ddWL / LambdaNow);
                                 }
                                 else if (i_prn > 35 && i_prn < 67 && isCalRefStarSdGlo)
                                 {
-                                    Freq = 2.4819481764000E+18 / (Constant.GetGloL2Fre((int)((SdObsData)SdEpochList[k]).channel[i_prn]) * Constant.GetGloL2Fre((int)((SdObsData)SdEpochList[k]).channel[i_prn]));
-                                    double LambdaNow = Constant.GetGloL2B2((int)((SdObsData)SdEpochList[k]).channel[i_prn]);
+                                    Freq = 2.4819481764000E+18 / (Constant.GetGloL2Fre((int)SdEpochList[k].channel[i_prn]) * Constant.GetGloL2Fre((int)SdEpochList[k].channel[i_prn]));
+                                    double LambdaNow = Constant.GetGloL2B2((int)SdEpochList[k].channel[i_prn]);
                                     SdEpochList[k].GetPhaseModSdf(Freq, i_prn, PosA, PosVal, out temp_sat, out dlval_sat);
                                     double temp_ElAntiCorr = GetSdAntiCorrection(0.0, 1.0,
-                                        Constant.GetGloL1B1((int)((SdObsData)SdEpochList[k]).channel[i_prn]),
-                                        Constant.GetGloL2B2((int)((SdObsData)SdEpochList[k]).channel[i_prn]),
-                                         ((SdObsData)SdEpochList[k]).AEle[i_prn],
-                                         ((SdObsData)SdEpochList[k]).BEle[i_prn]);
+                                        Constant.GetGloL1B1((int)SdEpochList[k].channel[i_prn]),
+                                        Constant.GetGloL2B2((int)SdEpochList[k].channel[i_prn]),
+                                         SdEpochList[k].AEle[i_prn],
+                                         SdEpochList[k].BEle[i_prn]);
                                     dlval_sat = dlval_sat - temp_ElAntiCorr;
 
-                                    dl1valdif = (LambdaNow * ((SdObsData)SdEpochList[k]).L2[i_prn] - dlval_sat
-                                               - (LamGloRefL2 * ((SdObsData)SdEpochList[k]).L2[RefSateGlo] - dlval_glo_ddWL)) / LambdaNow;
+                                    dl1valdif = (LambdaNow * SdEpochList[k].L2[i_prn] - dlval_sat
+                                               - (LamGloRefL2 * SdEpochList[k].L2[RefSateGlo] - dlval_glo_ddWL)) / LambdaNow;
 
                                 }
                                 else if (i_prn > 67 && isCalRefStarSdCmp)
@@ -434,12 +434,12 @@ namespace StaticBaselineSolve
                                     SdEpochList[k].GetPhaseModSdf(Freq, i_prn, PosA, PosVal, out temp_sat, out dlval_sat);
                                     double temp_ElAntiCorr = GetSdAntiCorrection(0.0, 1.0,
                                         LamBD1, LamBD2,
-                                         ((SdObsData)SdEpochList[k]).AEle[i_prn],
-                                         ((SdObsData)SdEpochList[k]).BEle[i_prn]);
+                                         SdEpochList[k].AEle[i_prn],
+                                         SdEpochList[k].BEle[i_prn]);
                                     dlval_sat = dlval_sat - temp_ElAntiCorr;
 
-                                    dl1valdif = ((SdObsData)SdEpochList[k]).L2[i_prn] - dlval_sat / LambdaNow
-                                               - (((SdObsData)SdEpochList[k]).L2[RefSateCmp] - dlval_Cmp_ddWL / LambdaNow);
+                                    dl1valdif = SdEpochList[k].L2[i_prn] - dlval_sat / LambdaNow
+                                               - (SdEpochList[k].L2[RefSateCmp] - dlval_Cmp_ddWL / LambdaNow);
                                 }
                                 else
                                 {
@@ -652,8 +652,8 @@ namespace StaticBaselineSolve
                             ZValL1[i_prn] = ZValL1[i_prn] + DDZValL1[i_prn];
                             ZValL2[i_prn] = ZValL2[i_prn] + DDZValL2[i_prn];
 
-                            ((SdObsData)SdEpochList[k]).L1[i_prn] = ((SdObsData)SdEpochList[k]).L1[i_prn] - ZValL1[i_prn];
-                            ((SdObsData)SdEpochList[k]).L2[i_prn] = ((SdObsData)SdEpochList[k]).L2[i_prn] - ZValL2[i_prn];
+                            SdEpochList[k].L1[i_prn] = SdEpochList[k].L1[i_prn] - ZValL1[i_prn];
+                            SdEpochList[k].L2[i_prn] = SdEpochList[k].L2[i_prn] - ZValL2[i_prn];
 
                             // NumZj counts how many nonzero residuals went into sigma1. It is the
                             // divisor for the RMS taken after the pass. The L2 term counts only
@@ -776,16 +776,16 @@ namespace StaticBaselineSolve
                         {
                             RefSateGlo = SolvePeriodList[SolvePeriodIndex].RefSateGlo;
 
-                            double LamGLO_L1 = Constant.GetGloL1B1((int)((SdObsData)SdEpochList[i]).channel[RefSateGlo]);
-                            double LamGLO_L2 = Constant.GetGloL2B2((int)((SdObsData)SdEpochList[i]).channel[RefSateGlo]);
+                            double LamGLO_L1 = Constant.GetGloL1B1((int)SdEpochList[i].channel[RefSateGlo]);
+                            double LamGLO_L2 = Constant.GetGloL2B2((int)SdEpochList[i].channel[RefSateGlo]);
 
                             // Code is converted to cycles through the reference satellite's
                             // wavelength. Phase minus code gives the ambiguity per epoch, plus
                             // noise.
-                            double ADR1 = (LamGLO_L1 * ((SdObsData)SdEpochList[i]).L1[RefSateGlo] -
-                                           ((SdObsData)SdEpochList[i]).CA[RefSateGlo]) / LamGLO_L1;
-                            double ADR2 = (LamGLO_L2 * ((SdObsData)SdEpochList[i]).L2[RefSateGlo] -
-                                           ((SdObsData)SdEpochList[i]).CY[RefSateGlo]) / LamGLO_L2;
+                            double ADR1 = (LamGLO_L1 * SdEpochList[i].L1[RefSateGlo] -
+                                           SdEpochList[i].CA[RefSateGlo]) / LamGLO_L1;
+                            double ADR2 = (LamGLO_L2 * SdEpochList[i].L2[RefSateGlo] -
+                                           SdEpochList[i].CY[RefSateGlo]) / LamGLO_L2;
 
                             tempADR1.Add(ADR1);
                             tempADR2.Add(ADR2);

@@ -145,7 +145,7 @@ namespace StaticBaselineSolve
                                     // phase in cycles. The modeled ranges are divided by the
                                     // wavelength, and the reference satellite's term is
                                     // subtracted.
-                                    l1Diff = (((SdObsData)SdEpochList[epoch]).L1[prn] - satMod / wavelengthL1) - (((SdObsData)SdEpochList[epoch]).L1[ptPrnt] - refModL1 / wavelengthL1);
+                                    l1Diff = (SdEpochList[epoch].L1[prn] - satMod / wavelengthL1) - (SdEpochList[epoch].L1[ptPrnt] - refModL1 / wavelengthL1);
                                     // A change is formed only after an earlier accepted value
                                     // exists. The first epoch of a PRN therefore has a change of 0
                                     // and is never flagged.
@@ -162,7 +162,7 @@ namespace StaticBaselineSolve
                                     SdEpochList[epoch].GetPhaseModSdf(l2Factor, prn, PosA, tRover, out partials, out satMod);
                                     var antiCorrL2 = GetSdAntiCorrection(0d, 1d, 0.19029367279836487, 0.24421021342456825, SdEpochList[epoch].AEle[prn], SdEpochList[epoch].BEle[prn]);
                                     satMod -= antiCorrL2;
-                                    l2Diff = (((SdObsData)SdEpochList[epoch]).L2[prn] - satMod / wavelengthL2) - (((SdObsData)SdEpochList[epoch]).L2[ptPrnt] - refModL2 / wavelengthL2);
+                                    l2Diff = (SdEpochList[epoch].L2[prn] - satMod / wavelengthL2) - (SdEpochList[epoch].L2[ptPrnt] - refModL2 / wavelengthL2);
                                     if (l2Last[prn, 0] >= 0.0)
                                     {
                                         l2Change = l2Diff - l2Last[prn, 4];
@@ -333,8 +333,8 @@ namespace StaticBaselineSolve
                                 l2Last[prn, 4] = l2Diff;
                                 l1SlipSum[prn] += l1Slip[prn];
                                 l2SlipSum[prn] += l2Slip[prn];
-                                ((SdObsData)SdEpochList[epoch]).L1[prn] -= l1SlipSum[prn];
-                                ((SdObsData)SdEpochList[epoch]).L2[prn] -= l2SlipSum[prn];
+                                SdEpochList[epoch].L1[prn] -= l1SlipSum[prn];
+                                SdEpochList[epoch].L2[prn] -= l2SlipSum[prn];
                                 usedCount[prn]++;
                                 if (freqCount == 2)
                                 {
