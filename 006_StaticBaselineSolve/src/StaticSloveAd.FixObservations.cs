@@ -580,8 +580,8 @@ namespace StaticBaselineSolve
         {
             if (this.isOutPutMsgOrStep)
             {
-                ProcessInfoEventArgs eve = new ProcessInfoEventArgs(ProcessStr, InfoType, ProInfoSourceType.Task,((BaseLine)Staticline).LineName);
-                ((BaseLine)Staticline).ProDoc.PostProinfoMsg(eve);
+                ProcessInfoEventArgs eve = new ProcessInfoEventArgs(ProcessStr, InfoType, ProInfoSourceType.Task,Staticline.LineName);
+                Staticline.ProDoc.PostProinfoMsg(eve);
             }
         }
 
@@ -594,7 +594,7 @@ namespace StaticBaselineSolve
             if (this.isOutPutMsgOrStep)
             {
                 ProStepEventArgs eve = new ProStepEventArgs(1, currentStep, totalSteps, stepMsg);
-                ((BaseLine)Staticline).ProDoc.PostStepMsg(eve);
+                Staticline.ProDoc.PostStepMsg(eve);
             }
         }
 

@@ -102,7 +102,7 @@ namespace StaticBaselineSolve
                 int endindex = sModeAmIndex[nCur][1];
                 int nSatNum = endindex - startindex + 1;
                 //卫星数
-                if (((StaticSloveBaseResult)PreResult).SolveMode == StaticSloveMode.Mode3)
+                if (PreResult.SolveMode == StaticSloveMode.Mode3)
                 {
                     // In Mode3 each satellite contributes two unknowns (combined and N2), so the
                     // block vector is twice the satellite count. The first half holds the combined
@@ -114,7 +114,7 @@ namespace StaticBaselineSolve
 
                 for (i = 0; i < nSatNum; i++)
                 {
-                    if (((StaticSloveBaseResult)PreResult).SolveMode == StaticSloveMode.Mode3)
+                    if (PreResult.SolveMode == StaticSloveMode.Mode3)
                     {
                         if (i < nSatNum / 2)
                         {
@@ -199,7 +199,7 @@ namespace StaticBaselineSolve
                 Ratio.Add(preratio);
                 for (i = 0; i < nSatNum; i++)
                 {
-                    if (((StaticSloveBaseResult)sresult).SolveMode == StaticSloveMode.Mode3)
+                    if (sresult.SolveMode == StaticSloveMode.Mode3)
                     {
                         if (i < nSatNum / 2)
                         {
@@ -610,7 +610,7 @@ namespace StaticBaselineSolve
                 int ipreNums = OKpvv.GetLength(0);
                 for (int j = 0; j < ipreNums; j++)
                 {
-                    if (((StaticSloveBaseResult)sresult).SolveMode == StaticSloveMode.Mode3)
+                    if (sresult.SolveMode == StaticSloveMode.Mode3)
                     {
                         if (j < ipreNums / 2)
                         {
@@ -650,7 +650,7 @@ namespace StaticBaselineSolve
                 int ipreNums = pvv.GetLength(0);
                 for (int j = 0; j < ipreNums; j++)
                 {
-                    if (((StaticSloveBaseResult)sresult).SolveMode == StaticSloveMode.Mode3)
+                    if (sresult.SolveMode == StaticSloveMode.Mode3)
                     {
                         if (j < ipreNums / 2)
                         {
@@ -773,7 +773,7 @@ namespace StaticBaselineSolve
                     List<int[]> sgptime = null;
                     List<double[]> sNormTemp = null;
                     List<Matrix> dground = null;
-                    int nFreeUsed = ((StaticSloveBaseResult)PreResult).nFree;
+                    int nFreeUsed = PreResult.nFree;
                     try
                     {
                         //将Ad矩阵计算为长基线矩阵 采用投影的办法
@@ -936,7 +936,7 @@ namespace StaticBaselineSolve
                 int ipreNums = OKpvv.GetLength(0);
                 for (int j = 0; j < ipreNums; j++)
                 {
-                    if (((StaticSloveBaseResult)sresult).SolveMode == StaticSloveMode.Mode3)
+                    if (sresult.SolveMode == StaticSloveMode.Mode3)
                     {
                         if (j < ipreNums / 2)
                         {
@@ -974,7 +974,7 @@ namespace StaticBaselineSolve
                 int ipreNums = pvv.GetLength(0);
                 for (int j = 0; j < ipreNums; j++)
                 {
-                    if (((StaticSloveBaseResult)sresult).SolveMode == StaticSloveMode.Mode3)
+                    if (sresult.SolveMode == StaticSloveMode.Mode3)
                     {
                         if (j < ipreNums / 2)
                         {
