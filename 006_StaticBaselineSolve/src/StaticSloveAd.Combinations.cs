@@ -10,11 +10,11 @@ namespace StaticBaselineSolve
     /// </summary>
     public partial class StaticSloveAd
     {
-        private const double SpeedLight = 2.99792458e8;
+        private const double SpeedLight = Constant.C;
 
-        private const double LambdaL1 = 0.19029367279836487;
+        private const double LambdaL1 = Constant.B1;
 
-        private const double LambdaL2 = 0.24421021342456825;
+        private const double LambdaL2 = Constant.B2;
 
         private const double MwCombinWaveLength = 0.12408759124087591;
 

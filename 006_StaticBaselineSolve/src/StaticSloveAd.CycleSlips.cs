@@ -19,10 +19,10 @@ namespace StaticBaselineSolve
             int SdSign = 1; //1为双差载波已知，2为未知
 
             const int SdObsSatNum = 171;
-            const double LamL1 = 0.19029367279836487;
-            const double LamL2 = 0.24421021342456825;
-            const double LamBD1 = 0.19203948631027648;
-            const double LamBD2 = 0.2483493695843067;
+            const double LamL1 = Constant.B1;
+            const double LamL2 = Constant.B2;
+            const double LamBD1 = Constant.B1_CMP;
+            const double LamBD2 = Constant.B2_CMP;
             const double FreqL1 = 1.0;
             const double FreqL2 = 1.6469444444444445;
             const double FreqBD1 = 1.0184327918525378;

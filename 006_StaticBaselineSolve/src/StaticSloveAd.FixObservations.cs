@@ -167,8 +167,8 @@ namespace StaticBaselineSolve
                     if (sdepoch.prnForSolve.Contains(prn))
                     {
                         sdepoch.GetPhaseModSdf(ioef, prn, PosA, Po, out RefSatePos, out RefSatePosDiffSdObs);
-                        double AFltvalue1_ForRef = GetSdAntiCorrection(VDcombine_Li_A1, VDcombine_Li_A2, 0.19029367279836487,
-                                                    0.24421021342456825, sdepoch.AEle[prn], sdepoch.BEle[prn]);
+                        double AFltvalue1_ForRef = GetSdAntiCorrection(VDcombine_Li_A1, VDcombine_Li_A2, Constant.B1,
+                                                    Constant.B2, sdepoch.AEle[prn], sdepoch.BEle[prn]);
                         RefSatePosDiffSdObs = RefSatePosDiffSdObs - AFltvalue1_ForRef;
                         isHasRefL1 = true;
                     }
@@ -186,8 +186,8 @@ namespace StaticBaselineSolve
                         }
                         ioefglo_forRef = GetCombinedIoef(VDcombine_Lo_A1, VDcombine_Lo_A2, L1fre, L2fre);
                         sdepoch.GetPhaseModSdf(ioefglo_forRef, prnG, PosA, Po, out RefSatePosGlo, out RefSatePosDiffSdObsGlo);
-                        double AFltvalue1Glo1_ForRef = GetSdAntiCorrection(VDcombine_Lo_A1, VDcombine_Lo_A2, 299792458.0 / L1fre,
-                        299792458.0 / L2fre, sdepoch.AEle[prnG], sdepoch.BEle[prnG]);
+                        double AFltvalue1Glo1_ForRef = GetSdAntiCorrection(VDcombine_Lo_A1, VDcombine_Lo_A2, Constant.C / L1fre,
+                        Constant.C / L2fre, sdepoch.AEle[prnG], sdepoch.BEle[prnG]);
                         RefSatePosDiffSdObsGlo = RefSatePosDiffSdObsGlo - AFltvalue1Glo1_ForRef;
                         // Kept separately because a GLONASS rover satellite usually has a
                         // different wavelength from its reference, and the difference is corrected
@@ -198,8 +198,8 @@ namespace StaticBaselineSolve
                     if (sdepoch.prnForSolve.Contains(prnC))
                     {
                         sdepoch.GetPhaseModSdf(ioef_cmp, prnC, PosA, Po, out RefSatePosCmp, out RefSatePosDiffSdObsCmp);
-                        double AFltvalue1_For_CMPRef = GetSdAntiCorrection(VDcombine_Lo_B1, VDcombine_Lo_B2, 0.19203948631027648,
-                                                    0.2483493695843067, sdepoch.AEle[prnC], sdepoch.BEle[prnC]);
+                        double AFltvalue1_For_CMPRef = GetSdAntiCorrection(VDcombine_Lo_B1, VDcombine_Lo_B2, Constant.B1_CMP,
+                                                    Constant.B2_CMP, sdepoch.AEle[prnC], sdepoch.BEle[prnC]);
                         RefSatePosDiffSdObsCmp = RefSatePosDiffSdObsCmp - AFltvalue1_For_CMPRef;
                         isHasRefCmp = true;
                     }
@@ -294,8 +294,8 @@ namespace StaticBaselineSolve
                         if (proveprn<35 & isHasRefL1)
                         {
                             sdepoch.GetPhaseModSdf(ioef, proveprn, PosA, Po, out roverpos, out Cdis);
-                            double CAFltvalue1_Rove = GetSdAntiCorrection(VDcombine_Li_A1, VDcombine_Li_A2, 0.19029367279836487,
-                                                        0.24421021342456825, sdepoch.AEle[proveprn], sdepoch.BEle[proveprn]);
+                            double CAFltvalue1_Rove = GetSdAntiCorrection(VDcombine_Li_A1, VDcombine_Li_A2, Constant.B1,
+                                                        Constant.B2, sdepoch.AEle[proveprn], sdepoch.BEle[proveprn]);
                             Cdis -= CAFltvalue1_Rove;
                             // Design row is the rover line-of-sight term minus the reference one,
                             // so the unknowns are the baseline components only.
@@ -338,8 +338,8 @@ namespace StaticBaselineSolve
                             ioefglo = GetCombinedIoef(VDcombine_Lo_A1, VDcombine_Lo_A2, L1fre, L2fre);
 
                             sdepoch.GetPhaseModSdf(ioefglo, proveprn, PosA, Po, out roverpos, out Cdis);
-                            double AFltvalue1Glo1 = GetSdAntiCorrection(VDcombine_Lo_A1, VDcombine_Lo_A2, 299792458.0 / L1fre,
-                                299792458.0 / L2fre, sdepoch.AEle[proveprn], sdepoch.BEle[proveprn]);
+                            double AFltvalue1Glo1 = GetSdAntiCorrection(VDcombine_Lo_A1, VDcombine_Lo_A2, Constant.C / L1fre,
+                                Constant.C / L2fre, sdepoch.AEle[proveprn], sdepoch.BEle[proveprn]);
                             Cdis -= AFltvalue1Glo1;
                             B[ia, 0] = (roverpos[0] - RefSatePosGlo[0]);
                             B[ia, 1] = (roverpos[1] - RefSatePosGlo[1]);
@@ -368,8 +368,8 @@ namespace StaticBaselineSolve
                         else if (proveprn > 67 & isHasRefCmp)
                         {
                             sdepoch.GetPhaseModSdf(ioef_cmp, proveprn, PosA, Po, out roverpos, out Cdis);
-                            double AFltvalue1_cmp = GetSdAntiCorrection(VDcombine_Lo_B1, VDcombine_Lo_B2, 0.19203948631027648,
-                                                        0.2483493695843067, sdepoch.AEle[proveprn], sdepoch.BEle[proveprn]);
+                            double AFltvalue1_cmp = GetSdAntiCorrection(VDcombine_Lo_B1, VDcombine_Lo_B2, Constant.B1_CMP,
+                                                        Constant.B2_CMP, sdepoch.AEle[proveprn], sdepoch.BEle[proveprn]);
                             Cdis -= AFltvalue1_cmp;
                             B[ia, 0] = (roverpos[0] - RefSatePosCmp[0]);
                             B[ia, 1] = (roverpos[1] - RefSatePosCmp[1]);
@@ -440,8 +440,8 @@ namespace StaticBaselineSolve
                             // 154:120 ratio, 23716/14400 = 1.6469.
                             double ioeftmp = 1.6469444444444445;
                             sdepoch.GetPhaseModSdf(ioeftmp, prn, PosA, Po, out RefSatePos, out RefSatePosDiffSdObs);
-                            double AFltvalue1_ForRef = GetSdAntiCorrection(0, 1, 0.19029367279836487,
-                                                        0.24421021342456825, sdepoch.AEle[prn], sdepoch.BEle[prn]);
+                            double AFltvalue1_ForRef = GetSdAntiCorrection(0, 1, Constant.B1,
+                                                        Constant.B2, sdepoch.AEle[prn], sdepoch.BEle[prn]);
                             RefSatePosDiffSdObs = RefSatePosDiffSdObs - AFltvalue1_ForRef;
                             isHasRefL1 = true;
                         }
@@ -451,8 +451,8 @@ namespace StaticBaselineSolve
                             double L2fre = Constant.GetGloL2Fre((int)sdepoch.channel[prnG]);
                             double ioeftmpGlo = GetCombinedIoef(0, 1, L1fre, L2fre);
                             sdepoch.GetPhaseModSdf(ioeftmpGlo, prnG, PosA, Po, out RefSatePosGlo, out RefSatePosDiffSdObsGlo);
-                            double AFltvalue1Glo1_ForRef = GetSdAntiCorrection(0, 1, 299792458.0 / L1fre,
-                            299792458.0 / L2fre, sdepoch.AEle[prnG], sdepoch.BEle[prnG]);
+                            double AFltvalue1Glo1_ForRef = GetSdAntiCorrection(0, 1, Constant.C / L1fre,
+                            Constant.C / L2fre, sdepoch.AEle[prnG], sdepoch.BEle[prnG]);
                             RefSatePosDiffSdObsGlo = RefSatePosDiffSdObsGlo - AFltvalue1Glo1_ForRef;
                             AmFltvalue1Glo1mGlo2_forRef = GetCombinedWavelength(0, 1, L1fre, L2fre);
                             isHasRefL2 = true;
@@ -461,8 +461,8 @@ namespace StaticBaselineSolve
                         {
                             double ioeftmp = 1.7032461936225223;
                             sdepoch.GetPhaseModSdf(ioeftmp, prnC, PosA, Po, out RefSatePosCmp, out RefSatePosDiffSdObsCmp);
-                            double AFltvalue1_For_CMPRef = GetSdAntiCorrection(0, 1, 0.19203948631027648,
-                                                        0.2483493695843067, sdepoch.AEle[prnC], sdepoch.BEle[prnC]);
+                            double AFltvalue1_For_CMPRef = GetSdAntiCorrection(0, 1, Constant.B1_CMP,
+                                                        Constant.B2_CMP, sdepoch.AEle[prnC], sdepoch.BEle[prnC]);
                             RefSatePosDiffSdObsCmp = RefSatePosDiffSdObsCmp - AFltvalue1_For_CMPRef;
                             isHasRefCmp = true;
                         }
@@ -486,10 +486,10 @@ namespace StaticBaselineSolve
                             if (proveprn < 35 & isHasRefL1)
                             {
                                 double ioeftmp = 1.6469444444444445;
-                                double wave_l_tmp = 0.24421021342456825;
+                                double wave_l_tmp = Constant.B2;
                                 sdepoch.GetPhaseModSdf(ioeftmp, proveprn, PosA, Po, out roverpos, out Cdis);
-                                double AFltvalue1_Rove = GetSdAntiCorrection(0, 1, 0.19029367279836487,
-                                                            0.24421021342456825, sdepoch.AEle[proveprn], sdepoch.BEle[proveprn]);
+                                double AFltvalue1_Rove = GetSdAntiCorrection(0, 1, Constant.B1,
+                                                            Constant.B2, sdepoch.AEle[proveprn], sdepoch.BEle[proveprn]);
                                 Cdis -= AFltvalue1_Rove;
                                 B[ia, 0] = (roverpos[0] - RefSatePos[0]);
                                 B[ia, 1] = (roverpos[1] - RefSatePos[1]);
@@ -508,8 +508,8 @@ namespace StaticBaselineSolve
                                 wave_l_glo = GetCombinedWavelength(0, 1, L1fre, L2fre);
 
                                 sdepoch.GetPhaseModSdf(ioeftmpGlo, proveprn, PosA, Po, out roverpos, out Cdis);
-                                double AFltvalue1Glo1 = GetSdAntiCorrection(0, 1, 299792458.0 / L1fre,
-                                    299792458.0 / L2fre, sdepoch.AEle[proveprn], sdepoch.BEle[proveprn]);
+                                double AFltvalue1Glo1 = GetSdAntiCorrection(0, 1, Constant.C / L1fre,
+                                    Constant.C / L2fre, sdepoch.AEle[proveprn], sdepoch.BEle[proveprn]);
                                 Cdis -= AFltvalue1Glo1;
 
                                 B[ia, 0] = (roverpos[0] - RefSatePosGlo[0]);
@@ -527,10 +527,10 @@ namespace StaticBaselineSolve
                             else if (proveprn > 67 & isHasRefCmp)
                             {
                                 double ioeftmp = 1.7032461936225223;
-                                double wave_l_tmp = 0.2483493695843067;
+                                double wave_l_tmp = Constant.B2_CMP;
                                 sdepoch.GetPhaseModSdf(ioeftmp, proveprn, PosA, Po, out roverpos, out Cdis);
-                                double AFltvalue1_cmp = GetSdAntiCorrection(0, 1, 0.19203948631027648,
-                                                            0.2483493695843067, sdepoch.AEle[proveprn], sdepoch.BEle[proveprn]);
+                                double AFltvalue1_cmp = GetSdAntiCorrection(0, 1, Constant.B1_CMP,
+                                                            Constant.B2_CMP, sdepoch.AEle[proveprn], sdepoch.BEle[proveprn]);
                                 Cdis -= AFltvalue1_cmp;
 
                                 B[ia, 0] = (roverpos[0] - RefSatePosCmp[0]);

@@ -101,12 +101,12 @@ namespace StaticBaselineSolve
            // The combined wavelength and ionosphere factor for GPS and BDS are the same for every
            // satellite, so they are computed once. GLONASS values vary with the channel and are
            // filled per satellite later.
-           double CL_lc = GetCombinedWavelength(M1, M2, 1575.42e6, 1227.6e6);
+           double CL_lc = GetCombinedWavelength(M1, M2, Constant.F1, Constant.F2);
            double CL_fc = 0;
            double CL_lc2 = GetCombinedWavelength(M5, M6, 1561.098e6, 1207.14e6);
 
 
-           double fc_lc = GetCombinedIoef(M1, M2, 1575.42e6, 1227.6e6);
+           double fc_lc = GetCombinedIoef(M1, M2, Constant.F1, Constant.F2);
            double fc_fc = 0;
            double fc_lc2 = GetCombinedIoef(M5, M6, 1561.098e6, 1207.14e6);
 
@@ -195,7 +195,7 @@ namespace StaticBaselineSolve
                    if (SdEpochList[ii].prnForSolve.Contains(SD_LC))
                    {
                        SdEpochList[ii].GetPhaseModSdf(fc_lc, SD_LC, PosA, AntennePos, out Loc1, out Up1);
-                       double antid = GetSdAntiCorrection(M1, M2, 0.19029367279836487, 0.24421021342456825, SdEpochList[ii].AEle[SD_LC], SdEpochList[ii].BEle[SD_LC]);
+                       double antid = GetSdAntiCorrection(M1, M2, Constant.B1, Constant.B2, SdEpochList[ii].AEle[SD_LC], SdEpochList[ii].BEle[SD_LC]);
                        Up1 -= antid;
                        SGPS = true;
                    }
@@ -214,7 +214,7 @@ namespace StaticBaselineSolve
                        }
                        fc_fc = GetCombinedIoef(M3, M4, dfGlo_L1, dfGlo_L2);
                        SdEpochList[ii].GetPhaseModSdf(fc_fc, L1SD_LC, PosA, AntennePos, out Loc2, out Up2);
-                       double antid = GetSdAntiCorrection(M3, M4, 2.99792458e8 / dfGlo_L1, 2.99792458e8 / dfGlo_L2, SdEpochList[ii].AEle[L1SD_LC], SdEpochList[ii].BEle[L1SD_LC]);
+                       double antid = GetSdAntiCorrection(M3, M4, Constant.C / dfGlo_L1, Constant.C / dfGlo_L2, SdEpochList[ii].AEle[L1SD_LC], SdEpochList[ii].BEle[L1SD_LC]);
                        Up2 -= antid;
                        CLGloRef = GetCombinedWavelength(M3, M4, dfGlo_L1, dfGlo_L2);
                        SGL = true;
@@ -225,7 +225,7 @@ namespace StaticBaselineSolve
                    if (SdEpochList[ii].prnForSolve.Contains(L2SD_LC))
                    {
                        SdEpochList[ii].GetPhaseModSdf(fc_lc2, L2SD_LC, PosA, AntennePos, out Loc3, out Up3);
-                       double antid = GetSdAntiCorrection(M5, M6, 0.19203948631027648, 0.2483493695843067, SdEpochList[ii].AEle[L2SD_LC], SdEpochList[ii].BEle[L2SD_LC]);
+                       double antid = GetSdAntiCorrection(M5, M6, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[ii].AEle[L2SD_LC], SdEpochList[ii].BEle[L2SD_LC]);
                        Up3 -= antid;
                        SBDS = true;
                    }
@@ -322,7 +322,7 @@ namespace StaticBaselineSolve
                        if (Amindex < 35 && SGPS == true)
                        {
                            SdEpochList[ii].GetPhaseModSdf(fc_lc, Amindex, PosA, AntennePos, out LocSat, out UpSat);
-                           double antid = GetSdAntiCorrection(M1, M2, 0.19029367279836487, 0.24421021342456825, SdEpochList[ii].AEle[Amindex], SdEpochList[ii].BEle[Amindex]);
+                           double antid = GetSdAntiCorrection(M1, M2, Constant.B1, Constant.B2, SdEpochList[ii].AEle[Amindex], SdEpochList[ii].BEle[Amindex]);
                            UpSat -= antid;
                            DLoc[0] = LocSat[0] - Loc1[0];
                            DLoc[1] = LocSat[1] - Loc1[1];
@@ -354,7 +354,7 @@ namespace StaticBaselineSolve
                            CL_fc = GetCombinedWavelength(M3, M4, dfSat_L1, dfSat_L2);
                            fc_fc = GetCombinedIoef(M3, M4, dfSat_L1, dfSat_L2);
                            SdEpochList[ii].GetPhaseModSdf(fc_fc, Amindex, PosA, AntennePos, out LocSat, out UpSat);
-                           double antid = GetSdAntiCorrection(M3, M4, 2.99792458e8 / dfSat_L1, 2.99792458e8 / dfSat_L2, SdEpochList[ii].AEle[Amindex], SdEpochList[ii].BEle[Amindex]);
+                           double antid = GetSdAntiCorrection(M3, M4, Constant.C / dfSat_L1, Constant.C / dfSat_L2, SdEpochList[ii].AEle[Amindex], SdEpochList[ii].BEle[Amindex]);
                            UpSat -= antid;
                            DLoc[0] = LocSat[0] - Loc2[0];
                            DLoc[1] = LocSat[1] - Loc2[1];
@@ -380,7 +380,7 @@ namespace StaticBaselineSolve
                        else if (Amindex > 67 && SBDS == true)
                        {
                            SdEpochList[ii].GetPhaseModSdf(fc_lc2, Amindex, PosA, AntennePos, out LocSat, out UpSat);
-                           double antid = GetSdAntiCorrection(M5, M6, 0.19203948631027648, 0.2483493695843067, SdEpochList[ii].AEle[Amindex], SdEpochList[ii].BEle[Amindex]);
+                           double antid = GetSdAntiCorrection(M5, M6, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[ii].AEle[Amindex], SdEpochList[ii].BEle[Amindex]);
                            UpSat -= antid;
                            DLoc[0] = LocSat[0] - Loc3[0];
                            DLoc[1] = LocSat[1] - Loc3[1];
@@ -455,7 +455,7 @@ namespace StaticBaselineSolve
                        if (SdEpochList[ii].prnForSolve.Contains(SD_LC))
                        {
                            SdEpochList[ii].GetPhaseModSdf(1.6469444444444445, SD_LC, PosA, AntennePos, out Loc1, out Up1);
-                           double antid = GetSdAntiCorrection(0, 1, 0.19029367279836487, 0.24421021342456825, SdEpochList[ii].AEle[SD_LC], SdEpochList[ii].BEle[SD_LC]);
+                           double antid = GetSdAntiCorrection(0, 1, Constant.B1, Constant.B2, SdEpochList[ii].AEle[SD_LC], SdEpochList[ii].BEle[SD_LC]);
                            Up1 -= antid;
                            SGPS = true;
                        }
@@ -466,7 +466,7 @@ namespace StaticBaselineSolve
 
                            double fc_ref = GetCombinedIoef(0, 1, dfGlo_L1, dfGlo_L2);
                            SdEpochList[ii].GetPhaseModSdf(fc_ref, L1SD_LC, PosA, AntennePos, out Loc2, out Up2);
-                           double antid = GetSdAntiCorrection(0, 1, 2.99792458e8 / dfGlo_L1, 2.99792458e8 / dfGlo_L2, SdEpochList[ii].AEle[L1SD_LC], SdEpochList[ii].BEle[L1SD_LC]);
+                           double antid = GetSdAntiCorrection(0, 1, Constant.C / dfGlo_L1, Constant.C / dfGlo_L2, SdEpochList[ii].AEle[L1SD_LC], SdEpochList[ii].BEle[L1SD_LC]);
                            Up2 -= antid;
                            CLGloRef = GetCombinedWavelength(0, 1, dfGlo_L1, dfGlo_L2);
                            SGL = true;
@@ -474,7 +474,7 @@ namespace StaticBaselineSolve
                        if (SdEpochList[ii].prnForSolve.Contains(L2SD_LC))
                        {
                            SdEpochList[ii].GetPhaseModSdf(1.7032461936225223, L2SD_LC, PosA, AntennePos, out Loc3, out Up3);
-                           double antid = GetSdAntiCorrection(0, 1, 0.19203948631027648, 0.2483493695843067, SdEpochList[ii].AEle[L2SD_LC], SdEpochList[ii].BEle[L2SD_LC]);
+                           double antid = GetSdAntiCorrection(0, 1, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[ii].AEle[L2SD_LC], SdEpochList[ii].BEle[L2SD_LC]);
                            Up3 -= antid;
                            SBDS = true;
                        }
@@ -497,9 +497,9 @@ namespace StaticBaselineSolve
                            if (Amindex < 35 && SGPS == true)
                            {
                                double fc_L2 = 1.6469444444444445;
-                               double CL_L2 = 0.24421021342456825;
+                               double CL_L2 = Constant.B2;
                                SdEpochList[ii].GetPhaseModSdf(fc_L2, Amindex, PosA, AntennePos, out LocSat, out UpSat);
-                               double antid = GetSdAntiCorrection(0, 1, 0.19029367279836487, 0.24421021342456825, SdEpochList[ii].AEle[Amindex], SdEpochList[ii].BEle[Amindex]);
+                               double antid = GetSdAntiCorrection(0, 1, Constant.B1, Constant.B2, SdEpochList[ii].AEle[Amindex], SdEpochList[ii].BEle[Amindex]);
                                UpSat -= antid;
                                DLoc[0] = LocSat[0] - Loc1[0];
                                DLoc[1] = LocSat[1] - Loc1[1];
@@ -514,7 +514,7 @@ namespace StaticBaselineSolve
                                double fc_L2 = GetCombinedIoef(0, 1, dfSat_L1, dfSat_L2);
                                double CL_L2 = GetCombinedWavelength(0, 1, dfSat_L1, dfSat_L2);
                                SdEpochList[ii].GetPhaseModSdf(fc_L2, Amindex, PosA, AntennePos, out LocSat, out UpSat);
-                               double antid = GetSdAntiCorrection(0, 1, 2.99792458e8 / dfSat_L1, 2.99792458e8 / dfSat_L2, SdEpochList[ii].AEle[Amindex], SdEpochList[ii].BEle[Amindex]);
+                               double antid = GetSdAntiCorrection(0, 1, Constant.C / dfSat_L1, Constant.C / dfSat_L2, SdEpochList[ii].AEle[Amindex], SdEpochList[ii].BEle[Amindex]);
                                UpSat -= antid;
                                DLoc[0] = LocSat[0] - Loc2[0];
                                DLoc[1] = LocSat[1] - Loc2[1];
@@ -525,9 +525,9 @@ namespace StaticBaselineSolve
                            else if (Amindex > 67 && SBDS == true)
                            {
                                double fc_L2 = 1.7032461936225223;
-                               double CL_L2 = 0.2483493695843067;
+                               double CL_L2 = Constant.B2_CMP;
                                SdEpochList[ii].GetPhaseModSdf(fc_L2, Amindex, PosA, AntennePos, out LocSat, out UpSat);
-                               double antid = GetSdAntiCorrection(0, 1, 0.19203948631027648, 0.2483493695843067, SdEpochList[ii].AEle[Amindex], SdEpochList[ii].BEle[Amindex]);
+                               double antid = GetSdAntiCorrection(0, 1, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[ii].AEle[Amindex], SdEpochList[ii].BEle[Amindex]);
                                UpSat -= antid;
                                DLoc[0] = LocSat[0] - Loc3[0];
                                DLoc[1] = LocSat[1] - Loc3[1];

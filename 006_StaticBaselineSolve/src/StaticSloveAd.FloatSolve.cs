@@ -90,14 +90,14 @@ namespace StaticBaselineSolve
             double Rn2 = 0.56204379562043794;
             double Pn2 = 1.9836839845427220;
 
-            double WLf1c = GetCombinedWavelength(FL1c, FL2c, 1.57542E+9, 1.2276E+9);
+            double WLf1c = GetCombinedWavelength(FL1c, FL2c, Constant.F1, Constant.F2);
 
             double WLs2c = 0;
-            double WLy3c = GetCombinedWavelength(BL1c, BL2c, 1.561098E+9, 1.20714E+9);
+            double WLy3c = GetCombinedWavelength(BL1c, BL2c, Constant.F1_CMP, Constant.F2_CMP);
 
-            double f1c = GetCombinedIoef(FL1c, FL2c, 1.57542E+9, 1.2276E+9);
+            double f1c = GetCombinedIoef(FL1c, FL2c, Constant.F1, Constant.F2);
             double s2c = 0;
-            double f3c = GetCombinedIoef(BL1c, BL2c, 1.561098E+9, 1.20714E+9);
+            double f3c = GetCombinedIoef(BL1c, BL2c, Constant.F1_CMP, Constant.F2_CMP);
             // The iteration moves a copy; PosB is written only after a successful solve.
             Position.SpatialPosition mPosB = this.PosB.Clone();
             // A-priori phase sigma scaled by the combined wavelength and the coefficient norm. For
@@ -229,8 +229,8 @@ namespace StaticBaselineSolve
                     {
                         this.SdEpochList[i].GetPhaseModSdf(f1c, NRPrn, this.PosA, mPosB, out FSdEM, out FSdA1);
                         double sAntiCorrectionF = this.GetSdAntiCorrection(FL1c, FL2c,
-                             0.19029367279836487,
-                             0.24421021342456825,
+                             Constant.B1,
+                             Constant.B2,
                              this.SdEpochList[i].AEle[NRPrn],
                              this.SdEpochList[i].BEle[NRPrn]);
 
@@ -256,8 +256,8 @@ namespace StaticBaselineSolve
                         this.SdEpochList[i].GetPhaseModSdf(s2c, NRPrnGlo, this.PosA, mPosB, out SSdEM, out SSdA1);
 
                         double sAntiCorrectionS = this.GetSdAntiCorrection(SL1c, SL2c,
-                            2.99792458E+8 / SL1cChanel,
-                            2.99792458E+8 / SL2cChanel,
+                            Constant.C / SL1cChanel,
+                            Constant.C / SL2cChanel,
                             this.SdEpochList[i].AEle[NRPrnGlo],
                             this.SdEpochList[i].BEle[NRPrnGlo]);
                         SSdA1 = SSdA1 - sAntiCorrectionS;
@@ -274,8 +274,8 @@ namespace StaticBaselineSolve
                     {
                         this.SdEpochList[i].GetPhaseModSdf(f3c, NRPrnCmp, this.PosA, mPosB, out BSdEM, out BSdA1);
                         double sAntiCorrectionB = this.GetSdAntiCorrection(BL1c, BL2c,
-                             0.19203948631027648,
-                             0.2483493695843067,
+                             Constant.B1_CMP,
+                             Constant.B2_CMP,
                              this.SdEpochList[i].AEle[NRPrnCmp],
                              this.SdEpochList[i].BEle[NRPrnCmp]);
                         BSdA1 = BSdA1 - sAntiCorrectionB;
@@ -384,8 +384,8 @@ namespace StaticBaselineSolve
                         {
                             this.SdEpochList[i].GetPhaseModSdf(f1c, svPrn, this.PosA, mPosB, out CurSdEM, out CurSdA1);
                             double sAntiCorrectionF = this.GetSdAntiCorrection(FL1c, FL2c,
-                                  0.19029367279836487,
-                                  0.24421021342456825,
+                                  Constant.B1,
+                                  Constant.B2,
                                   this.SdEpochList[i].AEle[svPrn],
                                   this.SdEpochList[i].BEle[svPrn]);
                             CurSdA1 = CurSdA1 - sAntiCorrectionF;
@@ -448,8 +448,8 @@ namespace StaticBaselineSolve
                             this.SdEpochList[i].GetPhaseModSdf(s2c, svPrn, this.PosA, mPosB, out CurSdEM, out CurSdA1);
 
                             double sAntiCorrectionS = this.GetSdAntiCorrection(SL1c, SL2c,
-                                  2.99792458E+8 / FL1cChanel,
-                                  2.99792458E+8 / FL2cChanel,
+                                  Constant.C / FL1cChanel,
+                                  Constant.C / FL2cChanel,
                                   this.SdEpochList[i].AEle[svPrn],
                                   this.SdEpochList[i].BEle[svPrn]);
                             CurSdA1 = CurSdA1 - sAntiCorrectionS;
@@ -503,8 +503,8 @@ namespace StaticBaselineSolve
                         {
                             this.SdEpochList[i].GetPhaseModSdf(f3c, svPrn, this.PosA, mPosB, out CurSdEM, out CurSdA1);
                             double sAntiCorrectionB = this.GetSdAntiCorrection(BL1c, BL2c,
-                                 0.19203948631027648,
-                                 0.2483493695843067,
+                                 Constant.B1_CMP,
+                                 Constant.B2_CMP,
                                  this.SdEpochList[i].AEle[svPrn],
                                  this.SdEpochList[i].BEle[svPrn]);
                             CurSdA1 = CurSdA1 - sAntiCorrectionB;
@@ -616,8 +616,8 @@ namespace StaticBaselineSolve
                             this.SdEpochList[i].GetPhaseModSdf(SdEM, NRPrn, this.PosA, mPosB, out FSdEM, out FSdA1);
 
                             double tro = this.GetSdAntiCorrection(0, 1,
-                                 0.19029367279836487,
-                                 0.24421021342456825,
+                                 Constant.B1,
+                                 Constant.B2,
                                  this.SdEpochList[i].AEle[NRPrn],
                                  this.SdEpochList[i].BEle[NRPrn]);
 
@@ -634,8 +634,8 @@ namespace StaticBaselineSolve
 
                             this.SdEpochList[i].GetPhaseModSdf(WaveGloSca, NRPrnGlo, this.PosA, mPosB, out SSdEM, out SSdA1);
                             double tro = this.GetSdAntiCorrection(0, 1,
-                                 2.99792458E+8 / SL1cChanel,
-                                 2.99792458E+8 / SL2cChanel,
+                                 Constant.C / SL1cChanel,
+                                 Constant.C / SL2cChanel,
                                  this.SdEpochList[i].AEle[NRPrnGlo],
                                  this.SdEpochList[i].BEle[NRPrnGlo]);
 
@@ -651,8 +651,8 @@ namespace StaticBaselineSolve
                             this.SdEpochList[i].GetPhaseModSdf(SdEM, NRPrnCmp, this.PosA, mPosB, out BSdEM, out BSdA1);
 
                             double tro = this.GetSdAntiCorrection(0, 1,
-                                 0.19203948631027648,
-                                 0.2483493695843067,
+                                 Constant.B1_CMP,
+                                 Constant.B2_CMP,
                                  this.SdEpochList[i].AEle[NRPrnCmp],
                                  this.SdEpochList[i].BEle[NRPrnCmp]);
 
@@ -682,11 +682,11 @@ namespace StaticBaselineSolve
                             if ((svPrn) < 35 && SdSatisfied)
                             {
                                 double SdEM = 1.6469444444444445;
-                                double WL2 = 0.24421021342456825;
+                                double WL2 = Constant.B2;
                                 this.SdEpochList[i].GetPhaseModSdf(SdEM, svPrn, this.PosA, mPosB, out CurSdEM, out CurSdA1);
                                 double tro = this.GetSdAntiCorrection(0, 1,
-                                     0.19029367279836487,
-                                     0.24421021342456825,
+                                     Constant.B1,
+                                     Constant.B2,
                                      this.SdEpochList[i].AEle[svPrn],
                                      this.SdEpochList[i].BEle[svPrn]);
                                 CurSdA1 = CurSdA1 - tro;
@@ -720,8 +720,8 @@ namespace StaticBaselineSolve
                                 this.SdEpochList[i].GetPhaseModSdf(ChL1m, svPrn, this.PosA, mPosB, out CurSdEM, out CurSdA1);
 
                                 double tro = this.GetSdAntiCorrection(0, 1,
-                                     2.99792458E+8 / FL1cChanel,
-                                     2.99792458E+8 / FL2cChanel,
+                                     Constant.C / FL1cChanel,
+                                     Constant.C / FL2cChanel,
                                      this.SdEpochList[i].AEle[svPrn],
                                      this.SdEpochList[i].BEle[svPrn]);
                                 CurSdA1 = CurSdA1 - tro;
@@ -749,13 +749,13 @@ namespace StaticBaselineSolve
                             else if ((svPrn) > 67 && SdSatisfiedCmp)
                             {
                                 double SdEM = 1.7032461936225223;
-                                double WL2 = 0.2483493695843067;
+                                double WL2 = Constant.B2_CMP;
 
                                 this.SdEpochList[i].GetPhaseModSdf(SdEM, svPrn, this.PosA, mPosB, out CurSdEM, out CurSdA1);
 
                                 double tro = this.GetSdAntiCorrection(0, 1,
-                                     0.19203948631027648,
-                                     0.2483493695843067,
+                                     Constant.B1_CMP,
+                                     Constant.B2_CMP,
                                      this.SdEpochList[i].AEle[svPrn],
                                      this.SdEpochList[i].BEle[svPrn]);
                                 CurSdA1 = CurSdA1 - tro;

@@ -106,11 +106,11 @@ namespace StaticBaselineSolve
                         {
                             double refPos = 1;
                             SdEpochList[epoch].GetPhaseModSdf(refPos, ptPrnt, PosA, tRover, out refPartialsL1, out refModL1);
-                            var antiCorrection = GetSdAntiCorrection(1d, 0d, 0.19029367279836487, 0.24421021342456825, SdEpochList[epoch].AEle[ptPrnt], SdEpochList[epoch].BEle[ptPrnt]);
+                            var antiCorrection = GetSdAntiCorrection(1d, 0d, Constant.B1, Constant.B2, SdEpochList[epoch].AEle[ptPrnt], SdEpochList[epoch].BEle[ptPrnt]);
                             refModL1 -= antiCorrection;
                             refPos = 1.6469444444444445;
                             SdEpochList[epoch].GetPhaseModSdf(refPos, ptPrnt, PosA, tRover, out refPartialsL2, out refModL2);
-                            var antiCorrection2 = GetSdAntiCorrection(0d, 1d, 0.19029367279836487, 0.24421021342456825, SdEpochList[epoch].AEle[ptPrnt], SdEpochList[epoch].BEle[ptPrnt]);
+                            var antiCorrection2 = GetSdAntiCorrection(0d, 1d, Constant.B1, Constant.B2, SdEpochList[epoch].AEle[ptPrnt], SdEpochList[epoch].BEle[ptPrnt]);
                             refModL2 -= antiCorrection2;
                             for (j = 0; j < SdEpochList[epoch].prnForSolve.Count; j++)
                             {
@@ -137,9 +137,9 @@ namespace StaticBaselineSolve
                                     SolvModeSelected == StaticSloveMode.singelfreeL1)
                                 {
                                     var rMod = 1.0;
-                                    var wavelengthL1 = 0.19029367279836487;
+                                    var wavelengthL1 = Constant.B1;
                                     SdEpochList[epoch].GetPhaseModSdf(rMod, prn, PosA, tRover, out partials, out satMod);
-                                    var antiCorrL1 = GetSdAntiCorrection(1d, 0d, 0.19029367279836487, 0.24421021342456825, SdEpochList[epoch].AEle[prn], SdEpochList[epoch].BEle[prn]);
+                                    var antiCorrL1 = GetSdAntiCorrection(1d, 0d, Constant.B1, Constant.B2, SdEpochList[epoch].AEle[prn], SdEpochList[epoch].BEle[prn]);
                                     satMod -= antiCorrL1;
                                     // This is the double difference of observed minus modeled
                                     // phase in cycles. The modeled ranges are divided by the
@@ -158,9 +158,9 @@ namespace StaticBaselineSolve
                                     SolvModeSelected == StaticSloveMode.singelfreeL2)
                                 {
                                     var l2Factor = 1.6469444444444445;
-                                    var wavelengthL2 = 0.24421021342456825;
+                                    var wavelengthL2 = Constant.B2;
                                     SdEpochList[epoch].GetPhaseModSdf(l2Factor, prn, PosA, tRover, out partials, out satMod);
-                                    var antiCorrL2 = GetSdAntiCorrection(0d, 1d, 0.19029367279836487, 0.24421021342456825, SdEpochList[epoch].AEle[prn], SdEpochList[epoch].BEle[prn]);
+                                    var antiCorrL2 = GetSdAntiCorrection(0d, 1d, Constant.B1, Constant.B2, SdEpochList[epoch].AEle[prn], SdEpochList[epoch].BEle[prn]);
                                     satMod -= antiCorrL2;
                                     l2Diff = (SdEpochList[epoch].L2[prn] - satMod / wavelengthL2) - (SdEpochList[epoch].L2[ptPrnt] - refModL2 / wavelengthL2);
                                     if (l2Last[prn, 0] >= 0.0)

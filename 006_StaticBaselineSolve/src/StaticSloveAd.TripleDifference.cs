@@ -114,7 +114,7 @@ namespace StaticBaselineSolve
                     {
                         #region 参考星相位
                         double u1 = 1;
-                        double lTemp = 0.19029367279836487;
+                        double lTemp = Constant.B1;
                         double[] Pos1 = new double[3];
                         double phase1 = 0;
 
@@ -324,7 +324,7 @@ namespace StaticBaselineSolve
 
                         int j2;
                         double u2 = 1;
-                        double lTemp = 0.24421021342456825;
+                        double lTemp = Constant.B2;
                         double[] Pos1 = new double[3];
                         double phase1 = 0;
 

@@ -557,11 +557,11 @@ namespace StaticBaselineSolve
             double sigma2 = 0;
             double sigma3 = 0;
             //各系统载波波长及光速
-            const double gpsLambda1 = 0.19029367279836487;
-            const double gpsLambda2 = 0.24421021342456825;
-            const double cmpLambda1 = 0.19203948631027648;
-            const double cmpLambda2 = 0.2483493695843067;
-            const double lightVelocity = 2.99792458e+08;
+            const double gpsLambda1 = Constant.B1;
+            const double gpsLambda2 = Constant.B2;
+            const double cmpLambda1 = Constant.B1_CMP;
+            const double cmpLambda2 = Constant.B2_CMP;
+            const double lightVelocity = Constant.C;
 
             int i, j;
             ////对概略坐标进行赋值

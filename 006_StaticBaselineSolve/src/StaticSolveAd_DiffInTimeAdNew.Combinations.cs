@@ -130,8 +130,8 @@ namespace StaticBaselineSolve
                         double Nw = (p1 * (SdEpochList[i].L1[prn] - SdEpochList[i].L1[refSate])
                                     + p2 * (SdEpochList[i].L2[prn] - SdEpochList[i].L2[refSate])
                                     - LwlCombined2 * (
-                                     p1 * (SdEpochList[i].CA[prn] - SdEpochList[i].CA[refSate]) / 0.19029367279836487
-                                    - p2 * (SdEpochList[i].CY[prn] - SdEpochList[i].CY[refSate]) / 0.24421021342456825
+                                     p1 * (SdEpochList[i].CA[prn] - SdEpochList[i].CA[refSate]) / Constant.B1
+                                    - p2 * (SdEpochList[i].CY[prn] - SdEpochList[i].CY[refSate]) / Constant.B2
                                      )
                                   );
                         if (j == 0)
@@ -239,7 +239,7 @@ namespace StaticBaselineSolve
             double q = L1Coef * F1 + L2Coef * F2;// 组合观测值的频率
             // Speed of light in m/s over the combined frequency in Hz gives metres; coefficients
             // that make q zero yield infinity.
-            double CombinedWavelength = 2.99792458e+08 / q;
+            double CombinedWavelength = Constant.C / q;
             return CombinedWavelength;
         }
         /// <summary>
@@ -254,7 +254,7 @@ namespace StaticBaselineSolve
             // Ionospheric factor of the combination relative to the first frequency's delay,
             // expressed through each signal's squared-frequency scaling and the combined
             // wavelength.
-            double CombinedIoef = (L1Coef * L1Wvl * F1 + L2Coef * L2Wvl * F2) / 2.99792458e+08 * wvl;
+            double CombinedIoef = (L1Coef * L1Wvl * F1 + L2Coef * L2Wvl * F2) / Constant.C * wvl;
             return CombinedIoef;
         }
     }

@@ -168,8 +168,8 @@ namespace StaticBaselineSolve
                     double[] PhaseL2FXXGalLeft = new double[3];//单差的L1历正后剩余的值
                     double PhaseL2FXXGalLeftMod = 0;
                     bool bGPS = false, bGLO = false, bBDS = false, bGAL = false;
-                    double dGPSL1Fre = 1, dGPSL1Wlng = 0.19029367279836487;
-                    double dGPSL2Fre = 1.6469444444444445, dGPSL2Wlng = 0.24421021342456825;
+                    double dGPSL1Fre = 1, dGPSL1Wlng = Constant.B1;
+                    double dGPSL2Fre = 1.6469444444444445, dGPSL2Wlng = Constant.B2;
 
                     int n;
                     // If the GPS reference is missing at this epoch, GPS satellites cannot be
@@ -179,11 +179,11 @@ namespace StaticBaselineSolve
                     {
                         dGPSL1Fre = 1;
                         SdEpochList[i].GetPhaseModSdf(dGPSL1Fre, iRefSat, PosA, np, out PhaseL1FXXGps, out PhaseL1FXXGpsMod); // PhaseL1FXXGps是单差相位模型改哼后的值; PhaseL1FXXGpsMod接收单差改正和第一个点改正后的距离值
-                        double CorrectionSD1 = GetSdAntiCorrection(1, 0, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[iRefSat], SdEpochList[i].BEle[iRefSat]);
+                        double CorrectionSD1 = GetSdAntiCorrection(1, 0, Constant.B1, Constant.B2, SdEpochList[i].AEle[iRefSat], SdEpochList[i].BEle[iRefSat]);
                         PhaseL1FXXGpsMod -= CorrectionSD1;
                         dGPSL2Fre = 1.6469444444444445;
                         SdEpochList[i].GetPhaseModSdf(dGPSL2Fre, iRefSat, PosA, np, out PhaseL2FXXGps, out PhaseL2FXXGpsMod);
-                        double CorrectionSD2 = GetSdAntiCorrection(0, 1, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[iRefSat], SdEpochList[i].BEle[iRefSat]);
+                        double CorrectionSD2 = GetSdAntiCorrection(0, 1, Constant.B1, Constant.B2, SdEpochList[i].AEle[iRefSat], SdEpochList[i].BEle[iRefSat]);
                         PhaseL2FXXGpsMod -= CorrectionSD2;
                         bGPS = true;
                     }
@@ -233,12 +233,12 @@ namespace StaticBaselineSolve
                         // below.
                         dGPSL1Fre = 1.0184327918525378;
                         SdEpochList[i].GetPhaseModSdf(dGPSL1Fre, iRefSatCmp, PosA, np, out PhaseL1FXXCmp, out PhaseL1FXXCmpMod);
-                        double CorrectionSD1 = GetSdAntiCorrection(1, 0, 0.19203948631027648, 0.2483493695843067, SdEpochList[i].AEle[iRefSatCmp], SdEpochList[i].BEle[iRefSatCmp]);
+                        double CorrectionSD1 = GetSdAntiCorrection(1, 0, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[i].AEle[iRefSatCmp], SdEpochList[i].BEle[iRefSatCmp]);
                         PhaseL1FXXCmpMod -= CorrectionSD1;
 
                         dGPSL2Fre = 1.7032461936225223;
                         SdEpochList[i].GetPhaseModSdf(dGPSL2Fre, iRefSatCmp, PosA, np, out PhaseL2FXXCmp, out PhaseL2FXXCmpMod);
-                        double CorrectionSD2 = GetSdAntiCorrection(0, 1, 0.19203948631027648, 0.2483493695843067, SdEpochList[i].AEle[iRefSatCmp], SdEpochList[i].BEle[iRefSatCmp]);
+                        double CorrectionSD2 = GetSdAntiCorrection(0, 1, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[i].AEle[iRefSatCmp], SdEpochList[i].BEle[iRefSatCmp]);
                         PhaseL2FXXCmpMod -= CorrectionSD2;
                         bBDS = true;
                     }
@@ -257,12 +257,12 @@ namespace StaticBaselineSolve
                     {
                         dGPSL1Fre = 1;
                         SdEpochList[i].GetPhaseModSdf(dGPSL1Fre, iRefSatGal, PosA, np, out PhaseL1FXXGal, out PhaseL1FXXGalMod);
-                        double CorrectionSD1 = GetSdAntiCorrection(1, 0, 0.19029367279836487, 0.25482804879085386, SdEpochList[i].AEle[iRefSatGal], SdEpochList[i].BEle[iRefSatGal]);
+                        double CorrectionSD1 = GetSdAntiCorrection(1, 0, Constant.B1, 0.25482804879085386, SdEpochList[i].AEle[iRefSatGal], SdEpochList[i].BEle[iRefSatGal]);
                         PhaseL1FXXGalMod -= CorrectionSD1;
 
                         dGPSL2Fre = 1.7932703213610586;
                         SdEpochList[i].GetPhaseModSdf(dGPSL2Fre, iRefSatGal, PosA, np, out PhaseL2FXXGal, out PhaseL2FXXGalMod);
-                        double CorrectionSD2 = GetSdAntiCorrection(0, 1, 0.19029367279836487, 0.25482804879085386, SdEpochList[i].AEle[iRefSatGal], SdEpochList[i].BEle[iRefSatGal]);
+                        double CorrectionSD2 = GetSdAntiCorrection(0, 1, Constant.B1, 0.25482804879085386, SdEpochList[i].AEle[iRefSatGal], SdEpochList[i].BEle[iRefSatGal]);
                         PhaseL2FXXGalMod -= CorrectionSD2;
                         bGAL = true;
                     }
@@ -320,9 +320,9 @@ namespace StaticBaselineSolve
                         {
                             if (Constant.GetSatSys(prn) == 0 && bGPS)
                             {
-                                dGPSL1Fre = 1; dGPSL1Wlng = 0.19029367279836487;
+                                dGPSL1Fre = 1; dGPSL1Wlng = Constant.B1;
                                 SdEpochList[i].GetPhaseModSdf(dGPSL1Fre, prn, PosA, np, out PhaseL1FXXGpsLeft, out PhaseL1FXXGpsLeftMod);
-                                double CorrectionSD1 = GetSdAntiCorrection(1, 0, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
+                                double CorrectionSD1 = GetSdAntiCorrection(1, 0, Constant.B1, Constant.B2, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
                                 PhaseL1FXXGpsLeftMod -= CorrectionSD1;
                                 // This is the double difference in cycles: the observed phase
                                 // minus modelled range per wavelength, for this satellite minus
@@ -344,17 +344,17 @@ namespace StaticBaselineSolve
                             else if (Constant.GetSatSys(prn) == 2 && bBDS)
                             {
                                 dGPSL1Fre = 1.0184327918525378;
-                                dGPSL1Wlng = 0.19203948631027648;
+                                dGPSL1Wlng = Constant.B1_CMP;
                                 SdEpochList[i].GetPhaseModSdf(dGPSL1Fre, prn, PosA, np, out PhaseL1FXXCmpLeft, out PhaseL1FXXCmpLeftMod);
-                                double CorrectionSD1 = GetSdAntiCorrection(1, 0, 0.19203948631027648, 0.2483493695843067, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
+                                double CorrectionSD1 = GetSdAntiCorrection(1, 0, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
                                 PhaseL1FXXCmpLeftMod -= CorrectionSD1;
                                 dDeltaL1 = SdEpochList[i].L1[prn] - PhaseL1FXXCmpLeftMod / dGPSL1Wlng - (SdEpochList[i].L1[iRefSatCmp] - PhaseL1FXXCmpMod / dGPSL1Wlng);//卫星之间的转换
                             }
                             else if (Constant.GetSatSys(prn) == 3 && bGAL)
                             {
-                                dGPSL1Fre = 1; dGPSL1Wlng = 0.19029367279836487;
+                                dGPSL1Fre = 1; dGPSL1Wlng = Constant.B1;
                                 SdEpochList[i].GetPhaseModSdf(dGPSL1Fre, prn, PosA, np, out PhaseL1FXXGalLeft, out PhaseL1FXXGalLeftMod);
-                                double CorrectionSD1 = GetSdAntiCorrection(1, 0, 0.19029367279836487, 0.25482804879085386, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
+                                double CorrectionSD1 = GetSdAntiCorrection(1, 0, Constant.B1, 0.25482804879085386, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
                                 PhaseL1FXXGalLeftMod -= CorrectionSD1;
                                 dDeltaL1 = SdEpochList[i].L1[prn] - PhaseL1FXXGalLeftMod / dGPSL1Wlng - (SdEpochList[i].L1[iRefSatGal] - PhaseL1FXXGalMod / dGPSL1Wlng);//卫星之间的转换
                             }
@@ -378,9 +378,9 @@ namespace StaticBaselineSolve
                         {
                             if (Constant.GetSatSys(prn) == 0 && bGPS)
                             {
-                                dGPSL2Fre = 1.6469444444444445; dGPSL2Wlng = 0.24421021342456825;
+                                dGPSL2Fre = 1.6469444444444445; dGPSL2Wlng = Constant.B2;
                                 SdEpochList[i].GetPhaseModSdf(dGPSL2Fre, prn, PosA, np, out PhaseL2FXXGpsLeft, out PhaseL2FXXGpsLeftMod);
-                                double CorrectionSD1 = GetSdAntiCorrection(0, 1, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
+                                double CorrectionSD1 = GetSdAntiCorrection(0, 1, Constant.B1, Constant.B2, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
                                 PhaseL2FXXGpsLeftMod -= CorrectionSD1;
                                 dDeltaL2 = SdEpochList[i].L2[prn] - PhaseL2FXXGpsLeftMod / dGPSL2Wlng - (SdEpochList[i].L2[iRefSat] - PhaseL2FXXGpsMod / dGPSL2Wlng);//卫星之间的转换
                             }
@@ -396,9 +396,9 @@ namespace StaticBaselineSolve
                             else if (Constant.GetSatSys(prn) == 2 && bBDS)
                             {
                                 dGPSL2Fre = 1.7032461936225223;
-                                dGPSL2Wlng = 0.2483493695843067;
+                                dGPSL2Wlng = Constant.B2_CMP;
                                 SdEpochList[i].GetPhaseModSdf(dGPSL2Fre, prn, PosA, np, out PhaseL2FXXCmpLeft, out PhaseL2FXXCmpLeftMod);
-                                double CorrectionSD1 = GetSdAntiCorrection(0, 1, 0.19203948631027648, 0.2483493695843067, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
+                                double CorrectionSD1 = GetSdAntiCorrection(0, 1, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
                                 PhaseL2FXXCmpLeftMod -= CorrectionSD1;
                                 dDeltaL2 = SdEpochList[i].L2[prn] - PhaseL2FXXCmpLeftMod / dGPSL2Wlng - (SdEpochList[i].L2[iRefSatCmp] - PhaseL2FXXCmpMod / dGPSL2Wlng);//卫星之间的转换
                             }
@@ -407,7 +407,7 @@ namespace StaticBaselineSolve
                                 dGPSL2Fre = 1.7932703213610586;
                                 dGPSL2Wlng = 0.25482804879085386;
                                 SdEpochList[i].GetPhaseModSdf(dGPSL2Fre, prn, PosA, np, out PhaseL2FXXGalLeft, out PhaseL2FXXGalLeftMod);
-                                double CorrectionSD1 = GetSdAntiCorrection(0, 1, 0.19029367279836487, 0.25482804879085386, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
+                                double CorrectionSD1 = GetSdAntiCorrection(0, 1, Constant.B1, 0.25482804879085386, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
                                 PhaseL2FXXGalLeftMod -= CorrectionSD1;
                                 dDeltaL2 = SdEpochList[i].L2[prn] - PhaseL2FXXGalLeftMod / dGPSL2Wlng - (SdEpochList[i].L2[iRefSatGal] - PhaseL2FXXGalMod / dGPSL2Wlng);//卫星之间的转换
                             }

@@ -117,14 +117,14 @@ namespace StaticBaselineSolve
             double FixWaveFactor = 0.5620437956204379;
             double FixAmbFactor = 1.983683984542722;
             //双星差频链之差之后的波长调参
-            double wl = StaticSloveAd.GetCombinedWavelength(DD1, DD2, 1.57542e+09, 1.2276e+09);
+            double wl = StaticSloveAd.GetCombinedWavelength(DD1, DD2, Constant.F1, Constant.F2);
             // Only the GLONASS combination wavelength is computed per satellite. wl and wl2 are
             // fixed per system because their frequencies are constant.
             double wlGlo = 0;
-            double wl2 = StaticSloveAd.GetCombinedWavelength(DD5, DD6, 1.561098e+09, 1.20714e+09);
-            double Ioef3 = StaticSloveAd.GetCombinedIoef(DD1, DD2, 1.57542e+09, 1.2276e+09);
+            double wl2 = StaticSloveAd.GetCombinedWavelength(DD5, DD6, Constant.F1_CMP, Constant.F2_CMP);
+            double Ioef3 = StaticSloveAd.GetCombinedIoef(DD1, DD2, Constant.F1, Constant.F2);
             double Ioef4 = 0;
-            double Ioef5 = StaticSloveAd.GetCombinedIoef(DD5, DD6, 1.561098e+09, 1.20714e+09);
+            double Ioef5 = StaticSloveAd.GetCombinedIoef(DD5, DD6, Constant.F1_CMP, Constant.F2_CMP);
             SpatialPosition TheSP = PosB.Clone();
             Matrix L = new Matrix();
             int refgps = -1, refglo = -1, refcmp = -1;
@@ -194,7 +194,7 @@ namespace StaticBaselineSolve
                 if (SdEpochList[i].prnForSolve.Contains(refgps))
                 {
                     SdEpochList[i].GetPhaseModSdf(Ioef3, refgps, PosA, TheSP, out posrcopy, out modrcopy);
-                    double SdAngularCorrectionref = GetSdAntiCorrection(DD1, DD2, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[refgps], SdEpochList[i].BEle[refgps]);
+                    double SdAngularCorrectionref = GetSdAntiCorrection(DD1, DD2, Constant.B1, Constant.B2, SdEpochList[i].AEle[refgps], SdEpochList[i].BEle[refgps]);
                     modrcopy -= SdAngularCorrectionref;
                     haveGpsRef = true;
                 }
@@ -213,7 +213,7 @@ namespace StaticBaselineSolve
                     Ioef4 = StaticSloveAd.GetCombinedIoef(DD3, DD4, f1, f2);
                     SdEpochList[i].GetPhaseModSdf(Ioef4, refglo, PosA, TheSP, out posbcopy, out modbcopy);
                     double SdAngularCorrectionref = GetSdAntiCorrection(DD3, DD4,
-                        2.99792458e+08 / f1, 2.99792458e+08 / f2, SdEpochList[i].AEle[refglo], SdEpochList[i].BEle[refglo]);
+                        Constant.C / f1, Constant.C / f2, SdEpochList[i].AEle[refglo], SdEpochList[i].BEle[refglo]);
                     modbcopy -= SdAngularCorrectionref;
                     // wlRef is the reference satellite's wavelength. Other GLONASS satellites can
                     // have a different wavelength, and that difference is corrected with
@@ -225,7 +225,7 @@ namespace StaticBaselineSolve
                 if (SdEpochList[i].prnForSolve.Contains(refcmp))
                 {
                     SdEpochList[i].GetPhaseModSdf(Ioef5, refcmp, PosA, TheSP, out poscmpcopy, out modcmpcopy);
-                    double SdAngularCorrectionref = GetSdAntiCorrection(DD5, DD6, 0.19203948631027648, 0.2483493695843067, SdEpochList[i].AEle[refcmp], SdEpochList[i].BEle[refcmp]);
+                    double SdAngularCorrectionref = GetSdAntiCorrection(DD5, DD6, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[i].AEle[refcmp], SdEpochList[i].BEle[refcmp]);
                     modcmpcopy -= SdAngularCorrectionref;
                     haveCmpRef = true;
                 }
@@ -333,7 +333,7 @@ namespace StaticBaselineSolve
                     {
 
                         SdEpochList[i].GetPhaseModSdf(Ioef3, prn, PosA, TheSP, out AE, out M);
-                        double SdAngularCorrectr = GetSdAntiCorrection(DD1, DD2, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
+                        double SdAngularCorrectr = GetSdAntiCorrection(DD1, DD2, Constant.B1, Constant.B2, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
                         M -= SdAngularCorrectr;
                         // The design row is the difference of the satellite's and the reference's
                         // geometry vectors from GetPhaseModSdf. This gives three columns for the
@@ -372,7 +372,7 @@ namespace StaticBaselineSolve
                         Ioef4 = StaticSloveAd.GetCombinedIoef(DD3, DD4, f1, f2);
                         SdEpochList[i].GetPhaseModSdf(Ioef4, prn, PosA, TheSP, out AE, out M);
                         double SdAngularCorrection2a = GetSdAntiCorrection(DD3, DD4,
-                            2.99792458e+08 / f1, 2.99792458e+08 / f2, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
+                            Constant.C / f1, Constant.C / f2, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
                         M -= SdAngularCorrection2a;
                         ccc[0] = AE[0] - posbcopy[0];
                         ccc[1] = AE[1] - posbcopy[1];
@@ -400,7 +400,7 @@ namespace StaticBaselineSolve
                     {
 
                         SdEpochList[i].GetPhaseModSdf(Ioef5, prn, PosA, TheSP, out AE, out M);
-                        double SdAngularCorrection2a = GetSdAntiCorrection(DD5, DD6, 0.19203948631027648, 0.2483493695843067, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
+                        double SdAngularCorrection2a = GetSdAntiCorrection(DD5, DD6, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
                         M -= SdAngularCorrection2a;
                         ccc[0] = AE[0] - poscmpcopy[0];
                         ccc[1] = AE[1] - poscmpcopy[1];
@@ -478,7 +478,7 @@ namespace StaticBaselineSolve
                     {
                         double IoefL2Gps = 1.6469444444444445;
                         SdEpochList[i].GetPhaseModSdf(IoefL2Gps, refgps, PosA, TheSP, out posrcopy, out modrcopy);
-                        double SdAngularCorrectiongps = GetSdAntiCorrection(0, 1, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[refgps], SdEpochList[i].BEle[refgps]);
+                        double SdAngularCorrectiongps = GetSdAntiCorrection(0, 1, Constant.B1, Constant.B2, SdEpochList[i].AEle[refgps], SdEpochList[i].BEle[refgps]);
                         modrcopy -= SdAngularCorrectiongps;
                         haveGpsRef = true;
                     }
@@ -489,7 +489,7 @@ namespace StaticBaselineSolve
                         double IoefL2Glo = StaticSloveAd.GetCombinedIoef(0, 1, f1, f2);
                         SdEpochList[i].GetPhaseModSdf(IoefL2Glo, refglo, PosA, TheSP, out posbcopy, out modbcopy);
                         double SdAngularCorrection2a = GetSdAntiCorrection(0, 1,
-                            2.99792458e+08 / f1, 2.99792458e+08 / f2, SdEpochList[i].AEle[refglo], SdEpochList[i].BEle[refglo]);
+                            Constant.C / f1, Constant.C / f2, SdEpochList[i].AEle[refglo], SdEpochList[i].BEle[refglo]);
                         modbcopy -= SdAngularCorrection2a;
                         wlRef = StaticSloveAd.GetCombinedWavelength(0, 1, f1, f2);
                         haveGloRef = true;
@@ -501,7 +501,7 @@ namespace StaticBaselineSolve
                     {
                         double IoefB2 = 1.7032461936225223;
                         SdEpochList[i].GetPhaseModSdf(IoefB2, refcmp, PosA, TheSP, out poscmpcopy, out modcmpcopy);
-                        double SdAngularCorrectioncmp = GetSdAntiCorrection(0, 1, 0.19203948631027648, 0.2483493695843067, SdEpochList[i].AEle[refcmp], SdEpochList[i].BEle[refcmp]);
+                        double SdAngularCorrectioncmp = GetSdAntiCorrection(0, 1, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[i].AEle[refcmp], SdEpochList[i].BEle[refcmp]);
                         modcmpcopy -= SdAngularCorrectioncmp;
                         haveCmpRef = true;
                     }
@@ -525,11 +525,11 @@ namespace StaticBaselineSolve
                         if (prn < 35 && haveGpsRef)
                         {
                             double IoefL2Gps = 1.6469444444444445;
-                            double WaveL2Gps = 0.24421021342456825;
+                            double WaveL2Gps = Constant.B2;
                             SdEpochList[i].GetPhaseModSdf(IoefL2Gps, prn, PosA, TheSP, out AE, out M);
                             // The antenna correction here passes 0/1, as do the GLONASS and
                             // BeiDou branches.
-                            double SdAngularCorrection1 = GetSdAntiCorrection(0, 1, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
+                            double SdAngularCorrection1 = GetSdAntiCorrection(0, 1, Constant.B1, Constant.B2, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
                             M -= SdAngularCorrection1;
                             ccc[0] = AE[0] - posrcopy[0];
                             ccc[1] = AE[1] - posrcopy[1];
@@ -548,7 +548,7 @@ namespace StaticBaselineSolve
                             double WaveL2Glo = StaticSloveAd.GetCombinedWavelength(0, 1, f1, f2);
                             SdEpochList[i].GetPhaseModSdf(IoefL2Glo, prn, PosA, TheSP, out AE, out M);
                             double SdAngularCorrection2a = GetSdAntiCorrection(0, 1,
-                                2.99792458e+08 / f1, 2.99792458e+08 / f2, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
+                                Constant.C / f1, Constant.C / f2, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
                             M -= SdAngularCorrection2a;
                             ccc[0] = AE[0] - posbcopy[0];
                             ccc[1] = AE[1] - posbcopy[1];
@@ -564,10 +564,10 @@ namespace StaticBaselineSolve
                         else if (prn > 67 && haveCmpRef)
                         {
                             double IoefB2 = 1.7032461936225223;
-                            double WaveB2 = 0.2483493695843067;
+                            double WaveB2 = Constant.B2_CMP;
                             SdEpochList[i].GetPhaseModSdf(IoefB2, prn, PosA, TheSP, out AE, out M);
-                            double SdAngularCorrection2a = GetSdAntiCorrection(0, 1, 0.19203948631027648,
-                                0.2483493695843067, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
+                            double SdAngularCorrection2a = GetSdAntiCorrection(0, 1, Constant.B1_CMP,
+                                Constant.B2_CMP, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
                             M -= SdAngularCorrection2a;
                             ccc[0] = AE[0] - poscmpcopy[0];
                             ccc[1] = AE[1] - poscmpcopy[1];

@@ -215,7 +215,7 @@ namespace StaticBaselineSolve
                                                                StartRoverPos, out DxyzB, out DpsB);
 
                         /// 考虑到伪卫与真实天线实际位置的偏差，计算导致的固定误差
-                        AntiCorrB = GetSdAntiCorrection(IoefL1, IoefL2, 0.19029367279836487, 0.24421021342456825,
+                        AntiCorrB = GetSdAntiCorrection(IoefL1, IoefL2, Constant.B1, Constant.B2,
                                                         SdEpochList[EpochIndex].AEle[NRef], SdEpochList[EpochIndex].BEle[NRef]);
                         // The antenna correction is subtracted from the modeled single difference,
                         // so observed minus computed includes it.
@@ -240,7 +240,7 @@ namespace StaticBaselineSolve
                         SdEpochList[EpochIndex].GetPhaseModSdf(NLIoefGlo1,
                                                                 GRef, PosA,  //组合系数
                                                                 StartRoverPos, out DxyzC, out DpsC);
-                        AntiCorrC = GetSdAntiCorrection(IoefL1Glo, IoefL2Glo, 2.99792458e+08 / FL1Glo, 2.99792458e+08 / FL2Glo,
+                        AntiCorrC = GetSdAntiCorrection(IoefL1Glo, IoefL2Glo, Constant.C / FL1Glo, Constant.C / FL2Glo,
                                                                           SdEpochList[EpochIndex].AEle[GRef], SdEpochList[EpochIndex].BEle[GRef]);
                         DpsC = DpsC - AntiCorrC;
                         // fWL1GloTemp holds the reference satellite's wavelength, and every
@@ -257,8 +257,8 @@ namespace StaticBaselineSolve
                         SdEpochList[EpochIndex].GetPhaseModSdf(NLIoefCmp1,
                                                                CRef, PosA,  //组合系数
                                                                StartRoverPos, out DxyzD, out DpsD);
-                        AntiCorrD = GetSdAntiCorrection(IoefL1Cmp, IoefL2Cmp, 0.19203948631027648,
-                                                                     0.2483493695843067, SdEpochList[EpochIndex].AEle[CRef], SdEpochList[EpochIndex].BEle[CRef]);
+                        AntiCorrD = GetSdAntiCorrection(IoefL1Cmp, IoefL2Cmp, Constant.B1_CMP,
+                                                                     Constant.B2_CMP, SdEpochList[EpochIndex].AEle[CRef], SdEpochList[EpochIndex].BEle[CRef]);
                         DpsD = DpsD - AntiCorrD;
                         bcmpflag = true;
                     }
@@ -268,7 +268,7 @@ namespace StaticBaselineSolve
                         SdEpochList[EpochIndex].GetPhaseModSdf(NLIoefGPS3,
                                                                 EpRef, PosA,  //组合系数
                                                                 StartRoverPos, out DxyzE, out DpsE);
-                        AntiCorrE = GetSdAntiCorrection(IoefL3, IoefL4, 0.19029367279836487,
+                        AntiCorrE = GetSdAntiCorrection(IoefL3, IoefL4, Constant.B1,
                                                                      0.25482804879085386, SdEpochList[EpochIndex].AEle[EpRef], SdEpochList[EpochIndex].BEle[EpRef]);
                         DpsE = DpsE - AntiCorrE;
                         bgalflag = true;
@@ -366,7 +366,7 @@ namespace StaticBaselineSolve
                                                                 StartRoverPos, out DxyzS, out DpsS);
 
                             /// 考虑到伪卫与真实天线实际位置的偏差，计算导致的固定误差
-                            double AntiCorrS = GetSdAntiCorrection(IoefL1, IoefL2, 0.19029367279836487, 0.24421021342456825,
+                            double AntiCorrS = GetSdAntiCorrection(IoefL1, IoefL2, Constant.B1, Constant.B2,
                                                             SdEpochList[EpochIndex].AEle[myPrn], SdEpochList[EpochIndex].BEle[myPrn]);
                             DpsS = DpsS - AntiCorrS;
                             dXYZ_S[0] = DxyzS[0] - DxyzB[0];
@@ -410,7 +410,7 @@ namespace StaticBaselineSolve
                             SdEpochList[EpochIndex].GetPhaseModSdf(NLIoefGlo1,
                                                                    myPrn, PosA,  //组合系数
                                                                    StartRoverPos, out DxyzS, out DpsS);
-                            double AntiCorrS = GetSdAntiCorrection(IoefL1Glo, IoefL2Glo, 2.99792458e+08 / FL1Glo, 2.99792458e+08 / FL2Glo,
+                            double AntiCorrS = GetSdAntiCorrection(IoefL1Glo, IoefL2Glo, Constant.C / FL1Glo, Constant.C / FL2Glo,
                                                                               SdEpochList[EpochIndex].AEle[myPrn], SdEpochList[EpochIndex].BEle[myPrn]);
                             DpsS = DpsS - AntiCorrS;
                             dXYZ_S[0] = DxyzS[0] - DxyzC[0];
@@ -441,7 +441,7 @@ namespace StaticBaselineSolve
                             // Removes the current inter-frequency bias estimate times the
                             // frequency difference in MHz. c divided by a wavelength gives the
                             // frequency in Hz, and dividing by 1e6 gives MHz.
-                            dPSDSM = dPSDSM - fDtX * ((2.99792458e+08 / fWL1Glo - 2.99792458e+08 / fWL1GloTemp) / 1000000);
+                            dPSDSM = dPSDSM - fDtX * ((Constant.C / fWL1Glo - Constant.C / fWL1GloTemp) / 1000000);
                             fWLUsed = fWL1Glo;
                         }
                         else if (mySatSys == 2 & bcmpflag == true)
@@ -449,8 +449,8 @@ namespace StaticBaselineSolve
                             SdEpochList[EpochIndex].GetPhaseModSdf(NLIoefCmp1,
                                                                myPrn, PosA,  //组合系数
                                                                StartRoverPos, out DxyzS, out DpsS);
-                            double AntiCorrS = GetSdAntiCorrection(IoefL1Cmp, IoefL2Cmp, 0.19203948631027648,
-                                                                         0.2483493695843067, SdEpochList[EpochIndex].AEle[myPrn], SdEpochList[EpochIndex].BEle[myPrn]);
+                            double AntiCorrS = GetSdAntiCorrection(IoefL1Cmp, IoefL2Cmp, Constant.B1_CMP,
+                                                                         Constant.B2_CMP, SdEpochList[EpochIndex].AEle[myPrn], SdEpochList[EpochIndex].BEle[myPrn]);
                             DpsS = DpsS - AntiCorrS;
                             dXYZ_S[0] = DxyzS[0] - DxyzD[0];
                             dXYZ_S[1] = DxyzS[1] - DxyzD[1];
@@ -477,7 +477,7 @@ namespace StaticBaselineSolve
                             SdEpochList[EpochIndex].GetPhaseModSdf(NLIoefGPS3,
                                                                 myPrn, PosA,  //组合系数
                                                                 StartRoverPos, out DxyzS, out DpsS);
-                            double AntiCorrS = GetSdAntiCorrection(IoefL3, IoefL4, 0.19029367279836487,
+                            double AntiCorrS = GetSdAntiCorrection(IoefL3, IoefL4, Constant.B1,
                                                                          0.25482804879085386, SdEpochList[EpochIndex].AEle[myPrn], SdEpochList[EpochIndex].BEle[myPrn]);
                             DpsS = DpsS - AntiCorrS;
                             dXYZ_S[0] = DxyzS[0] - DxyzE[0];
@@ -538,7 +538,7 @@ namespace StaticBaselineSolve
                         {
                             // The partial derivative of the bias parameter is the same MHz
                             // frequency difference used in the correction above.
-                            AMat[i, 3] = (2.99792458e+08 / fWLUsed - 2.99792458e+08 / fWL1GloTemp) / 1000000;
+                            AMat[i, 3] = (Constant.C / fWLUsed - Constant.C / fWL1GloTemp) / 1000000;
                             relatedGloFdcom += 1;
                         }
 
@@ -575,7 +575,7 @@ namespace StaticBaselineSolve
                             SdEpochList[EpochIndex].GetPhaseModSdf(IoefGPS,
                                                                    NRef, PosA,  //组合系数
                                                                    StartRoverPos, out DxyzB, out DpsB);
-                            AntiCorrB = GetSdAntiCorrection(0, 1, 0.19029367279836487, 0.24421021342456825,
+                            AntiCorrB = GetSdAntiCorrection(0, 1, Constant.B1, Constant.B2,
                                                             SdEpochList[EpochIndex].AEle[NRef], SdEpochList[EpochIndex].BEle[NRef]);
                             DpsB = DpsB - AntiCorrB;
                             bflag = true;
@@ -590,7 +590,7 @@ namespace StaticBaselineSolve
                             SdEpochList[EpochIndex].GetPhaseModSdf(IoefGlo,
                                                                     GRef, PosA,  //组合系数
                                                                     StartRoverPos, out DxyzC, out DpsC);
-                            AntiCorrC = GetSdAntiCorrection(0, 1, 2.99792458e+08 / FL1Glo, 2.99792458e+08 / FL2Glo,
+                            AntiCorrC = GetSdAntiCorrection(0, 1, Constant.C / FL1Glo, Constant.C / FL2Glo,
                                                                               SdEpochList[EpochIndex].AEle[GRef], SdEpochList[EpochIndex].BEle[GRef]);
                             DpsC = DpsC - AntiCorrC;
                             fWL1GloTemp = StaticSloveAd.GetCombinedWavelength(0, 1, FL1Glo, FL2Glo);
@@ -603,7 +603,7 @@ namespace StaticBaselineSolve
                             SdEpochList[EpochIndex].GetPhaseModSdf(IoefCmp,
                                                                    CRef, PosA,  //组合系数
                                                                    StartRoverPos, out DxyzD, out DpsD);
-                            AntiCorrD = GetSdAntiCorrection(0, 1, 0.19203948631027648, 0.2483493695843067,
+                            AntiCorrD = GetSdAntiCorrection(0, 1, Constant.B1_CMP, Constant.B2_CMP,
                                                                          SdEpochList[EpochIndex].AEle[CRef], SdEpochList[EpochIndex].BEle[CRef]);
                             DpsD = DpsD - AntiCorrD;
                             bcmpflag = true;
@@ -614,7 +614,7 @@ namespace StaticBaselineSolve
                             SdEpochList[EpochIndex].GetPhaseModSdf(IoefGal,
                                                                     EpRef, PosA,  //组合系数
                                                                     StartRoverPos, out DxyzE, out DpsE);
-                            AntiCorrE = GetSdAntiCorrection(0, 1, 0.19029367279836487,
+                            AntiCorrE = GetSdAntiCorrection(0, 1, Constant.B1,
                                                                          0.25482804879085386, SdEpochList[EpochIndex].AEle[EpRef], SdEpochList[EpochIndex].BEle[EpRef]);
                             DpsE = DpsE - AntiCorrE;
                             bgalflag = true;
@@ -639,11 +639,11 @@ namespace StaticBaselineSolve
                             if (mySatSys == 0 & bflag == true)
                             {
                                 double IoefGPS = 1.6469444444444445;
-                                double fWL2GPS = 0.24421021342456825;
+                                double fWL2GPS = Constant.B2;
                                 SdEpochList[EpochIndex].GetPhaseModSdf(IoefGPS,
                                                                     myPrn, PosA,  //组合系数
                                                                     StartRoverPos, out DxyzS, out DpsS);
-                                double AntiCorrS = GetSdAntiCorrection(0, 1, 0.19029367279836487, 0.24421021342456825,
+                                double AntiCorrS = GetSdAntiCorrection(0, 1, Constant.B1, Constant.B2,
                                                                 SdEpochList[EpochIndex].AEle[myPrn], SdEpochList[EpochIndex].BEle[myPrn]);
                                 DpsS = DpsS - AntiCorrS;
                                 dXYZ_S[0] = DxyzS[0] - DxyzB[0];
@@ -670,7 +670,7 @@ namespace StaticBaselineSolve
                                 SdEpochList[EpochIndex].GetPhaseModSdf(IoefGlo,
                                                                        myPrn, PosA,  //组合系数
                                                                        StartRoverPos, out DxyzS, out DpsS);
-                                double AntiCorrS = GetSdAntiCorrection(0, 1, 2.99792458e+08 / FL1Glo, 2.99792458e+08 / FL2Glo,
+                                double AntiCorrS = GetSdAntiCorrection(0, 1, Constant.C / FL1Glo, Constant.C / FL2Glo,
                                                                                   SdEpochList[EpochIndex].AEle[myPrn], SdEpochList[EpochIndex].BEle[myPrn]);
                                 DpsS = DpsS - AntiCorrS;
                                 dXYZ_S[0] = DxyzS[0] - DxyzC[0];
@@ -685,18 +685,18 @@ namespace StaticBaselineSolve
                                 dPSDSM = dPSDSM - sresult.AmFixedList[v0_Sat_List[myPrn][0]].N2Calued * fWL2Glo;
                                 // The L2 bias estimate from the previous pass is removed here, as
                                 // fDtX is for L1.
-                                dPSDSM = dPSDSM - fDt2 * ((2.99792458e+08 / fWL2Glo - 2.99792458e+08 / fWL1GloTemp) / 1000000);
+                                dPSDSM = dPSDSM - fDt2 * ((Constant.C / fWL2Glo - Constant.C / fWL1GloTemp) / 1000000);
                                 fWLUsed = fWL2Glo;
                             }
                             else if (mySatSys == 2 & bcmpflag == true)
                             {
                                 double IoefCmp = 1.7032461936225223;
-                                double fWL2Cmp = 0.2483493695843067;
+                                double fWL2Cmp = Constant.B2_CMP;
 
                                 SdEpochList[EpochIndex].GetPhaseModSdf(IoefCmp,
                                                                    myPrn, PosA,  //组合系数
                                                                    StartRoverPos, out DxyzS, out DpsS);
-                                double AntiCorrS = GetSdAntiCorrection(0, 1, 0.19203948631027648, 0.2483493695843067,
+                                double AntiCorrS = GetSdAntiCorrection(0, 1, Constant.B1_CMP, Constant.B2_CMP,
                                                                              SdEpochList[EpochIndex].AEle[myPrn], SdEpochList[EpochIndex].BEle[myPrn]);
                                 DpsS = DpsS - AntiCorrS;
                                 dXYZ_S[0] = DxyzS[0] - DxyzD[0];
@@ -718,7 +718,7 @@ namespace StaticBaselineSolve
                                 SdEpochList[EpochIndex].GetPhaseModSdf(IoefGal, myPrn,
                                                                     PosA, StartRoverPos, out DxyzS, out DpsS);
                                 double AntiCorrS = GetSdAntiCorrection(0, 1,
-                                                                0.19029367279836487, 0.25482804879085386,
+                                                                Constant.B1, 0.25482804879085386,
                                                                 SdEpochList[EpochIndex].AEle[myPrn], SdEpochList[EpochIndex].BEle[myPrn]);
                                 DpsS = DpsS - AntiCorrS;
 
@@ -765,7 +765,7 @@ namespace StaticBaselineSolve
                             {
                                 // Column 4 (3 + GloExFlag) is a separate L2 inter-frequency bias,
                                 // estimated independently of the L1 one in column 3.
-                                AMat[i, 4] = (2.99792458e+08 / fWLUsed - 2.99792458e+08 / fWL1GloTemp) / 1000000;
+                                AMat[i, 4] = (Constant.C / fWLUsed - Constant.C / fWL1GloTemp) / 1000000;
 
                                 relatedGloFd2 += 1;
                             }

@@ -95,15 +95,15 @@ namespace StaticBaselineSolve
             double AmCoefN1 = 0.5620437956204379;
             double AmCoefWl = 1.983683984542722;
             /* 各系统组合之后的载波波长 */
-            double WaveGps = StaticSloveAd.GetCombinedWavelength(A1_LC, A2_LC, 1.57542e+09, 1.2276e+09);
+            double WaveGps = StaticSloveAd.GetCombinedWavelength(A1_LC, A2_LC, Constant.F1, Constant.F2);
             double WaveCombin = 0;
-            double WaveCmp = StaticSloveAd.GetCombinedWavelength(A1_MW, A2_MW, 1.561098e+09, 1.20714e+09);
-            double WaveGal = StaticSloveAd.GetCombinedWavelength(A1_L2, A2_L2, 1.57542e+09, 1.17645e+09);
+            double WaveCmp = StaticSloveAd.GetCombinedWavelength(A1_MW, A2_MW, Constant.F1_CMP, Constant.F2_CMP);
+            double WaveGal = StaticSloveAd.GetCombinedWavelength(A1_L2, A2_L2, Constant.F1, Constant.F5);
             /* 各系统组合的电离层系数 */
-            double ionCombGps = StaticSloveAd.GetCombinedIoef(A1_LC, A2_LC, 1.57542e+09, 1.2276e+09);
+            double ionCombGps = StaticSloveAd.GetCombinedIoef(A1_LC, A2_LC, Constant.F1, Constant.F2);
             double ionCombGlo = 0;
-            double ionCombCmp = StaticSloveAd.GetCombinedIoef(A1_MW, A2_MW, 1.561098e+09, 1.20714e+09);
-            double ionCombGal = StaticSloveAd.GetCombinedIoef(A1_L2, A2_L2, 1.57542e+09, 1.17645e+09);
+            double ionCombCmp = StaticSloveAd.GetCombinedIoef(A1_MW, A2_MW, Constant.F1_CMP, Constant.F2_CMP);
+            double ionCombGal = StaticSloveAd.GetCombinedIoef(A1_L2, A2_L2, Constant.F1, Constant.F5);
 
             Position.SpatialPosition CurrentPos = PosB.Clone();
             // This scale converts between weights and phase metres: it is used for the a priori
@@ -219,7 +219,7 @@ namespace StaticBaselineSolve
                         // The antenna correction is applied to the single-difference model with
                         // the same combination coefficients as the observation, so both sides stay
                         // in the same combined units.
-                        double corL1 = GetSdAntiCorrection(A1_LC, A2_LC, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[RefSat], SdEpochList[i].BEle[RefSat]);
+                        double corL1 = GetSdAntiCorrection(A1_LC, A2_LC, Constant.B1, Constant.B2, SdEpochList[i].AEle[RefSat], SdEpochList[i].BEle[RefSat]);
                         refsatObsGpsA -= corL1;
                         refsatGps_Have = true;
                     }
@@ -238,7 +238,7 @@ namespace StaticBaselineSolve
                         }
                         ionCombGlo = StaticSloveAd.GetCombinedIoef(A1_LF, A2_LF, F1, F2);
                         SdEpochList[i].GetPhaseModSdf(ionCombGlo, RefSatGlo, PosA, CurrentPos, out refUnitVector2, out refsatObsGlonassG1);
-                        double corG1 = GetSdAntiCorrection(A1_LF, A2_LF, 2.99792458e+08 / F1, 2.99792458e+08 / F2, SdEpochList[i].AEle[RefSatGlo], SdEpochList[i].BEle[RefSatGlo]);
+                        double corG1 = GetSdAntiCorrection(A1_LF, A2_LF, Constant.C / F1, Constant.C / F2, SdEpochList[i].AEle[RefSatGlo], SdEpochList[i].BEle[RefSatGlo]);
                         refsatObsGlonassG1 -= corG1;
                         RefWaveGlo = StaticSloveAd.GetCombinedWavelength(A1_LF, A2_LF, F1, F2);
                         refsatGlonasss_have = true;
@@ -251,7 +251,7 @@ namespace StaticBaselineSolve
                     if (SdEpochList[i].prnForSolve.Contains(RefSatCmp))
                     {
                         SdEpochList[i].GetPhaseModSdf(ionCombCmp, RefSatCmp, PosA, CurrentPos, out refUnitVector3, out refsatObsCmpL1);
-                        double corC1 = GetSdAntiCorrection(A1_MW, A2_MW, 0.19203948631027648, 0.2483493695843067, SdEpochList[i].AEle[RefSatCmp], SdEpochList[i].BEle[RefSatCmp]);
+                        double corC1 = GetSdAntiCorrection(A1_MW, A2_MW, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[i].AEle[RefSatCmp], SdEpochList[i].BEle[RefSatCmp]);
                         refsatObsCmpL1 -= corC1;
                         refsatCmps_have = true;
                     }
@@ -259,7 +259,7 @@ namespace StaticBaselineSolve
                     if (SdEpochList[i].prnForSolve.Contains(RefSatGal))
                     {
                         SdEpochList[i].GetPhaseModSdf(ionCombGal, RefSatGal, PosA, CurrentPos, out refUnitVector4, out refsatObsGalL1);
-                        double corE1 = GetSdAntiCorrection(A1_L2, A2_L2, 0.19029367279836487, 0.25482804879085386, SdEpochList[i].AEle[RefSatGal], SdEpochList[i].BEle[RefSatGal]);
+                        double corE1 = GetSdAntiCorrection(A1_L2, A2_L2, Constant.B1, 0.25482804879085386, SdEpochList[i].AEle[RefSatGal], SdEpochList[i].BEle[RefSatGal]);
                         refsatObsGalL1 -= corE1;
                         refsatGals_have = true;
                     }
@@ -354,7 +354,7 @@ namespace StaticBaselineSolve
                         if (tempsys == 0 && refsatGps_Have)
                         {//GPS
                             SdEpochList[i].GetPhaseModSdf(ionCombGps, tempsatj, PosA, CurrentPos, out satUnitVector, out satObs);
-                            double corL1 = GetSdAntiCorrection(A1_LC, A2_LC, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[tempsatj], SdEpochList[i].BEle[tempsatj]);
+                            double corL1 = GetSdAntiCorrection(A1_LC, A2_LC, Constant.B1, Constant.B2, SdEpochList[i].AEle[tempsatj], SdEpochList[i].BEle[tempsatj]);
                             satObs -= corL1;
                             tempUnitVector[0] = satUnitVector[0] - refUnitVector[0];
                             tempUnitVector[1] = satUnitVector[1] - refUnitVector[1];
@@ -410,7 +410,7 @@ namespace StaticBaselineSolve
                             WaveCombin = StaticSloveAd.GetCombinedWavelength(A1_LF, A2_LF, F1, F2);
                             ionCombGlo = StaticSloveAd.GetCombinedIoef(A1_LF, A2_LF, F1, F2);
                             SdEpochList[i].GetPhaseModSdf(ionCombGlo, tempsatj, PosA, CurrentPos, out satUnitVector, out satObs);
-                            double corG1 = GetSdAntiCorrection(A1_LF, A2_LF, 2.99792458e+08 / F1, 2.99792458e+08 / F2, SdEpochList[i].AEle[tempsatj], SdEpochList[i].BEle[tempsatj]);
+                            double corG1 = GetSdAntiCorrection(A1_LF, A2_LF, Constant.C / F1, Constant.C / F2, SdEpochList[i].AEle[tempsatj], SdEpochList[i].BEle[tempsatj]);
                             satObs -= corG1;
                             tempUnitVector[0] = satUnitVector[0] - refUnitVector2[0];
                             tempUnitVector[1] = satUnitVector[1] - refUnitVector2[1];
@@ -451,13 +451,13 @@ namespace StaticBaselineSolve
                             // The inter-frequency bias is removed with the difference of the two
                             // combined frequencies in MHz, c divided by each wavelength over 1e6;
                             // the same factor is the design coefficient of the bias column.
-                            WaveLC1 -= relatedFd * ((2.99792458e+08 / WaveCombin - 2.99792458e+08 / RefWaveGlo) / 1000000.0);
+                            WaveLC1 -= relatedFd * ((Constant.C / WaveCombin - Constant.C / RefWaveGlo) / 1000000.0);
                             WaveUsed = WaveCombin;
                         }
                         else if (tempsys == 2 && refsatCmps_have)
                         {//Compass
                             SdEpochList[i].GetPhaseModSdf(ionCombCmp, tempsatj, PosA, CurrentPos, out satUnitVector, out satObs);
-                            double corC1 = GetSdAntiCorrection(A1_MW, A2_MW, 0.19203948631027648, 0.2483493695843067, SdEpochList[i].AEle[tempsatj], SdEpochList[i].BEle[tempsatj]);
+                            double corC1 = GetSdAntiCorrection(A1_MW, A2_MW, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[i].AEle[tempsatj], SdEpochList[i].BEle[tempsatj]);
                             satObs -= corC1;
                             tempUnitVector[0] = satUnitVector[0] - refUnitVector3[0];
                             tempUnitVector[1] = satUnitVector[1] - refUnitVector3[1];
@@ -492,7 +492,7 @@ namespace StaticBaselineSolve
                         else if (tempsys == 3 && refsatGals_have)
                         {//Galileo
                             SdEpochList[i].GetPhaseModSdf(ionCombGal, tempsatj, PosA, CurrentPos, out satUnitVector, out satObs);
-                            double corE1 = GetSdAntiCorrection(A1_L2, A2_L2, 0.19029367279836487, 0.25482804879085386, SdEpochList[i].AEle[tempsatj], SdEpochList[i].BEle[tempsatj]);
+                            double corE1 = GetSdAntiCorrection(A1_L2, A2_L2, Constant.B1, 0.25482804879085386, SdEpochList[i].AEle[tempsatj], SdEpochList[i].BEle[tempsatj]);
                             satObs -= corE1;
                             tempUnitVector[0] = satUnitVector[0] - refUnitVector4[0];
                             tempUnitVector[1] = satUnitVector[1] - refUnitVector4[1];
@@ -566,7 +566,7 @@ namespace StaticBaselineSolve
                                 // Column 3 is the Glonass inter-frequency bias; it exists only
                                 // when GloExFlag is 1, which is why the baseline and bias together
                                 // take 3 + GloExFlag columns.
-                                tempA[j, 3] = (2.99792458e+08 / WaveUsed - 2.99792458e+08 / RefWaveGlo) / 1000000.0;
+                                tempA[j, 3] = (Constant.C / WaveUsed - Constant.C / RefWaveGlo) / 1000000.0;
                                 relatedGloFdcom++;
                             }
                             if (SolvModeUsed == PostProcess.StaticSloveMode.FixAmWl)
@@ -603,7 +603,7 @@ namespace StaticBaselineSolve
                         {
                             double tempLC2 = 1.6469444444444445;
                             SdEpochList[i].GetPhaseModSdf(tempLC2, RefSat, PosA, CurrentPos, out refUnitVector, out refsatObsGpsA);
-                            double corL21 = GetSdAntiCorrection(A1_N2, A2_N2, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[RefSat], SdEpochList[i].BEle[RefSat]);
+                            double corL21 = GetSdAntiCorrection(A1_N2, A2_N2, Constant.B1, Constant.B2, SdEpochList[i].AEle[RefSat], SdEpochList[i].BEle[RefSat]);
                             refsatObsGpsA -= corL21;
                             refsatGps_Have = true;
                         }
@@ -613,7 +613,7 @@ namespace StaticBaselineSolve
                             double F2 = Constant.GetGloL2Fre((int)SdEpochList[i].channel[RefSatGlo]);
                             double ionCombGlo2 = StaticSloveAd.GetCombinedIoef(A1_N2, A2_N2, F1, F2);
                             SdEpochList[i].GetPhaseModSdf(ionCombGlo2, RefSatGlo, PosA, CurrentPos, out refUnitVector2, out refsatObsGlonassG1);
-                            double corG2 = GetSdAntiCorrection(A1_N2, A2_N2, 2.99792458e+08 / F1, 2.99792458e+08 / F2, SdEpochList[i].AEle[RefSatGlo], SdEpochList[i].BEle[RefSatGlo]);
+                            double corG2 = GetSdAntiCorrection(A1_N2, A2_N2, Constant.C / F1, Constant.C / F2, SdEpochList[i].AEle[RefSatGlo], SdEpochList[i].BEle[RefSatGlo]);
                             refsatObsGlonassG1 -= corG2;
                             RefWaveGlo = StaticSloveAd.GetCombinedWavelength(A1_N2, A2_N2, F1, F2);
                             refsatGlonasss_have = true;
@@ -622,7 +622,7 @@ namespace StaticBaselineSolve
                         {
                             double tempLC3 = 1.7032461936225223;
                             SdEpochList[i].GetPhaseModSdf(tempLC3, RefSatCmp, PosA, CurrentPos, out refUnitVector3, out refsatObsCmpL1);
-                            double corC2 = GetSdAntiCorrection(A1_N2, A2_N2, 0.19203948631027648, 0.2483493695843067, SdEpochList[i].AEle[RefSatCmp], SdEpochList[i].BEle[RefSatCmp]);
+                            double corC2 = GetSdAntiCorrection(A1_N2, A2_N2, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[i].AEle[RefSatCmp], SdEpochList[i].BEle[RefSatCmp]);
                             refsatObsCmpL1 -= corC2;
                             refsatCmps_have = true;
                         }
@@ -630,7 +630,7 @@ namespace StaticBaselineSolve
                         {
                             double tempLC4 = 1.7932703213610586;
                             SdEpochList[i].GetPhaseModSdf(tempLC4, RefSatGal, PosA, CurrentPos, out refUnitVector4, out refsatObsGalL1);
-                            double corE2 = GetSdAntiCorrection(A1_N2, A2_N2, 0.19029367279836487, 0.25482804879085386, SdEpochList[i].AEle[RefSatGal], SdEpochList[i].BEle[RefSatGal]);
+                            double corE2 = GetSdAntiCorrection(A1_N2, A2_N2, Constant.B1, 0.25482804879085386, SdEpochList[i].AEle[RefSatGal], SdEpochList[i].BEle[RefSatGal]);
                             refsatObsGalL1 -= corE2;
                             refsatGals_have = true;
                         }
@@ -651,9 +651,9 @@ namespace StaticBaselineSolve
                             if (tempsys == 0 && refsatGps_Have)
                             {//GPS
                                 double tempLC2 = 1.6469444444444445;
-                                double WaveL2 = 0.24421021342456825;
+                                double WaveL2 = Constant.B2;
                                 SdEpochList[i].GetPhaseModSdf(tempLC2, tempsatj, PosA, CurrentPos, out satUnitVector, out satObs);
-                                double corL2 = GetSdAntiCorrection(A1_N2, A2_N2, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[tempsatj], SdEpochList[i].BEle[tempsatj]);
+                                double corL2 = GetSdAntiCorrection(A1_N2, A2_N2, Constant.B1, Constant.B2, SdEpochList[i].AEle[tempsatj], SdEpochList[i].BEle[tempsatj]);
                                 satObs -= corL2;
                                 tempUnitVector[0] = satUnitVector[0] - refUnitVector[0];
                                 tempUnitVector[1] = satUnitVector[1] - refUnitVector[1];
@@ -674,7 +674,7 @@ namespace StaticBaselineSolve
                                 double ionCombGlo2 = StaticSloveAd.GetCombinedIoef(A1_N2, A2_N2, F1, F2);
                                 double WaveL2 = StaticSloveAd.GetCombinedWavelength(A1_N2, A2_N2, F1, F2);
                                 SdEpochList[i].GetPhaseModSdf(ionCombGlo2, tempsatj, PosA, CurrentPos, out satUnitVector, out satObs);
-                                double corG2 = GetSdAntiCorrection(A1_N2, A2_N2, 2.99792458e+08 / F1, 2.99792458e+08 / F2, SdEpochList[i].AEle[tempsatj], SdEpochList[i].BEle[tempsatj]);
+                                double corG2 = GetSdAntiCorrection(A1_N2, A2_N2, Constant.C / F1, Constant.C / F2, SdEpochList[i].AEle[tempsatj], SdEpochList[i].BEle[tempsatj]);
                                 satObs -= corG2;
                                 tempUnitVector[0] = satUnitVector[0] - refUnitVector2[0];
                                 tempUnitVector[1] = satUnitVector[1] - refUnitVector2[1];
@@ -687,15 +687,15 @@ namespace StaticBaselineSolve
                                     StaticResult.AmFloatList[satRank[0]].N2Calued = Math.Round(WaveLC1 / WaveL2);
                                 }
                                 WaveLC1 -= StaticResult.AmFloatList[satRank[0]].N2Calued * WaveL2;
-                                WaveLC1 -= relatedFd2 * ((2.99792458e+08 / WaveL2 - 2.99792458e+08 / RefWaveGlo) / 1000000.0);
+                                WaveLC1 -= relatedFd2 * ((Constant.C / WaveL2 - Constant.C / RefWaveGlo) / 1000000.0);
                                 WaveUsed = WaveL2;
                             }
                             else if (tempsys == 2 && refsatCmps_have)
                             {//Compass
                                 double tempLC3 = 1.7032461936225223;
-                                double WaveL2 = 0.2483493695843067;
+                                double WaveL2 = Constant.B2_CMP;
                                 SdEpochList[i].GetPhaseModSdf(tempLC3, tempsatj, PosA, CurrentPos, out satUnitVector, out satObs);
-                                double corC2 = GetSdAntiCorrection(A1_N2, A2_N2, 0.19203948631027648, 0.2483493695843067, SdEpochList[i].AEle[tempsatj], SdEpochList[i].BEle[tempsatj]);
+                                double corC2 = GetSdAntiCorrection(A1_N2, A2_N2, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[i].AEle[tempsatj], SdEpochList[i].BEle[tempsatj]);
                                 satObs -= corC2;
                                 tempUnitVector[0] = satUnitVector[0] - refUnitVector3[0];
                                 tempUnitVector[1] = satUnitVector[1] - refUnitVector3[1];
@@ -714,7 +714,7 @@ namespace StaticBaselineSolve
                                 double tempLC4 = 1.7932703213610586;
                                 double WaveL2 = 0.25482804879085386;
                                 SdEpochList[i].GetPhaseModSdf(tempLC4, tempsatj, PosA, CurrentPos, out satUnitVector, out satObs);
-                                double corE2 = GetSdAntiCorrection(A1_N2, A2_N2, 0.19029367279836487, 0.25482804879085386, SdEpochList[i].AEle[tempsatj], SdEpochList[i].BEle[tempsatj]);
+                                double corE2 = GetSdAntiCorrection(A1_N2, A2_N2, Constant.B1, 0.25482804879085386, SdEpochList[i].AEle[tempsatj], SdEpochList[i].BEle[tempsatj]);
                                 satObs -= corE2;
                                 tempUnitVector[0] = satUnitVector[0] - refUnitVector4[0];
                                 tempUnitVector[1] = satUnitVector[1] - refUnitVector4[1];
@@ -758,7 +758,7 @@ namespace StaticBaselineSolve
                                 {
                                     // The L2 Glonass bias sits right after the first block of
                                     // ambiguities, at Parameter_Tran + ambiguity count.
-                                    tempA[j, Parameter_Tran + StaticResult.AmFloatList.Count] = (2.99792458e+08 / WaveUsed - 2.99792458e+08 / RefWaveGlo) / 1000000.0;
+                                    tempA[j, Parameter_Tran + StaticResult.AmFloatList.Count] = (Constant.C / WaveUsed - Constant.C / RefWaveGlo) / 1000000.0;
                                     relatedGloFd2++;
                                 }
                                 // L2 ambiguity columns come after the L2 bias, so the offset

@@ -71,15 +71,15 @@ namespace StaticBaselineSolve
 
             double cita1 = 0.5620437956204379, cita2 = 1.983683984542722;
 
-            double LamWL = StaticSloveAd.GetCombinedWavelength(A1, B1, 1.57542e+09, 1.2276e+09);
+            double LamWL = StaticSloveAd.GetCombinedWavelength(A1, B1, Constant.F1, Constant.F2);
             double LamNL = 0;
-            double LamCMB2 = StaticSloveAd.GetCombinedWavelength(A3, B3, 1.561098e+09, 1.20714e+09);
-            double LamCMB = StaticSloveAd.GetCombinedWavelength(A4, B4, 1.57542e+09, 1.17645e+09);
+            double LamCMB2 = StaticSloveAd.GetCombinedWavelength(A3, B3, Constant.F1_CMP, Constant.F2_CMP);
+            double LamCMB = StaticSloveAd.GetCombinedWavelength(A4, B4, Constant.F1, Constant.F5);
 
-            double Coif1 = StaticSloveAd.GetCombinedIoef(A1, B1, 1.57542e+09, 1.2276e+09);
+            double Coif1 = StaticSloveAd.GetCombinedIoef(A1, B1, Constant.F1, Constant.F2);
             double Coif2 = 0;
-            double Coif3 = StaticSloveAd.GetCombinedIoef(A3, B3, 1.561098e+09, 1.20714e+09);
-            double Coif4 = StaticSloveAd.GetCombinedIoef(A4, B4, 1.57542e+09, 1.17645e+09);
+            double Coif3 = StaticSloveAd.GetCombinedIoef(A3, B3, Constant.F1_CMP, Constant.F2_CMP);
+            double Coif4 = StaticSloveAd.GetCombinedIoef(A4, B4, Constant.F1, Constant.F5);
 
             SpatialPosition Posb = PosB.Clone();
             // This is the reference phase sigma for the combination: PhaseStd times the
@@ -202,7 +202,7 @@ namespace StaticBaselineSolve
                     if (SdEpochList[i].prnForSolve.Contains(prnAIndex))
                     {
                         SdEpochList[i].GetPhaseModSdf(Coif1, prnAIndex, PosA, Posb, out Satpos1, out SdfA);
-                        double anticollect = GetSdAntiCorrection(A1, B1, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[prnAIndex], SdEpochList[i].BEle[prnAIndex]);
+                        double anticollect = GetSdAntiCorrection(A1, B1, Constant.B1, Constant.B2, SdEpochList[i].AEle[prnAIndex], SdEpochList[i].BEle[prnAIndex]);
                         SdfA = SdfA - anticollect;
                         GPSflag = true;
                     }
@@ -222,7 +222,7 @@ namespace StaticBaselineSolve
                         Coif2 = StaticSloveAd.GetCombinedIoef(A2, B2, lam1, lam2);
                         SdEpochList[i].GetPhaseModSdf(Coif2, prnGRefIndex, PosA, Posb, out Satpos2, out SdfG);
 
-                        double anticollect = GetSdAntiCorrection(A2, B2, 2.99792458e+08 / lam1, 2.99792458e+08 / lam2, SdEpochList[i].AEle[prnGRefIndex], SdEpochList[i].BEle[prnGRefIndex]);
+                        double anticollect = GetSdAntiCorrection(A2, B2, Constant.C / lam1, Constant.C / lam2, SdEpochList[i].AEle[prnGRefIndex], SdEpochList[i].BEle[prnGRefIndex]);
                         SdfG = SdfG - anticollect;
                         LamC2 = StaticSloveAd.GetCombinedWavelength(A2, B2, lam1, lam2);
                         GLOflag = true;
@@ -233,7 +233,7 @@ namespace StaticBaselineSolve
                     if (SdEpochList[i].prnForSolve.Contains(prnEIndex))
                     {
                         SdEpochList[i].GetPhaseModSdf(Coif3, prnEIndex, PosA, Posb, out Satpos3, out SdfE);
-                        double anticollect = GetSdAntiCorrection(A3, B3, 0.19203948631027648, 0.2483493695843067, SdEpochList[i].AEle[prnEIndex], SdEpochList[i].BEle[prnEIndex]);
+                        double anticollect = GetSdAntiCorrection(A3, B3, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[i].AEle[prnEIndex], SdEpochList[i].BEle[prnEIndex]);
                         SdfE = SdfE - anticollect;
                         BDSflag = true;
                     }
@@ -241,7 +241,7 @@ namespace StaticBaselineSolve
                     if (SdEpochList[i].prnForSolve.Contains(prnGIndex))
                     {
                         SdEpochList[i].GetPhaseModSdf(Coif4, prnGIndex, PosA, Posb, out Satpos4, out SdfE2);
-                        double anticollect = GetSdAntiCorrection(A4, B4, 0.19029367279836487, 0.25482804879085386, SdEpochList[i].AEle[prnGIndex], SdEpochList[i].BEle[prnGIndex]);
+                        double anticollect = GetSdAntiCorrection(A4, B4, Constant.B1, 0.25482804879085386, SdEpochList[i].AEle[prnGIndex], SdEpochList[i].BEle[prnGIndex]);
                         SdfE2 = SdfE2 - anticollect;
                         BDS2flag = true;
                     }
@@ -318,7 +318,7 @@ namespace StaticBaselineSolve
                         {
                             //##多模扩展模型GPS SdCom
                             SdEpochList[i].GetPhaseModSdf(Coif1, prn, PosA, Posb, out SatposCur, out SdfCur);
-                            SdfCur = SdfCur - GetSdAntiCorrection(A1, B1, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
+                            SdfCur = SdfCur - GetSdAntiCorrection(A1, B1, Constant.B1, Constant.B2, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
 
                             spos[0] = SatposCur[0] - Satpos1[0]; spos[1] = SatposCur[1] - Satpos1[1]; spos[2] = SatposCur[2] - Satpos1[2];
 
@@ -373,7 +373,7 @@ namespace StaticBaselineSolve
                             LamNL = StaticSloveAd.GetCombinedWavelength(A2, B2, GloFAm, GloFAm2);
                             Coif2 = StaticSloveAd.GetCombinedIoef(A2, B2, GloFAm, GloFAm2);
                             SdEpochList[i].GetPhaseModSdf(Coif2, prn, PosA, Posb, out SatposCur, out SdfCur);
-                            SdfCur = SdfCur - GetSdAntiCorrection(A2, B2, 2.99792458e+08 / GloFAm, 2.99792458e+08 / GloFAm2, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
+                            SdfCur = SdfCur - GetSdAntiCorrection(A2, B2, Constant.C / GloFAm, Constant.C / GloFAm2, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
 
                             spos[0] = SatposCur[0] - Satpos2[0]; spos[1] = SatposCur[1] - Satpos2[1]; spos[2] = SatposCur[2] - Satpos2[2];
 
@@ -415,14 +415,14 @@ namespace StaticBaselineSolve
                             // by the frequency difference in MHz between this satellite and the
                             // GLONASS reference. This scale matches the design column filled at
                             // line 482.
-                            LHS = LHS - GloFreqBias * ((2.99792458e+08 / LamNL - 2.99792458e+08 / LamC2) / 1e6);
+                            LHS = LHS - GloFreqBias * ((Constant.C / LamNL - Constant.C / LamC2) / 1e6);
                             Lam = LamNL;
                         }
                         else if (kBand == (int)BandType.BDS && BDSflag)
                         {
                             //##多模扩展模型BDS SdCom
                             SdEpochList[i].GetPhaseModSdf(Coif3, prn, PosA, Posb, out SatposCur, out SdfCur);
-                            SdfCur = SdfCur - GetSdAntiCorrection(A3, B3, 0.19203948631027648, 0.2483493695843067, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
+                            SdfCur = SdfCur - GetSdAntiCorrection(A3, B3, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
 
                             spos[0] = SatposCur[0] - Satpos3[0]; spos[1] = SatposCur[1] - Satpos3[1]; spos[2] = SatposCur[2] - Satpos3[2];
 
@@ -459,7 +459,7 @@ namespace StaticBaselineSolve
                         {
                             //##多模扩展模型GAL SdCom
                             SdEpochList[i].GetPhaseModSdf(Coif4, prn, PosA, Posb, out SatposCur, out SdfCur);
-                            SdfCur = SdfCur - GetSdAntiCorrection(A4, B4, 0.19029367279836487, 0.25482804879085386, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
+                            SdfCur = SdfCur - GetSdAntiCorrection(A4, B4, Constant.B1, 0.25482804879085386, SdEpochList[i].AEle[prn], SdEpochList[i].BEle[prn]);
 
                             spos[0] = SatposCur[0] - Satpos4[0]; spos[1] = SatposCur[1] - Satpos4[1]; spos[2] = SatposCur[2] - Satpos4[2];
 
@@ -529,7 +529,7 @@ namespace StaticBaselineSolve
                                 // GloExFlag is 1. Its coefficient is the frequency difference to
                                 // the reference satellite in MHz, so index 3 exists only when
                                 // numOfPara is 4.
-                                AA[s, 3] = (2.99792458e+08 / Lam - 2.99792458e+08 / LamC2) / 1e6;
+                                AA[s, 3] = (Constant.C / Lam - Constant.C / LamC2) / 1e6;
                                 relatedGloFdcom++;
                             }
 

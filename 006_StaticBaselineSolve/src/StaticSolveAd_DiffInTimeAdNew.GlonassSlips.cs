@@ -98,7 +98,7 @@ namespace StaticBaselineSolve
                 iCntPrio = new List<int>(); //N+=1的卫星总数
                 GLO_Iinterval_List = new List<int[]>();
                 glofre1 = 1;
-                glowl1 = 0.19029367279836487;
+                glowl1 = GPSData.Constant.B1;
                 phdevlist = new double[171];
                 phdevlist1 = new double[171];
                 testdeve = new double[171];

@@ -108,7 +108,7 @@ namespace StaticBaselineSolve
                             SdEpochList[i].GetPhaseModSdf(wl, refSate, PosA, curPosA,
                                 out satPreValL1Dif, out phsPreRefL1); // 计算站间差分相位
                             // 计算卫星天线偏差修正
-                            double adjantsdf = GetSdAntiCorrection(1.0, 0.0, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[refSate], SdEpochList[i].BEle[refSate]);
+                            double adjantsdf = GetSdAntiCorrection(1.0, 0.0, Constant.B1, Constant.B2, SdEpochList[i].AEle[refSate], SdEpochList[i].BEle[refSate]);
                             phsPreRefL1 -= adjantsdf;
                         }
                         double[] satPreValL2Dif;
@@ -118,7 +118,7 @@ namespace StaticBaselineSolve
                             SdEpochList[i].GetPhaseModSdf(wl, refSate, PosA, curPosA,
                             out satPreValL2Dif, out phsPreRefL2); // 计算站间差分_L2相位
                             // 计算卫星天线偏差修正L2
-                            double adjantsdf = GetSdAntiCorrection(0.0, 1.0, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[refSate], SdEpochList[i].BEle[refSate]);
+                            double adjantsdf = GetSdAntiCorrection(0.0, 1.0, Constant.B1, Constant.B2, SdEpochList[i].AEle[refSate], SdEpochList[i].BEle[refSate]);
                             phsPreRefL2 -= adjantsdf;
                         }
                         double[] satPreValDif;
@@ -154,11 +154,11 @@ namespace StaticBaselineSolve
                             if (nMode == 2 || SolvModeSelected == StaticSloveMode.L1)//综合解计算相位差分周跳改正数L1
                             {
                                 double wl = 1.0;
-                                double fL1 = 0.19029367279836487;
+                                double fL1 = Constant.B1;
                                 SdEpochList[i].GetPhaseModSdf(wl, k, PosA, curPosA,
                                     out satPreValDif, out phsPreSat);
                                 // 计算卫星天线偏差修正
-                                double adjantsdf = GetSdAntiCorrection(1.0, 0.0, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[k], SdEpochList[i].BEle[k]);
+                                double adjantsdf = GetSdAntiCorrection(1.0, 0.0, Constant.B1, Constant.B2, SdEpochList[i].AEle[k], SdEpochList[i].BEle[k]);
                                 phsPreSat -= adjantsdf;
                                 //双差的残差，非双差积分法
                                 curISPreValL1K = (SdEpochList[i].L1[k] - phsPreSat / fL1) - (SdEpochList[i].L1[refSate] - phsPreRefL1 / fL1);
@@ -172,10 +172,10 @@ namespace StaticBaselineSolve
                             if (nMode == 2 || SolvModeSelected == StaticSloveMode.L2)
                             {
                                 double wl = 1.6469444444444445;
-                                double fL2 = 0.24421021342456825;
+                                double fL2 = Constant.B2;
                                 SdEpochList[i].GetPhaseModSdf(wl, k, PosA, curPosA,
                                     out satPreValDif, out phsPreSat);
-                                double adjantsdf = GetSdAntiCorrection(0.0, 1.0, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[k], SdEpochList[i].BEle[k]);
+                                double adjantsdf = GetSdAntiCorrection(0.0, 1.0, Constant.B1, Constant.B2, SdEpochList[i].AEle[k], SdEpochList[i].BEle[k]);
                                 phsPreSat -= adjantsdf;
                                 //双差的残差，非双差积分法
                                 curISPreValL2K = (SdEpochList[i].L2[k] - phsPreSat / fL2) - (SdEpochList[i].L2[refSate] - phsPreRefL2 / fL2);

@@ -27,7 +27,7 @@ namespace StaticBaselineSolve
             double[,] llTempIndex_L2 = new double[171, 5];
             //0号位置保存历元数mu[i,0]；1，2，3号位置分别保存GPS B(i)三维基线向量；4号位置保存已通过的L2观测方程右侧项
 
-            double sigema = Staticline.SolveConfig.PhaseStd * 0.19029367279836487 * 2 * Math.Sqrt(2);
+            double sigema = Staticline.SolveConfig.PhaseStd * Constant.B1 * 2 * Math.Sqrt(2);
             // The iterations work on a copy, so PosB is changed only after a successful solve at
             // the end.
             SpatialPosition ApxPosBTemp = PosB.Clone();
@@ -100,7 +100,7 @@ namespace StaticBaselineSolve
                     {
                         #region L1
                         double mutemp = 1;
-                        double llxishu_f = 0.19029367279836487;
+                        double llxishu_f = Constant.B1;
                         double[] gpsC = new double[3]; double lS_gpsC = 0;
                         double[] gloA = new double[3]; double lS_gloA = 0; double[] gloC = new double[3]; double lS_gloC = 0;
                         double[] cmpA = new double[3]; double lS_cmpA = 0; double[] cmpC = new double[3]; double lS_cmpC = 0;
@@ -115,7 +115,7 @@ namespace StaticBaselineSolve
                         {
                             mutemp = 1;
                             SdEpochList[i].GetPhaseModSdf(mutemp, refGPSprn, PosA, ApxPosBTemp, out gpsC, out lS_gpsC);
-                            double sdantiDCb_GPS = GetSdAntiCorrection(1.0, 0.0, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[refGPSprn], SdEpochList[i].BEle[refGPSprn]);
+                            double sdantiDCb_GPS = GetSdAntiCorrection(1.0, 0.0, Constant.B1, Constant.B2, SdEpochList[i].AEle[refGPSprn], SdEpochList[i].BEle[refGPSprn]);
                             lS_gpsC -= sdantiDCb_GPS;
                             bSatPhase_Gps = true;
                         }
@@ -140,7 +140,7 @@ namespace StaticBaselineSolve
                         {
                             mutemp = 1.0184327918525378;
                             SdEpochList[i].GetPhaseModSdf(mutemp, refCMPprn, PosA, ApxPosBTemp, out cmpA, out lS_cmpA);
-                            double sdantiDCb_CMP = GetSdAntiCorrection(1.0, 0.0, 0.19203948631027648, 0.2483493695843067, SdEpochList[i].AEle[refCMPprn], SdEpochList[i].BEle[refCMPprn]);
+                            double sdantiDCb_CMP = GetSdAntiCorrection(1.0, 0.0, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[i].AEle[refCMPprn], SdEpochList[i].BEle[refCMPprn]);
                             lS_cmpA -= sdantiDCb_CMP;
                             bSatPhase_Cmp = true;
                         }
@@ -148,7 +148,7 @@ namespace StaticBaselineSolve
                         {
                             mutemp = 1.0;
                             SdEpochList[i].GetPhaseModSdf(mutemp, refGALprn, PosA, ApxPosBTemp, out galA, out lS_galA);
-                            double sdantiDCb_GAL = GetSdAntiCorrection(1.0, 0.0, 0.19029367279836487, 0.25482804879085386, SdEpochList[i].AEle[refGALprn], SdEpochList[i].BEle[refGALprn]);
+                            double sdantiDCb_GAL = GetSdAntiCorrection(1.0, 0.0, Constant.B1, 0.25482804879085386, SdEpochList[i].AEle[refGALprn], SdEpochList[i].BEle[refGALprn]);
                             lS_galA -= sdantiDCb_GAL;
                             bSatPhase_Gal = true;
                         }
@@ -179,13 +179,13 @@ namespace StaticBaselineSolve
                             {
                                 mutemp = 1;
                                 SdEpochList[i].GetPhaseModSdf(mutemp, jprn, PosA, ApxPosBTemp, out gpsC_i, out lS_gpsC_i);
-                                double sdantiDCb_GPS = GetSdAntiCorrection(1.0, 0.0, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[jprn], SdEpochList[i].BEle[jprn]);
+                                double sdantiDCb_GPS = GetSdAntiCorrection(1.0, 0.0, Constant.B1, Constant.B2, SdEpochList[i].AEle[jprn], SdEpochList[i].BEle[jprn]);
                                 lS_gpsC_i -= sdantiDCb_GPS;
                                 // Difference of the reference and current satellite's direction
                                 // terms. Differencing it between epochs below gives the design
                                 // row.
                                 llTempVec[0] = gpsC_i[0] - gpsC[0]; llTempVec[1] = gpsC_i[1] - gpsC[1]; llTempVec[2] = gpsC_i[2] - gpsC[2];
-                                llxishu_f = 0.19029367279836487;
+                                llxishu_f = Constant.B1;
                                 trueDdData = llxishu_f * SdEpochList[i].L1[jprn] - lS_gpsC_i - (llxishu_f * SdEpochList[i].L1[refGPSprn] - lS_gpsC);//双差数据
                             }
                             else if (Constant.GetSatSys(jprn) == 1 && bSatPhase_Glo)
@@ -205,20 +205,20 @@ namespace StaticBaselineSolve
                             {
                                 mutemp = 1.0184327918525378;
                                 SdEpochList[i].GetPhaseModSdf(mutemp, jprn, PosA, ApxPosBTemp, out cmpC, out lS_cmpC);
-                                double sdantiDCb_GPS = GetSdAntiCorrection(1.0, 0.0, 0.19203948631027648, 0.2483493695843067, SdEpochList[i].AEle[jprn], SdEpochList[i].BEle[jprn]);
+                                double sdantiDCb_GPS = GetSdAntiCorrection(1.0, 0.0, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[i].AEle[jprn], SdEpochList[i].BEle[jprn]);
                                 lS_cmpC -= sdantiDCb_GPS;
                                 llTempVec[0] = cmpC[0] - cmpA[0]; llTempVec[1] = cmpC[1] - cmpA[1]; llTempVec[2] = cmpC[2] - cmpA[2];
-                                llxishu_f = 0.19203948631027648;
+                                llxishu_f = Constant.B1_CMP;
                                 trueDdData = llxishu_f * SdEpochList[i].L1[jprn] - lS_cmpC - (llxishu_f * SdEpochList[i].L1[refCMPprn] - lS_cmpA);//双差数据
                             }
                             else if (Constant.GetSatSys(jprn) == 3 && bSatPhase_Gal)
                             {
                                 mutemp = 1;
                                 SdEpochList[i].GetPhaseModSdf(mutemp, jprn, PosA, ApxPosBTemp, out galC, out lS_galC);
-                                double sdantiDCb_GAL = GetSdAntiCorrection(1.0, 0.0, 0.19029367279836487, 0.25482804879085386, SdEpochList[i].AEle[jprn], SdEpochList[i].BEle[jprn]);
+                                double sdantiDCb_GAL = GetSdAntiCorrection(1.0, 0.0, Constant.B1, 0.25482804879085386, SdEpochList[i].AEle[jprn], SdEpochList[i].BEle[jprn]);
                                 lS_galC -= sdantiDCb_GAL;
                                 llTempVec[0] = galC[0] - galA[0]; llTempVec[1] = galC[1] - galA[1]; llTempVec[2] = galC[2] - galA[2];
-                                llxishu_f = 0.19029367279836487;
+                                llxishu_f = Constant.B1;
                                 trueDdData = llxishu_f * SdEpochList[i].L1[jprn] - lS_galC - (llxishu_f * SdEpochList[i].L1[refGALprn] - lS_galA);//双差
                             }
                             else
@@ -283,7 +283,7 @@ namespace StaticBaselineSolve
                     {
                         #region L2
                         double mutemp = 1.0;
-                        double llxishu_f = 0.24421021342456825;
+                        double llxishu_f = Constant.B2;
                         double[] gpsC_L2 = new double[3]; double lS_gpsC_L2 = 0;
                         double[] gloC_L2 = new double[3]; double lS_gloC_L2 = 0; double[] gloA_L2 = new double[3]; double lS_gloA_L2 = 0;
                         double[] cmpC_L2 = new double[3]; double lS_cmpC_L2 = 0; double[] cmpA_L2 = new double[3]; double lS_cmpA_L2 = 0;
@@ -295,7 +295,7 @@ namespace StaticBaselineSolve
                         {
                             mutemp = 1.6469444444444445;
                             SdEpochList[i].GetPhaseModSdf(mutemp, refGPSprn, PosA, ApxPosBTemp, out gpsC_L2, out lS_gpsC_L2);
-                            double sdantiDCb_GPS = GetSdAntiCorrection(0.0, 1.0, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[refGPSprn], SdEpochList[i].BEle[refGPSprn]);
+                            double sdantiDCb_GPS = GetSdAntiCorrection(0.0, 1.0, Constant.B1, Constant.B2, SdEpochList[i].AEle[refGPSprn], SdEpochList[i].BEle[refGPSprn]);
                             lS_gpsC_L2 -= sdantiDCb_GPS;
                             bSatPhase_Gps_L2 = true;
                         }
@@ -315,7 +315,7 @@ namespace StaticBaselineSolve
                         {
                             mutemp = 1.7032461936225223;
                             SdEpochList[i].GetPhaseModSdf(mutemp, refCMPprn, PosA, ApxPosBTemp, out cmpA_L2, out lS_cmpA_L2);
-                            double sdantiDCb_CMP = GetSdAntiCorrection(0.0, 1.0, 0.19203948631027648, 0.2483493695843067, SdEpochList[i].AEle[refCMPprn], SdEpochList[i].BEle[refCMPprn]);
+                            double sdantiDCb_CMP = GetSdAntiCorrection(0.0, 1.0, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[i].AEle[refCMPprn], SdEpochList[i].BEle[refCMPprn]);
                             lS_cmpA_L2 -= sdantiDCb_CMP;
                             bSatPhase_Cmp_L2 = true;
                         }
@@ -323,7 +323,7 @@ namespace StaticBaselineSolve
                         {
                             mutemp = 1.7932703213610586;
                             SdEpochList[i].GetPhaseModSdf(mutemp, refGALprn, PosA, ApxPosBTemp, out galA_L2, out lS_galA_L2);
-                            double sdantiDCb_GAL = GetSdAntiCorrection(0.0, 1.0, 0.19029367279836487, 0.25482804879085386, SdEpochList[i].AEle[refGALprn], SdEpochList[i].BEle[refGALprn]);
+                            double sdantiDCb_GAL = GetSdAntiCorrection(0.0, 1.0, Constant.B1, 0.25482804879085386, SdEpochList[i].AEle[refGALprn], SdEpochList[i].BEle[refGALprn]);
                             lS_galA_L2 -= sdantiDCb_GAL;
                             bSatPhase_Gal_L2 = true;
                         }
@@ -349,10 +349,10 @@ namespace StaticBaselineSolve
                             {
                                 mutemp = 1.6469444444444445;
                                 SdEpochList[i].GetPhaseModSdf(mutemp, jprn, PosA, ApxPosBTemp, out test_L2, out lS_gpsC_L2_test);
-                                double sdantiDCb_GPS = GetSdAntiCorrection(0.0, 1.0, 0.19029367279836487, 0.24421021342456825, SdEpochList[i].AEle[jprn], SdEpochList[i].BEle[jprn]);
+                                double sdantiDCb_GPS = GetSdAntiCorrection(0.0, 1.0, Constant.B1, Constant.B2, SdEpochList[i].AEle[jprn], SdEpochList[i].BEle[jprn]);
                                 lS_gpsC_L2_test -= sdantiDCb_GPS;
                                 llTempVec_L2[0] = test_L2[0] - gpsC_L2[0]; llTempVec_L2[1] = test_L2[1] - gpsC_L2[1]; llTempVec_L2[2] = test_L2[2] - gpsC_L2[2];
-                                llxishu_f = 0.24421021342456825;
+                                llxishu_f = Constant.B2;
                                 trueDdData_L2 = llxishu_f * SdEpochList[i].L2[jprn] - lS_gpsC_L2_test - (llxishu_f * SdEpochList[i].L2[refGPSprn] - lS_gpsC_L2);//双差数据
                             }
                             else if (Constant.GetSatSys(jprn) == 1 && bSatPhase_Glo_L2)
@@ -372,17 +372,17 @@ namespace StaticBaselineSolve
                             {
                                 mutemp = 1.7032461936225223;
                                 SdEpochList[i].GetPhaseModSdf(mutemp, jprn, PosA, ApxPosBTemp, out cmpC_L2, out lS_cmpC_L2);
-                                double sdantiDCb_GPS = GetSdAntiCorrection(0.0, 1.0, 0.19203948631027648, 0.2483493695843067, SdEpochList[i].AEle[jprn], SdEpochList[i].BEle[jprn]);
+                                double sdantiDCb_GPS = GetSdAntiCorrection(0.0, 1.0, Constant.B1_CMP, Constant.B2_CMP, SdEpochList[i].AEle[jprn], SdEpochList[i].BEle[jprn]);
                                 lS_cmpC_L2 -= sdantiDCb_GPS;
                                 llTempVec_L2[0] = cmpC_L2[0] - cmpA_L2[0]; llTempVec_L2[1] = cmpC_L2[1] - cmpA_L2[1]; llTempVec_L2[2] = cmpC_L2[2] - cmpA_L2[2];
-                                llxishu_f = 0.2483493695843067;
+                                llxishu_f = Constant.B2_CMP;
                                 trueDdData_L2 = llxishu_f * SdEpochList[i].L2[jprn] - lS_cmpC_L2 - (llxishu_f * SdEpochList[i].L2[refCMPprn] - lS_cmpA_L2);//双差数据
                             }
                             else if (Constant.GetSatSys(jprn) == 3 && bSatPhase_Gal_L2)
                             {
                                 mutemp = 1.7932703213610586;
                                 SdEpochList[i].GetPhaseModSdf(mutemp, jprn, PosA, ApxPosBTemp, out galC_L2, out lS_galC_L2);
-                                double sdantiDCb_GAL = GetSdAntiCorrection(0.0, 1.0, 0.19029367279836487, 0.25482804879085386, SdEpochList[i].AEle[jprn], SdEpochList[i].BEle[jprn]);
+                                double sdantiDCb_GAL = GetSdAntiCorrection(0.0, 1.0, Constant.B1, 0.25482804879085386, SdEpochList[i].AEle[jprn], SdEpochList[i].BEle[jprn]);
                                 lS_galC_L2 -= sdantiDCb_GAL;
                                 llTempVec_L2[0] = galC_L2[0] - galA_L2[0]; llTempVec_L2[1] = galC_L2[1] - galA_L2[1]; llTempVec_L2[2] = galC_L2[2] - galA_L2[2];
                                 llxishu_f = 0.25482804879085386;

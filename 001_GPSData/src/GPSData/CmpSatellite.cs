@@ -124,7 +124,7 @@ namespace GPSData
 
             // Mean motion n0 = sqrt(GM) / sqrt(A)^3. dSqr_A holds the square root of the
             // semi-major axis, so its cube equals A^1.5.
-            n0 = Math.Sqrt(3.986004418e14) / Math.Pow(broadcastEphemeris[p].dSqr_A, 3);
+            n0 = Math.Sqrt(Constant.GM_BD) / Math.Pow(broadcastEphemeris[p].dSqr_A, 3);
             n1 = n0 + broadcastEphemeris[p].dDlta_N;
             mk = broadcastEphemeris[p].dM0 + n1 * tk;
             e0 = mk;
@@ -156,7 +156,7 @@ namespace GPSData
             //地球参考框架
             if (prn >= 6)
             {
-                Omegak = broadcastEphemeris[p].dOmega + (broadcastEphemeris[p].dOmegaDot - 7.292115e-5) * tk - 7.292115e-5 * broadcastEphemeris[p].lToe;
+                Omegak = broadcastEphemeris[p].dOmega + (broadcastEphemeris[p].dOmegaDot - Constant.we_BD) * tk - Constant.we_BD * broadcastEphemeris[p].lToe;
                 Xk = xk * Math.Cos(Omegak) - yk * Math.Cos(ik) * Math.Sin(Omegak);
                 Yk = xk * Math.Sin(Omegak) + yk * Math.Cos(ik) * Math.Cos(Omegak);
                 Zk = yk * Math.Sin(ik);
@@ -168,13 +168,13 @@ namespace GPSData
             {
                 // For PRN 1 to 5 the node is computed first without earth rotation, in an
                 // inertial-like frame.
-                Omegak = broadcastEphemeris[p].dOmega + broadcastEphemeris[p].dOmegaDot * tk - 7.292115e-5 * broadcastEphemeris[p].lToe;
+                Omegak = broadcastEphemeris[p].dOmega + broadcastEphemeris[p].dOmegaDot * tk - Constant.we_BD * broadcastEphemeris[p].lToe;
                 Xk = xk * Math.Cos(Omegak) - yk * Math.Cos(ik) * Math.Sin(Omegak);
                 Yk = xk * Math.Sin(Omegak) + yk * Math.Cos(ik) * Math.Cos(Omegak);
                 Zk = yk * Math.Sin(ik);
                 // The fix is then rotated about Z by the earth rotation over tk, and about X by -5
                 // degrees, into the earth-fixed frame.
-                double eomega = 7.292115e-5 * tk;
+                double eomega = Constant.we_BD * tk;
                 double tta = -5 * Math.PI / 180; //[-5度]*bpi
                 double Xk1 = Xk * Math.Cos(eomega) + Yk * Math.Cos(tta) * Math.Sin(eomega) + Zk * Math.Sin(eomega) * Math.Sin(tta);
                 double Yk1 = -Xk * Math.Sin(eomega) + Yk * Math.Cos(tta) * Math.Cos(eomega) + Zk * Math.Cos(eomega) * Math.Sin(tta);
@@ -269,7 +269,7 @@ namespace GPSData
 
             v = broadcastEphemeris[p].dSatPrec;
 
-            n0 = Math.Sqrt(3.986004418e14) / Math.Pow(broadcastEphemeris[p].dSqr_A, 3);
+            n0 = Math.Sqrt(Constant.GM_BD) / Math.Pow(broadcastEphemeris[p].dSqr_A, 3);
             n1 = n0 + broadcastEphemeris[p].dDlta_N;
             mk = broadcastEphemeris[p].dM0 + n1 * tk;
             e0 = mk;
@@ -302,7 +302,7 @@ namespace GPSData
             //地球参考框架
             if (prn >= 6)
             {
-                Omegak = broadcastEphemeris[p].dOmega + (broadcastEphemeris[p].dOmegaDot - 7.292115e-5) * tk - 7.292115e-5 * broadcastEphemeris[p].lToe;
+                Omegak = broadcastEphemeris[p].dOmega + (broadcastEphemeris[p].dOmegaDot - Constant.we_BD) * tk - Constant.we_BD * broadcastEphemeris[p].lToe;
                 Xk = xk * Math.Cos(Omegak) - yk * Math.Cos(ik) * Math.Sin(Omegak);
                 Yk = xk * Math.Sin(Omegak) + yk * Math.Cos(ik) * Math.Cos(Omegak);
                 Zk = yk * Math.Sin(ik);
@@ -312,11 +312,11 @@ namespace GPSData
             }
             else
             {
-                Omegak = broadcastEphemeris[p].dOmega + broadcastEphemeris[p].dOmegaDot * tk - 7.292115e-5 * broadcastEphemeris[p].lToe;
+                Omegak = broadcastEphemeris[p].dOmega + broadcastEphemeris[p].dOmegaDot * tk - Constant.we_BD * broadcastEphemeris[p].lToe;
                 Xk = xk * Math.Cos(Omegak) - yk * Math.Cos(ik) * Math.Sin(Omegak);
                 Yk = xk * Math.Sin(Omegak) + yk * Math.Cos(ik) * Math.Cos(Omegak);
                 Zk = yk * Math.Sin(ik);
-                double eomega = 7.292115e-5 * tk;
+                double eomega = Constant.we_BD * tk;
                 double tta = -5 * Math.PI / 180; //[-5度]*bpi
                 double Xk1 = Xk * Math.Cos(eomega) + Yk * Math.Cos(tta) * Math.Sin(eomega) + Zk * Math.Sin(eomega) * Math.Sin(tta);
                 double Yk1 = -Xk * Math.Sin(eomega) + Yk * Math.Cos(tta) * Math.Cos(eomega) + Zk * Math.Cos(eomega) * Math.Sin(tta);
@@ -332,7 +332,7 @@ namespace GPSData
             navtoc = broadcastEphemeris[p].lToc;
             // Relativistic clock term 2·sqrt(GM·A)·e·sin E / c^2. Here dSqr_A squared is A, and
             // 8.987551787368176e16 is c^2.
-            relativeclk = 2 * Math.Sqrt(3.986004418e14 * broadcastEphemeris[p].dSqr_A * broadcastEphemeris[p].dSqr_A) * broadcastEphemeris[p].dE * Math.Sin(e0) / 8.987551787368176e16;
+            relativeclk = 2 * Math.Sqrt(Constant.GM_BD * broadcastEphemeris[p].dSqr_A * broadcastEphemeris[p].dSqr_A) * broadcastEphemeris[p].dE * Math.Sin(e0) / 8.987551787368176e16;
 
             double r = Math.Sqrt(SatePos.x * SatePos.x + SatePos.y * SatePos.y + SatePos.z * SatePos.z);
 
@@ -418,7 +418,7 @@ namespace GPSData
 
             v = broadcastEphemeris[p].dSatPrec;
 
-            n0 = Math.Sqrt(3.986004418e14) / Math.Pow(broadcastEphemeris[p].dSqr_A, 3);
+            n0 = Math.Sqrt(Constant.GM_BD) / Math.Pow(broadcastEphemeris[p].dSqr_A, 3);
             n1 = n0 + broadcastEphemeris[p].dDlta_N;
             mk = broadcastEphemeris[p].dM0 + n1 * tk;
             e0 = mk;
@@ -449,7 +449,7 @@ namespace GPSData
             //地球参考框架
             if (prn >= 6)
             {
-                Omegak = broadcastEphemeris[p].dOmega + (broadcastEphemeris[p].dOmegaDot - 7.292115e-5) * tk - 7.292115e-5 * broadcastEphemeris[p].lToe;
+                Omegak = broadcastEphemeris[p].dOmega + (broadcastEphemeris[p].dOmegaDot - Constant.we_BD) * tk - Constant.we_BD * broadcastEphemeris[p].lToe;
                 Xk = xk * Math.Cos(Omegak) - yk * Math.Cos(ik) * Math.Sin(Omegak);
                 Yk = xk * Math.Sin(Omegak) + yk * Math.Cos(ik) * Math.Cos(Omegak);
                 Zk = yk * Math.Sin(ik);
@@ -459,11 +459,11 @@ namespace GPSData
             }
             else
             {
-                Omegak = broadcastEphemeris[p].dOmega + broadcastEphemeris[p].dOmegaDot * tk - 7.292115e-5 * broadcastEphemeris[p].lToe;
+                Omegak = broadcastEphemeris[p].dOmega + broadcastEphemeris[p].dOmegaDot * tk - Constant.we_BD * broadcastEphemeris[p].lToe;
                 Xk = xk * Math.Cos(Omegak) - yk * Math.Cos(ik) * Math.Sin(Omegak);
                 Yk = xk * Math.Sin(Omegak) + yk * Math.Cos(ik) * Math.Cos(Omegak);
                 Zk = yk * Math.Sin(ik);
-                double eomega = 7.292115e-5 * tk;
+                double eomega = Constant.we_BD * tk;
                 double tta = -5 * Math.PI / 180; //[-5度]*bpi
                 double Xk1 = Xk * Math.Cos(eomega) + Yk * Math.Cos(tta) * Math.Sin(eomega) + Zk * Math.Sin(eomega) * Math.Sin(tta);
                 double Yk1 = -Xk * Math.Sin(eomega) + Yk * Math.Cos(tta) * Math.Cos(eomega) + Zk * Math.Cos(eomega) * Math.Sin(tta);
@@ -477,7 +477,7 @@ namespace GPSData
             navtk = tk;
             navaf0 = broadcastEphemeris[p].dAf0;
             navtoc = broadcastEphemeris[p].lToc;
-            relativeclk = 2 * Math.Sqrt(3.986004418e14 * broadcastEphemeris[p].dSqr_A * broadcastEphemeris[p].dSqr_A) * broadcastEphemeris[p].dE * Math.Sin(e0) / 8.987551787368176e16;
+            relativeclk = 2 * Math.Sqrt(Constant.GM_BD * broadcastEphemeris[p].dSqr_A * broadcastEphemeris[p].dSqr_A) * broadcastEphemeris[p].dE * Math.Sin(e0) / 8.987551787368176e16;
 
             double r = Math.Sqrt(SatePos.x * SatePos.x + SatePos.y * SatePos.y + SatePos.z * SatePos.z);
 

@@ -107,7 +107,7 @@ namespace GPSData
             double dSatPrec = broadcastEphemeris[iPosition].dSatPrec;
             // dSqr_A is the square root of the semi-major axis, so cubing it gives A^1.5. n0 is
             // therefore sqrt(mu / A³), with mu = 3.986005e14 m³/s².
-            double n0 = Math.Sqrt(3.986005e14) / Math.Pow(broadcastEphemeris[iPosition].dSqr_A, 3);
+            double n0 = Math.Sqrt(Constant.GM) / Math.Pow(broadcastEphemeris[iPosition].dSqr_A, 3);
             double n = n0 + broadcastEphemeris[iPosition].dDlta_N;
             double M = broadcastEphemeris[iPosition].dM0 + n * dT;
             // Kepler's equation E = M + e·sin E is solved by fixed-point iteration. It stops when
@@ -139,7 +139,7 @@ namespace GPSData
             double Yk1 = rk * Math.Sin(uk);
             // Earth rotation rate in rad/s. Subtracting rate × toe from Omega gives the node
             // longitude in the Earth-fixed frame.
-            double WGS84_OMEGADOTE = 7.2921151467e-5;
+            double WGS84_OMEGADOTE = Constant.we;
             double Lambda_k = broadcastEphemeris[iPosition].dOmega + (broadcastEphemeris[iPosition].dOmegaDot
                  - WGS84_OMEGADOTE) * dT - WGS84_OMEGADOTE * broadcastEphemeris[iPosition].lToe;
             // This rotates the orbital-plane coordinates by inclination and node longitude into
@@ -200,7 +200,7 @@ namespace GPSData
             if (dT > 302400) dT = dT - 604800;
             else if (dT < -302400) dT = dT + 604800;
             double dSatPrec = QZSSBroadcastEphemeris[iPosition].dSatPrec;
-            double n0 = Math.Sqrt(3.986005e14) / Math.Pow(QZSSBroadcastEphemeris[iPosition].dSqr_A, 3);
+            double n0 = Math.Sqrt(Constant.GM) / Math.Pow(QZSSBroadcastEphemeris[iPosition].dSqr_A, 3);
             double n = n0 + QZSSBroadcastEphemeris[iPosition].dDlta_N;
             double M = QZSSBroadcastEphemeris[iPosition].dM0 + n * dT;
             double Ek1 = M, Ek = Ek1;
@@ -224,7 +224,7 @@ namespace GPSData
             double ik = QZSSBroadcastEphemeris[iPosition].dI + dIk + QZSSBroadcastEphemeris[iPosition].dIdot * dT;
             double Xk1 = rk * Math.Cos(uk);
             double Yk1 = rk * Math.Sin(uk);
-            double WGS84_OMEGADOTE = 7.2921151467e-5;
+            double WGS84_OMEGADOTE = Constant.we;
             double Lambda_k = QZSSBroadcastEphemeris[iPosition].dOmega + (QZSSBroadcastEphemeris[iPosition].dOmegaDot
                  - WGS84_OMEGADOTE) * dT - WGS84_OMEGADOTE * QZSSBroadcastEphemeris[iPosition].lToe;
             double Xk = Xk1 * Math.Cos(Lambda_k) - Yk1 * Math.Cos(ik) * Math.Sin(Lambda_k);
@@ -291,7 +291,7 @@ namespace GPSData
             if (dT > 302400) dT = dT - 604800;
             else if (dT < -302400) dT = dT + 604800;
             double dSatPrec = broadcastEphemeris[iPosition].dSatPrec;
-            double n0 = Math.Sqrt(3.986005e14) / Math.Pow(broadcastEphemeris[iPosition].dSqr_A, 3);
+            double n0 = Math.Sqrt(Constant.GM) / Math.Pow(broadcastEphemeris[iPosition].dSqr_A, 3);
             double n = n0 + broadcastEphemeris[iPosition].dDlta_N;
             double M = broadcastEphemeris[iPosition].dM0 + n * dT;
             // Kepler's equation is solved by Newton iteration here, starting from Ek = 0 so that
@@ -319,7 +319,7 @@ namespace GPSData
             double ik = broadcastEphemeris[iPosition].dI + dIk + broadcastEphemeris[iPosition].dIdot * dT;
             double Xk1 = rk * Math.Cos(uk);
             double Yk1 = rk * Math.Sin(uk);
-            double WGS84_OMEGADOTE = 7.2921151467e-5;
+            double WGS84_OMEGADOTE = Constant.we;
             double Lambda_k = broadcastEphemeris[iPosition].dOmega + (broadcastEphemeris[iPosition].dOmegaDot
                  - WGS84_OMEGADOTE) * dT - WGS84_OMEGADOTE * broadcastEphemeris[iPosition].lToe;
             double Xk = Xk1 * Math.Cos(Lambda_k) - Yk1 * Math.Cos(ik) * Math.Sin(Lambda_k);
@@ -336,7 +336,7 @@ namespace GPSData
             navtoc = broadcastEphemeris[iPosition].lToc;
             // Relativistic clock correction in seconds: 2·sqrt(mu·A)·e·sin E / c², with sqrt(mu·A)
             // built from dSqr_A squared. It is returned separately and is not added to SateClk.
-            relativeclk = 2 * Math.Sqrt(3.986005e14 * broadcastEphemeris[iPosition].dSqr_A * broadcastEphemeris[iPosition].dSqr_A) * broadcastEphemeris[iPosition].dE * Math.Sin(Ek1) / (299792458.0 * 299792458.0);
+            relativeclk = 2 * Math.Sqrt(Constant.GM * broadcastEphemeris[iPosition].dSqr_A * broadcastEphemeris[iPosition].dSqr_A) * broadcastEphemeris[iPosition].dE * Math.Sin(Ek1) / (Constant.C * Constant.C);
             tgd = broadcastEphemeris[iPosition].dTGD;
             // A selected record always has health 0, so svh is always 0 on return.
             svh = broadcastEphemeris[iPosition].iSatHealth;
@@ -394,7 +394,7 @@ namespace GPSData
             if (dT > 302400) dT = dT - 604800;
             else if (dT < -302400) dT = dT + 604800;
             double dSatPrec = broadcastEphemeris[iPosition].dSatPrec;
-            double n0 = Math.Sqrt(3.986005e14) / Math.Pow(broadcastEphemeris[iPosition].dSqr_A, 3);
+            double n0 = Math.Sqrt(Constant.GM) / Math.Pow(broadcastEphemeris[iPosition].dSqr_A, 3);
             double n = n0 + broadcastEphemeris[iPosition].dDlta_N;
             double M = broadcastEphemeris[iPosition].dM0 + n * dT;
             double Ek1 = M, Ek = 0;
@@ -423,7 +423,7 @@ namespace GPSData
             double ik = broadcastEphemeris[iPosition].dI + dIk + broadcastEphemeris[iPosition].dIdot * dT;
             double Xk1 = rk * Math.Cos(uk);
             double Yk1 = rk * Math.Sin(uk);
-            double WGS84_OMEGADOTE = 7.2921151467e-5;
+            double WGS84_OMEGADOTE = Constant.we;
             double Lambda_k = broadcastEphemeris[iPosition].dOmega + (broadcastEphemeris[iPosition].dOmegaDot
                  - WGS84_OMEGADOTE) * dT - WGS84_OMEGADOTE * broadcastEphemeris[iPosition].lToe;
             double Xk = Xk1 * Math.Cos(Lambda_k) - Yk1 * Math.Cos(ik) * Math.Sin(Lambda_k);
@@ -438,7 +438,7 @@ namespace GPSData
             navtk = dT;
             navaf0 = broadcastEphemeris[iPosition].dAf0;
             navtoc = broadcastEphemeris[iPosition].lToc;
-            relativeclk = 2 * Math.Sqrt(3.986005e14 * broadcastEphemeris[iPosition].dSqr_A * broadcastEphemeris[iPosition].dSqr_A) * broadcastEphemeris[iPosition].dE * Math.Sin(Ek1) / (299792458.0 * 299792458.0);
+            relativeclk = 2 * Math.Sqrt(Constant.GM * broadcastEphemeris[iPosition].dSqr_A * broadcastEphemeris[iPosition].dSqr_A) * broadcastEphemeris[iPosition].dE * Math.Sin(Ek1) / (Constant.C * Constant.C);
             tgd = broadcastEphemeris[iPosition].dTGD;
             svh = broadcastEphemeris[iPosition].iSatHealth;
 

@@ -344,8 +344,8 @@ namespace GPSData
                     // travel time, which moves the satellite into the Earth-fixed frame at
                     // reception.
                     double toe = dis / Constant.C;
-                    PosR.x = Math.Cos(7.2921151467e-5 * toe) * Pos.x + Math.Sin(7.2921151467e-5 * toe) * Pos.y;
-                    PosR.y = -1 * Math.Sin(7.2921151467e-5 * toe) * Pos.x + Math.Cos(7.2921151467e-5 * toe) * Pos.y;
+                    PosR.x = Math.Cos(Constant.we * toe) * Pos.x + Math.Sin(Constant.we * toe) * Pos.y;
+                    PosR.y = -1 * Math.Sin(Constant.we * toe) * Pos.x + Math.Cos(Constant.we * toe) * Pos.y;
                     PosR.z = Pos.z;
                     // 地球自转改正
                     SatePos[prn] = PosR.Clone();
@@ -438,8 +438,8 @@ namespace GPSData
                         //故历元时刻计算出的卫星位置不作偏心改正
                         double toe = dis / Constant.C;
                         double X1Wr = Pos.x;
-                        Pos.x = Math.Cos(7.2921151467e-5 * toe) * Pos.x + Math.Sin(7.2921151467e-5 * toe) * Pos.y;
-                        Pos.y = -1 * Math.Sin(7.2921151467e-5 * toe) * X1Wr + Math.Cos(7.2921151467e-5 * toe) * Pos.y;
+                        Pos.x = Math.Cos(Constant.we * toe) * Pos.x + Math.Sin(Constant.we * toe) * Pos.y;
+                        Pos.y = -1 * Math.Sin(Constant.we * toe) * X1Wr + Math.Cos(Constant.we * toe) * Pos.y;
                         SatePos[prn] = Pos.Clone();
                         SateClk[prn] = devClk;
 
@@ -531,8 +531,8 @@ namespace GPSData
                     // 进行地球自转改正
                     SpatialPosition PosR = new SpatialPosition();
                     double toe = dis / Constant.C;
-                    PosR.x = Math.Cos(7.2921151467e-5 * toe) * Pos.x + Math.Sin(7.2921151467e-5 * toe) * Pos.y;
-                    PosR.y = -1 * Math.Sin(7.2921151467e-5 * toe) * Pos.x + Math.Cos(7.2921151467e-5 * toe) * Pos.y;
+                    PosR.x = Math.Cos(Constant.we * toe) * Pos.x + Math.Sin(Constant.we * toe) * Pos.y;
+                    PosR.y = -1 * Math.Sin(Constant.we * toe) * Pos.x + Math.Cos(Constant.we * toe) * Pos.y;
                     PosR.z = Pos.z;
 
                     SatePos[prn] = PosR.Clone();
@@ -582,8 +582,8 @@ namespace GPSData
                     // 进行地球自转改正
                     SpatialPosition PosR = new SpatialPosition();
                     double toe = dis / Constant.C;
-                    PosR.x = Math.Cos(7.2921151467e-5 * toe) * Pos.x + Math.Sin(7.2921151467e-5 * toe) * Pos.y;
-                    PosR.y = -1 * Math.Sin(7.2921151467e-5 * toe) * Pos.x + Math.Cos(7.2921151467e-5 * toe) * Pos.y;
+                    PosR.x = Math.Cos(Constant.we * toe) * Pos.x + Math.Sin(Constant.we * toe) * Pos.y;
+                    PosR.y = -1 * Math.Sin(Constant.we * toe) * Pos.x + Math.Cos(Constant.we * toe) * Pos.y;
                     PosR.z = Pos.z;
 
                     SatePos[prn] = PosR.Clone();
@@ -907,8 +907,8 @@ namespace GPSData
                     double X1t = Pos3.x;
                     // The satellite position is rotated about the Z axis by ω·dTtr. X1t keeps the
                     // unrotated x so the y line does not use the already rotated value.
-                    Pos3.x = Math.Cos(7.2921151467e-5 * dTtr) * Pos3.x + Math.Sin(7.2921151467e-5 * dTtr) * Pos3.y;
-                    Pos3.y = -1 * Math.Sin(7.2921151467e-5 * dTtr) * X1t + Math.Cos(7.2921151467e-5 * dTtr) * Pos3.y;
+                    Pos3.x = Math.Cos(Constant.we * dTtr) * Pos3.x + Math.Sin(Constant.we * dTtr) * Pos3.y;
+                    Pos3.y = -1 * Math.Sin(Constant.we * dTtr) * X1t + Math.Cos(Constant.we * dTtr) * Pos3.y;
                     double r0 = SpatialPosition.Distance(RecPos, Pos3);
                     //计算高度角
                     PlanePosition PosZxdp = Pos3.ConvertToZxdp(RecPos);

@@ -18,11 +18,11 @@ namespace Position
             SpatialPosition carPosition;
             // N is the prime-vertical radius from a = 6378137 m and e² ≈ 0.0066944; b and l are in
             // radians. At b = 0, l = 0, h = 0, N = a and the result is (6378137, 0, 0).
-            double N = 6378137 / Math.Sqrt(1 - 0.0066943799901413165 * Math.Pow(Math.Sin(wgsPosition.b), 2));
+            double N = GPSData.Constant.A / Math.Sqrt(1 - GPSData.Constant.ee * Math.Pow(Math.Sin(wgsPosition.b), 2));
             double x = (N + wgsPosition.h) * Math.Cos(wgsPosition.b) * Math.Cos(wgsPosition.l);
             double y = (N + wgsPosition.h) * Math.Cos(wgsPosition.b) * Math.Sin(wgsPosition.l);
             // The z term uses N(1 − e²) because the ellipsoid is flattened toward the poles.
-            double z = (N * (1 - 0.0066943799901413165) + wgsPosition.h) * Math.Sin(wgsPosition.b);
+            double z = (N * (1 - GPSData.Constant.ee) + wgsPosition.h) * Math.Sin(wgsPosition.b);
 
             carPosition = new SpatialPosition(x, y, z);
             return carPosition;
@@ -46,10 +46,10 @@ namespace Position
             do
             {
                 B0 = B;
-                tmp2 = Math.Sqrt(1 - 0.0066943799901413165 * Math.Sin(B) * Math.Sin(B));
-                N = 6378137 / tmp2;
+                tmp2 = Math.Sqrt(1 - GPSData.Constant.ee * Math.Sin(B) * Math.Sin(B));
+                N = GPSData.Constant.A / tmp2;
                 // Each step solves tan B = (z + N·e²·sin B) / p; a / tmp2 equals N.
-                B = Math.Atan((carPosition.z + N * 0.0066943799901413165 * Math.Sin(B)) / Math.Sqrt(carPosition.x * carPosition.x + carPosition.y * carPosition.y));
+                B = Math.Atan((carPosition.z + N * GPSData.Constant.ee * Math.Sin(B)) / Math.Sqrt(carPosition.x * carPosition.x + carPosition.y * carPosition.y));
             }
             while (Math.Abs(B - B0) > 0.00000000001);
             // r·cos(tmp1) equals p, so H = p / cos B − N.
@@ -73,8 +73,8 @@ namespace Position
             Matrix Jacob = new Matrix(3, 3);
             double sB = Math.Sin(gpos.b); double cB = Math.Cos(gpos.b);
             double sL = Math.Sin(gpos.l); double cL = Math.Cos(gpos.l);
-            double e2 = 0.0066943799901413165;
-            double a = 6378137;
+            double e2 = GPSData.Constant.ee;
+            double a = GPSData.Constant.A;
             double M = a / Math.Pow((1 - e2 * sB * sB), 1.5);
             double N = a / Math.Pow((1 - e2 * sB * sB), 0.5);
             A[0, 0] = (-1) * sB * cL; A[0, 1] = (-1) * sB * sL; A[0, 2] = (1) * cB;
@@ -99,8 +99,8 @@ namespace Position
             Matrix Jacob = new Matrix(3, 3);
             double sB = Math.Sin(gpos.b); double cB = Math.Cos(gpos.b);
             double sL = Math.Sin(gpos.l); double cL = Math.Cos(gpos.l);
-            double e2 = 0.0066943799901413165;
-            double a = 6378137;
+            double e2 = GPSData.Constant.ee;
+            double a = GPSData.Constant.A;
             double M = a / Math.Pow((1 - e2 * sB * sB), 1.5);
             double N = a / Math.Pow((1 - e2 * sB * sB), 0.5);
             A[0, 0] = (-1) * sB * cL; A[0, 1] = (-1) * sL; A[0, 2] = cB * cL;

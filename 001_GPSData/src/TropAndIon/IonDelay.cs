@@ -68,7 +68,7 @@ namespace TropAndIon
                 double Hm = 350000;
                 double C1 = 1E17;
                 double C2 = 3E17;
-                double f = 1.57542E9;
+                double f = GPSData.Constant.F1;
                 double D, z, zm, I, Theta, Fz;
                 z = Math.PI / 2 - Ele;
                 //根据高度角计算穿刺点高度
@@ -126,7 +126,7 @@ namespace TropAndIon
                     ddIon = F * (5E-9 + A * (1.0 - Math.Pow(X, 2) / 2.0 + Math.Pow(X, 4) / 24.0));
                 else
                     ddIon = F * 5E-9;
-                dIon = ddIon * 2.99792458E8;
+                dIon = ddIon * GPSData.Constant.C;
             }
             return dIon;
         }
