@@ -37,8 +37,8 @@ namespace StaticBaselineSolve
             List<int> refSatlist = new List<int>();
             double[] Ifcb = new double[171];
             double[] Ifcb1 = new double[171];
-            double[] test_test = new double[171];
-            double[] test1_test1 = new double[171];
+            double[] repairedL1Cycles = new double[171];
+            double[] repairedL2Cycles = new double[171];
 
             int[] AmFloatEpNum = new int[171];
             int[] AmbiStart = new int[171];
@@ -108,11 +108,11 @@ namespace StaticBaselineSolve
                     int prn = SdEpochList[i].prnForSolve[j];
                     Ifcb[prn] = 0;
                     Ifcb1[prn] = 0;
-                    // test_test and test1_test1 hold the integer corrections applied so far, so
-                    // later raw observations get the same total shift and stay continuous with the
+                    // repairedL1Cycles and repairedL2Cycles hold the integer corrections applied so far,
+                    // so later raw observations get the same total shift and stay continuous with the
                     // repaired ones.
-                    SdEpochList[i].L1[prn] = SdEpochList[i].L1[prn] - test_test[prn];
-                    SdEpochList[i].L2[prn] = SdEpochList[i].L2[prn] - test1_test1[prn];
+                    SdEpochList[i].L1[prn] = SdEpochList[i].L1[prn] - repairedL1Cycles[prn];
+                    SdEpochList[i].L2[prn] = SdEpochList[i].L2[prn] - repairedL2Cycles[prn];
 
                     if (nfrelen == 2 || SolvModeSelected == PostProcess.StaticSloveMode.L1Fix)
                     {
@@ -539,8 +539,8 @@ namespace StaticBaselineSolve
                     // accumulated for later epochs.
                     SdEpochList[i].L1[prn] -= Ifcb[prn];
                     SdEpochList[i].L2[prn] -= Ifcb1[prn];
-                    test_test[prn] += Ifcb[prn];
-                    test1_test1[prn] += Ifcb1[prn];
+                    repairedL1Cycles[prn] += Ifcb[prn];
+                    repairedL2Cycles[prn] += Ifcb1[prn];
                 }
             }
             // Flushes spans still open at the last epoch, using the same length rule.
