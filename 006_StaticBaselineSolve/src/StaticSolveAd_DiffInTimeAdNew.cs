@@ -88,7 +88,7 @@ namespace StaticBaselineSolve
         /// <param name="isQuickMode">快速模式与否</param>
         public void SolveStaticLine(bool isQuickMode, List<EpochObserv> AObsList, List<EpochObserv> BObsList)
         {
-            OutPutMessage(Properties.Resources.strStartProcessingBaseline + "  " + (Staticline as BaseLine).LineName, ProInfoType.Normal);
+            OutPutMessage(Properties.Resources.strStartProcessingBaseline + "  " + Staticline.LineName, ProInfoType.Normal);
             this.isQuickMode = isQuickMode;
             // Exclusions belong to one baseline run, so they are reset before any solving.
             solveDeletePrnlist.Clear();
@@ -116,14 +116,14 @@ namespace StaticBaselineSolve
 
             SetTrueIonAndTropParms();
 
-            PosA = new SpatialPosition((Staticline as BaseLine).RefObsfile.ObsStation.WGSSpatialPosition);
+            PosA = new SpatialPosition(Staticline.RefObsfile.ObsStation.WGSSpatialPosition);
 
-            PosB = new SpatialPosition((Staticline as BaseLine).MovObsfile.ObsStation.WGSSpatialPosition);
+            PosB = new SpatialPosition(Staticline.MovObsfile.ObsStation.WGSSpatialPosition);
 
             //检查A点的近似坐标与测站坐标是否差的较多
-            if (SpatialPosition.Distance(PosA, (Staticline as BaseLine).RefObsfile.OFileHeader.ApproxPos) > 120.0)
+            if (SpatialPosition.Distance(PosA, Staticline.RefObsfile.OFileHeader.ApproxPos) > 120.0)
             {
-                OutPutMessage((Staticline as BaseLine).RefObsfile.ObsStationName + "  " + Properties.Resources.strStIniPosError, ProInfoType.Warn);
+                OutPutMessage(Staticline.RefObsfile.ObsStationName + "  " + Properties.Resources.strStIniPosError, ProInfoType.Warn);
             }
 
             //获取公共卫星
@@ -258,16 +258,16 @@ namespace StaticBaselineSolve
 
             // The solved position is stored as a baseline-derived position under this line's name,
             // and its index becomes the station's current position.
-            int PosIndex = (Staticline as BaseLine).MovObsfile.ObsStation.UpdateOneStationPosition(StationPosSourceType.BaselineSolve, (Staticline as BaseLine).LineName, PosB);
+            int PosIndex = Staticline.MovObsfile.ObsStation.UpdateOneStationPosition(StationPosSourceType.BaselineSolve, Staticline.LineName, PosB);
 
-            (Staticline as BaseLine).MovObsfile.ObsStation.PosIndex = PosIndex;
+            Staticline.MovObsfile.ObsStation.PosIndex = PosIndex;
 
-            (Staticline as BaseLine).MovObsfile.ObsStation.Status = -1;
+            Staticline.MovObsfile.ObsStation.Status = -1;
         }
 
         public void SolveStaticLineEx(bool isQuickMode, List<EpochObserv> AObsList, List<EpochObserv> BObsList)
         {
-            OutPutMessage(Properties.Resources.strStartProcessingBaseline + "  " + (Staticline as BaseLine).LineName, ProInfoType.Normal);
+            OutPutMessage(Properties.Resources.strStartProcessingBaseline + "  " + Staticline.LineName, ProInfoType.Normal);
             this.isQuickMode = isQuickMode;
             solveDeletePrnlist.Clear();
             Staticline.SolveResultManage.IsSolveCorrect = false;
@@ -282,19 +282,19 @@ namespace StaticBaselineSolve
 
             SetTrueIonAndTropParms();
 
-            PosA = new SpatialPosition((Staticline as BaseLine).RefObsfile.ObsStation.WGSSpatialPosition);
+            PosA = new SpatialPosition(Staticline.RefObsfile.ObsStation.WGSSpatialPosition);
 
-            PosB = new SpatialPosition((Staticline as BaseLine).MovObsfile.ObsStation.WGSSpatialPosition);
+            PosB = new SpatialPosition(Staticline.MovObsfile.ObsStation.WGSSpatialPosition);
 
             //检查A点的近似坐标与测站坐标是否差的较多
-            if (SpatialPosition.Distance(PosA, (Staticline as BaseLine).RefObsfile.OFileHeader.ApproxPos) > 120.0)
+            if (SpatialPosition.Distance(PosA, Staticline.RefObsfile.OFileHeader.ApproxPos) > 120.0)
             {
-                OutPutMessage((Staticline as BaseLine).RefObsfile.ObsStationName + "  " + Properties.Resources.strStIniPosError, ProInfoType.Warn);
+                OutPutMessage(Staticline.RefObsfile.ObsStationName + "  " + Properties.Resources.strStIniPosError, ProInfoType.Warn);
             }
 
             SBLProcess.CreateBLProcess();
-            ObsFileHeader refObsHeader = (Staticline as BaseLine).RefObsfile.OFileHeader;
-            ObsFileHeader movObsHeader = (Staticline as BaseLine).MovObsfile.OFileHeader;
+            ObsFileHeader refObsHeader = Staticline.RefObsfile.OFileHeader;
+            ObsFileHeader movObsHeader = Staticline.MovObsfile.OFileHeader;
             // The approximate positions of both stations go to the engine together with their
             // antenna corrections. PosA and PosB must therefore be set before this point.
             double[] movApx = new double[3] { PosB.x, PosB.y, PosB.z };
@@ -358,13 +358,13 @@ namespace StaticBaselineSolve
                 config.AutoProcessMode, ps.Week, ps.Second, pe.Week, pe.Second, 1, galfreq, 1, cmpfreq, config.RefSate, config.BDSRefSate);
             // Ionosphere parameters come from the reference file first and from the moving file
             // only if the reference has none. If neither file has them, none are passed in.
-            if ((Staticline as BaseLine).RefObsfile.OFileHeader.IsHaveIonParameters)
+            if (Staticline.RefObsfile.OFileHeader.IsHaveIonParameters)
             {
-                SBLProcess.InputIonCorrData((Staticline as BaseLine).RefObsfile.OFileHeader.IonoAlpha, (Staticline as BaseLine).RefObsfile.OFileHeader.IonoBeta);
+                SBLProcess.InputIonCorrData(Staticline.RefObsfile.OFileHeader.IonoAlpha, Staticline.RefObsfile.OFileHeader.IonoBeta);
             }
-            else if ((Staticline as BaseLine).MovObsfile.OFileHeader.IsHaveIonParameters)
+            else if (Staticline.MovObsfile.OFileHeader.IsHaveIonParameters)
             {
-                SBLProcess.InputIonCorrData((Staticline as BaseLine).MovObsfile.OFileHeader.IonoAlpha, (Staticline as BaseLine).MovObsfile.OFileHeader.IonoBeta);
+                SBLProcess.InputIonCorrData(Staticline.MovObsfile.OFileHeader.IonoAlpha, Staticline.MovObsfile.OFileHeader.IonoBeta);
             }
             string strmsg = "";
             // A return value of 0 means the ephemeris could not be loaded, and strmsg carries the
@@ -560,11 +560,11 @@ namespace StaticBaselineSolve
             {
                 Staticline.SolveResultManage.StaticResultList[i].BLAzimuth = GetAzimuth(Staticline.SolveResultManage.StaticResultList[i]);
             }
-            int PosIndex = (Staticline as BaseLine).MovObsfile.ObsStation.UpdateOneStationPosition(StationPosSourceType.BaselineSolve, (Staticline as BaseLine).LineName, PosB);
+            int PosIndex = Staticline.MovObsfile.ObsStation.UpdateOneStationPosition(StationPosSourceType.BaselineSolve, Staticline.LineName, PosB);
 
-            (Staticline as BaseLine).MovObsfile.ObsStation.PosIndex = PosIndex;
+            Staticline.MovObsfile.ObsStation.PosIndex = PosIndex;
 
-            (Staticline as BaseLine).MovObsfile.ObsStation.Status = -1;
+            Staticline.MovObsfile.ObsStation.Status = -1;
         }
         //计算b.n-a.n方位角度
         private double CalAzimuth(double deltn, double delte)
@@ -605,8 +605,8 @@ namespace StaticBaselineSolve
             GeoPosition geoB = Apos.ConvertToGeoPosition();
 
             //将世界标准坐标转换成大地坐标
-            QUADATIA.CoordLib.Coord.BLHtoxyh((Staticline as BaseLine).ProDoc.ProInfo.myDatumPar, (Staticline as BaseLine).ProDoc.ProInfo.myTempPar, geoBase.b, geoBase.l, geoBase.h, ref PosBase.n, ref PosBase.e, ref PosBase.u);
-            QUADATIA.CoordLib.Coord.BLHtoxyh((Staticline as BaseLine).ProDoc.ProInfo.myDatumPar, (Staticline as BaseLine).ProDoc.ProInfo.myTempPar, geoB.b, geoB.l, geoB.h, ref Pos.n, ref Pos.e, ref Pos.u);
+            QUADATIA.CoordLib.Coord.BLHtoxyh(Staticline.ProDoc.ProInfo.myDatumPar, Staticline.ProDoc.ProInfo.myTempPar, geoBase.b, geoBase.l, geoBase.h, ref PosBase.n, ref PosBase.e, ref PosBase.u);
+            QUADATIA.CoordLib.Coord.BLHtoxyh(Staticline.ProDoc.ProInfo.myDatumPar, Staticline.ProDoc.ProInfo.myTempPar, geoB.b, geoB.l, geoB.h, ref Pos.n, ref Pos.e, ref Pos.u);
 
             //计算大地坐标的XYZ偏差
             double DltN = Pos.n - PosBase.n;
@@ -626,7 +626,7 @@ namespace StaticBaselineSolve
             strCheckMsg = "";
             // PosB is reset from the stored station position on every call, so a retry does not
             // start from an earlier run's solution.
-            PosB = new SpatialPosition((Staticline as BaseLine).MovObsfile.ObsStation.WGSSpatialPosition);
+            PosB = new SpatialPosition(Staticline.MovObsfile.ObsStation.WGSSpatialPosition);
 
             // The results are cleared so that CheckSolveResult only judges the results produced by
             // this run.
@@ -757,7 +757,7 @@ namespace StaticBaselineSolve
                 }
                 OutPutSolveStep(6, TotalStep, Properties.Resources.strProcessing + SolvModeSelected.ToString() + Properties.Resources.strFixed);
                 //按设定解浮点模糊度度
-                if (!((SolvModeSelected == StaticSloveMode.L1Fixed || SolvModeSelected == StaticSloveMode.L2Fixed) && (Staticline as BaseLine).LineLength >= Staticline.SolveConfig.L1FixedDistance))
+                if (!((SolvModeSelected == StaticSloveMode.L1Fixed || SolvModeSelected == StaticSloveMode.L2Fixed) && Staticline.LineLength >= Staticline.SolveConfig.L1FixedDistance))
                 {
                     StaticSloveFixedResult resresult;
                     if (!iSolveAmbiguity(isQuickMode, SolvModeSelected, out resresult))
@@ -791,12 +791,12 @@ namespace StaticBaselineSolve
             // reference file's records are copied and the moving file's records are merged in. The
             // ephemerides are set on the satellite types, so later orbit computations that read
             // them use them.
-            if ((Staticline as BaseLine).ProDoc.ProInfo.IsUseComEph)
+            if (Staticline.ProDoc.ProInfo.IsUseComEph)
             {
-                Satellite.broadcastEphemeris = (Staticline as BaseLine).ProDoc.ProInfo.TotalBrodEphData.GPSEphemeris;
-                GloSatellite.EphemerisLists = (Staticline as BaseLine).ProDoc.ProInfo.TotalBrodEphData.GLOEphemeris;
-                CmpSatellite.broadcastEphemeris = (Staticline as BaseLine).ProDoc.ProInfo.TotalBrodEphData.CMPEphemeris;
-                GalSatellite.BrdcEphemeris = (Staticline as BaseLine).ProDoc.ProInfo.TotalBrodEphData.GALEphemeris;
+                Satellite.broadcastEphemeris = Staticline.ProDoc.ProInfo.TotalBrodEphData.GPSEphemeris;
+                GloSatellite.EphemerisLists = Staticline.ProDoc.ProInfo.TotalBrodEphData.GLOEphemeris;
+                CmpSatellite.broadcastEphemeris = Staticline.ProDoc.ProInfo.TotalBrodEphData.CMPEphemeris;
+                GalSatellite.BrdcEphemeris = Staticline.ProDoc.ProInfo.TotalBrodEphData.GALEphemeris;
             }
             else
             {
@@ -805,33 +805,33 @@ namespace StaticBaselineSolve
 
                 // The list is copied, so merging the moving file's records does not change the
                 // reference file's ephemeris list.
-                Satellite.broadcastEphemeris = new List<NavData>((Staticline as BaseLine).RefObsfile.EphInfo.GPSEphemeris);
+                Satellite.broadcastEphemeris = new List<NavData>(Staticline.RefObsfile.EphInfo.GPSEphemeris);
                 //混合星历
-                for (i = 0; i < (Staticline as BaseLine).MovObsfile.EphInfo.GPSEphemeris.Count; i++)
+                for (i = 0; i < Staticline.MovObsfile.EphInfo.GPSEphemeris.Count; i++)
                 {
-                    Satellite.PutinBroadcastEphemeris((Staticline as BaseLine).MovObsfile.EphInfo.GPSEphemeris[i]);
+                    Satellite.PutinBroadcastEphemeris(Staticline.MovObsfile.EphInfo.GPSEphemeris[i]);
                 }
 
                 // GLONASS, BeiDou and Galileo follow the same pattern: copy the reference list,
                 // then add the moving file's records.
-                GloSatellite.EphemerisLists = new List<GLONav>((Staticline as BaseLine).RefObsfile.EphInfo.GLOEphemeris);
-                for (i = 0; i < (Staticline as BaseLine).MovObsfile.EphInfo.GLOEphemeris.Count; i++)
+                GloSatellite.EphemerisLists = new List<GLONav>(Staticline.RefObsfile.EphInfo.GLOEphemeris);
+                for (i = 0; i < Staticline.MovObsfile.EphInfo.GLOEphemeris.Count; i++)
                 {
-                    GloSatellite.AppendEphemeris((Staticline as BaseLine).MovObsfile.EphInfo.GLOEphemeris[i]);
+                    GloSatellite.AppendEphemeris(Staticline.MovObsfile.EphInfo.GLOEphemeris[i]);
                 }
 
-                CmpSatellite.broadcastEphemeris = new List<CMPNav>((Staticline as BaseLine).RefObsfile.EphInfo.CMPEphemeris);
+                CmpSatellite.broadcastEphemeris = new List<CMPNav>(Staticline.RefObsfile.EphInfo.CMPEphemeris);
                 //混合星历
-                for (i = 0; i < (Staticline as BaseLine).MovObsfile.EphInfo.CMPEphemeris.Count; i++)
+                for (i = 0; i < Staticline.MovObsfile.EphInfo.CMPEphemeris.Count; i++)
                 {
-                    CmpSatellite.PutinBroadcastEphemeris((Staticline as BaseLine).MovObsfile.EphInfo.CMPEphemeris[i]);
+                    CmpSatellite.PutinBroadcastEphemeris(Staticline.MovObsfile.EphInfo.CMPEphemeris[i]);
                 }
 
-                GalSatellite.BrdcEphemeris = new List<GALNav>((Staticline as BaseLine).RefObsfile.EphInfo.GALEphemeris);
+                GalSatellite.BrdcEphemeris = new List<GALNav>(Staticline.RefObsfile.EphInfo.GALEphemeris);
                 //混合星历
-                for (i = 0; i < (Staticline as BaseLine).MovObsfile.EphInfo.GALEphemeris.Count; i++)
+                for (i = 0; i < Staticline.MovObsfile.EphInfo.GALEphemeris.Count; i++)
                 {
-                    GalSatellite.AppendEphemeris((Staticline as BaseLine).MovObsfile.EphInfo.GALEphemeris[i]);
+                    GalSatellite.AppendEphemeris(Staticline.MovObsfile.EphInfo.GALEphemeris[i]);
                 }
             }
         }
