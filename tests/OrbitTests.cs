@@ -176,6 +176,16 @@ namespace GnssSuite.Tests
             double e2 = Constant.ee / (1 - Constant.ee);
             Assert.Equal(1.0009703474, Constant.GetUTMSacleFactor(new GeoPosition(Math.PI / 3, Math.PI / 30, 0), e2, 0), 8);
 
+            // Student t with 5 degrees of freedom: P(T < -2.015) = 0.05, and the median is 0.
+            double density = 0;
+            Assert.Equal(0.05, Constant.t(5, -2.015048, ref density), 5);
+            Assert.Equal(0, Constant.re_t(5, 0.5));
+
+            // Both GetSatSys overloads give QZSS for 172-180.
+            int svId = 0;
+            Assert.Equal(4, Constant.GetSatSys(175, ref svId));
+            Assert.Equal(4, svId);
+
             // With precise orbits a BDS satellite gets its own orbit, not the GPS one of the same number.
             ClearSp3();
             string path = System.IO.Path.GetTempFileName();

@@ -334,9 +334,8 @@ namespace GPSData
             return -1;
         }
         /// <summary>
-        /// Overload that also returns the number inside the system. It has no QZSS branch: 132-180
-        /// all count as Galileo here, so 175 gives system 3 with svId 44, while the one-argument
-        /// overload returns 4.
+        /// Overload that also returns the number inside the system, with the same ranges as the
+        /// one-argument overload: 175 gives QZSS, system 4, with svId 4.
         /// </summary>
         public static int GetSatSys(int Prn, ref int svId)
         {
@@ -358,10 +357,15 @@ namespace GPSData
                 svId = Prn - satelliteTotalNumber - GlosatelliteTotalNumber;
                 return 2;
             }
-            if (Prn > satelliteTotalNumber + GlosatelliteTotalNumber + CMPsatelliteTotalNumber && Prn <= GNSSTotalNumber)//132-180
+            if (Prn > satelliteTotalNumber + GlosatelliteTotalNumber + CMPsatelliteTotalNumber && Prn <= satelliteTotalNumber + GlosatelliteTotalNumber + CMPsatelliteTotalNumber + GALsatelliteTotalNumber)//132-171
             {
                 svId = Prn - satelliteTotalNumber - GlosatelliteTotalNumber - CMPsatelliteTotalNumber;
                 return 3;
+            }
+            if (Prn > satelliteTotalNumber + GlosatelliteTotalNumber + CMPsatelliteTotalNumber + GALsatelliteTotalNumber && Prn <= GNSSTotalNumber)//172-180
+            {
+                svId = Prn - satelliteTotalNumber - GlosatelliteTotalNumber - CMPsatelliteTotalNumber - GALsatelliteTotalNumber;
+                return 4;
             }
             return -1;
         }
@@ -844,11 +848,10 @@ namespace GPSData
         {
             if (t + 1.0 == 1.0)
                 return 0.5;
-            // x = t²/(nn + t²) is never negative, so the x < 0 branch never runs and negative t
-            // also gets 0.5 + y.
+            // x = t²/(nn + t²) drops the sign, so the sign of t picks the lower or upper half.
             double x = t * t / (nn + t * t);
             double y = 0.5 * B(1, nn, x, ref f);
-            if (x < 0.0)
+            if (t < 0.0)
                 y = 0.5 - y;
             else
                 y = 0.5 + y;
@@ -863,6 +866,10 @@ namespace GPSData
             // Symmetry: the lower half is the negative of the upper quantile.
             if (p < 0.5)
                 return -re_t(n, 1.0 - p);
+            // The median is 0 for every n. The Newton start there would be 0, where t returns
+            // 0.5 with no density to step by.
+            if (p == 0.5)
+                return 0.0;
             double tv;
             double P = 3.141592653589793;
             // One and two degrees of freedom have closed forms, Cauchy tan(π(p-0.5)) and
