@@ -168,7 +168,8 @@ namespace GPSData
         public void GetFromRaw(EpochObserv rawobs, EpochPosResult OneEpochResult)
         {
             // This overload subtracts the receiver clock from an earlier solution (in metres) from
-            // every code observation. Phase and SNR are unchanged. Galileo is not loaded here.
+            // every code observation; a missing code, stored as 0, stays 0. Phase and SNR are
+            // unchanged. Galileo is not loaded here.
             var devClk = OneEpochResult.clk;
             int prn = 0;
 
@@ -182,8 +183,8 @@ namespace GPSData
                 if (rawobs.Gps.GpsObsevN[i].Prn >= 35) continue;
                 prn = rawobs.Gps.GpsObsevN[i].Prn;
 
-                CA[prn] = rawobs.Gps.GpsObsevN[i].C1 - devClk;
-                CY[prn] = rawobs.Gps.GpsObsevN[i].P2 - devClk;
+                CA[prn] = rawobs.Gps.GpsObsevN[i].C1 - (rawobs.Gps.GpsObsevN[i].C1 != 0 ? devClk : 0);
+                CY[prn] = rawobs.Gps.GpsObsevN[i].P2 - (rawobs.Gps.GpsObsevN[i].P2 != 0 ? devClk : 0);
                 L1[prn] = rawobs.Gps.GpsObsevN[i].L1;
                 L2[prn] = rawobs.Gps.GpsObsevN[i].L2;
                 S1[prn] = rawobs.Gps.GpsObsevN[i].S1;
@@ -200,8 +201,8 @@ namespace GPSData
                 if (rawobs.Glo.GlonassObsevN[i].Prn >= 32) continue;
                 prn = rawobs.Glo.GlonassObsevN[i].Prn + 35;
 
-                CA[prn] = rawobs.Glo.GlonassObsevN[i].C1 - devClk;
-                CY[prn] = rawobs.Glo.GlonassObsevN[i].P2 - devClk;
+                CA[prn] = rawobs.Glo.GlonassObsevN[i].C1 - (rawobs.Glo.GlonassObsevN[i].C1 != 0 ? devClk : 0);
+                CY[prn] = rawobs.Glo.GlonassObsevN[i].P2 - (rawobs.Glo.GlonassObsevN[i].P2 != 0 ? devClk : 0);
                 L1[prn] = rawobs.Glo.GlonassObsevN[i].L1;
                 L2[prn] = rawobs.Glo.GlonassObsevN[i].L2;
                 S1[prn] = rawobs.Glo.GlonassObsevN[i].S1;
@@ -218,8 +219,8 @@ namespace GPSData
                 if (rawobs.Cmp.CmpObsevN[i].Prn >= 64) continue;
                 prn = rawobs.Cmp.CmpObsevN[i].Prn + 35 + 32;
 
-                CA[prn] = rawobs.Cmp.CmpObsevN[i].C1 - devClk;
-                CY[prn] = rawobs.Cmp.CmpObsevN[i].P2 - devClk;
+                CA[prn] = rawobs.Cmp.CmpObsevN[i].C1 - (rawobs.Cmp.CmpObsevN[i].C1 != 0 ? devClk : 0);
+                CY[prn] = rawobs.Cmp.CmpObsevN[i].P2 - (rawobs.Cmp.CmpObsevN[i].P2 != 0 ? devClk : 0);
                 L1[prn] = rawobs.Cmp.CmpObsevN[i].L1;
                 L2[prn] = rawobs.Cmp.CmpObsevN[i].L2;
                 S1[prn] = rawobs.Cmp.CmpObsevN[i].S1;
@@ -774,6 +775,23 @@ namespace GPSData
 
                         }
                     }
+                    else if (OrbitType == 1) // 如果是精密星历 用精密星历
+                    {
+                        if (PreciseSatellite.GetPrecisePositionAndClk(EpochTime - trvl, prn, out SpatialPosition Pos, out double devClk))
+                        {
+                            SpatialPosition Pos1 = new SpatialPosition();
+                            double tspan = 0.01;
+                            if (!PreciseSatellite.GetPrecisePositionAndClk(EpochTime - trvl - tspan, prn, out Pos1, out double devClk1)) continue;
+                            Vx[prn] = (Pos.x - Pos1.x) / tspan;
+                            Vy[prn] = (Pos.y - Pos1.y) / tspan;
+                            Vz[prn] = (Pos.z - Pos1.z) / tspan;
+                            this.SatePos[prn] = Pos;
+                            this.SateClk[prn] = devClk;
+                            prn2.Add(prn);
+                            if (prn <= 77) realBDS2Num++;
+                            else realBDS3Num++;
+                        }
+                    }
                 }
 
                 else if (prn > 131)//伽利略系统
@@ -846,7 +864,7 @@ namespace GPSData
             double[] dtg = new double[5];
             Matrix Qxx1 = new Matrix(4, 4);
             // 迭代
-            int sytemPrat = 0; // 记录钟差参数存在的卫星系统 0 1 2 3 代表GPS GLO BDS2 BDS3
+            int sytemPrat = 0; // 记录钟差参数存在的卫星系统 0 1 2 3 4 代表GPS GLO BDS2 BDS3 GAL
             for (int iter = 0; iter < 10; iter++)
             {
                 int paraNum = 3;
@@ -1165,9 +1183,10 @@ namespace GPSData
                                 dtg[3] = dtg[3] + X0[3, 0];
                                 if (paraGAL > 0) dtg[4] = dtg[4] + X0[4, 0];
                             }
-                            else
+                            else if (paraGAL > 0)
                             {
-                                if (paraGAL > 0) dtg[4] = dtg[4] + X0[3, 0];
+                                sytemPrat = 4;
+                                dtg[4] = dtg[4] + X0[3, 0];
                             }
                         }
                     }
