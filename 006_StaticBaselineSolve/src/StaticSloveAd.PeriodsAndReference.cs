@@ -98,8 +98,8 @@ namespace StaticBaselineSolve
                         SolvePeriodList.Add(SolPeriod);
 
                         // The next period starts at the epoch after the closing one. When the
-                        // closing epoch is the last in the list, there is no next epoch, so
-                        // control falls through to the counter increment instead.
+                        // closing epoch is the last in the list, there is no next epoch, so the
+                        // counter is cleared and the loop ends with no tail left over.
                         if (i != SdEpochList.Count - 1)
                         {
                             lastEpochTime = SdEpochList[i + 1].EpochTime.Clone();
@@ -107,6 +107,8 @@ namespace StaticBaselineSolve
                             solveEpocnCount = 0;
                             continue;
                         }
+                        solveEpocnCount = 0;
+                        break;
                     }
                 }
                 solveEpocnCount++;

@@ -127,8 +127,8 @@ namespace StaticBaselineSolve
 
                 // A period closes once it spans PeriodTime and holds at least MinSloveEpoch
                 // epochs, counting this one. The next period then starts at the following epoch.
-                // On the last epoch there is no following epoch, so the counter is not reset and
-                // the closed epochs are counted again below.
+                // On the last epoch there is no following epoch, so the counter is cleared and
+                // the loop ends with no tail left over.
                 if (SdEpochList[index].EpochTime - lastEpochTime >= Staticline.SolveConfig.PeriodTime &&
                     epochNum + 1 >= Staticline.SolveConfig.MinSloveEpoch)
                 {
@@ -146,6 +146,8 @@ namespace StaticBaselineSolve
                         epochNum = 0;
                         continue;
                     }
+                    epochNum = 0;
+                    break;
                 }
                 epochNum++;
             }
