@@ -215,6 +215,9 @@ namespace StaticBaselineSolve
                                             bfind = true;
                                         }
                                     }
+                                    // The previous arc closes just before the removed short run.
+                                    // The arc is recorded only if it is long enough.
+                                    preEnd[k] = i - preEpochIndex[k] - 1;
                                     preEpochIndex[k] = 1;
                                     conUnsloveEpoch[k] = 0;
                                     satL1Pre[k, 0] = i;
@@ -222,9 +225,6 @@ namespace StaticBaselineSolve
                                     satL2Pre[k, 0] = i;
                                     satL2Pre[k, 4] = curISPreValL2K;
                                     ddifL1 = 0.0; ddifL2 = 0.0;
-                                    // preEpochIndex was just set to 1, so this closes the previous
-                                    // arc at i - 2. The arc is recorded only if it is long enough.
-                                    preEnd[k] = i - preEpochIndex[k] - 1;
                                     // An arc from preStart to preEnd holds preEnd - preStart + 1
                                     // epochs. With MinSloveEpoch 10, for example, start 100 and
                                     // end 109 just qualifies.
