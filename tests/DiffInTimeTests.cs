@@ -44,6 +44,15 @@ namespace GnssSuite.Tests
             StaticSloveFloatResult floatResult = (StaticSloveFloatResult)line.SolveResultManage.StaticResultList.Find(r => r is StaticSloveFloatResult);
             Assert.Contains(floatResult.AmFloatList, am => am.Prn == prn && am.StartIndex == 0 && am.EndIndex == 120);
             Assert.IsType<StaticSloveFixedResult>(line.SolveResultManage.GetLastResult());
+
+            // In L2 mode the slip threshold follows the L2 residuals, so a jump of 0.3 cycles,
+            // which no integer repairs, ends G05's span.
+            line = Program.Line(StaticSloveMode.L2, 121, out a, out b);
+            for (int k = 60; k < b.Count; k++)
+                Array.Find(b[k].Gps.GpsObsevN, x => x.Prn == prn).L2 += 0.3;
+            new StaticSolveAd_DiffInTimeAdNew(line).SolveStaticLine(false, a, b);
+            floatResult = (StaticSloveFloatResult)line.SolveResultManage.StaticResultList.Find(r => r is StaticSloveFloatResult);
+            Assert.Contains(floatResult.AmFloatList, am => am.Prn == prn && am.StartIndex == 0 && am.EndIndex == 59);
         }
 
         [Fact]

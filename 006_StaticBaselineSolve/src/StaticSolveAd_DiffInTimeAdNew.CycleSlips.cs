@@ -603,7 +603,7 @@ namespace StaticBaselineSolve
                         // Only nonzero residuals count toward the RMS. The first epoch of an arc,
                         // whose residual is forced to 0, does not dilute it.
                         if (Math.Abs(dL1mod) != 0) pcount[prn]++;
-                        if (nLinearCombineCount == 2 && Math.Abs(dL2mod) != 0)
+                        if ((nLinearCombineCount == 2 || SolvModeSelected == StaticSloveMode.L2Fixed) && Math.Abs(dL2mod) != 0)
                             pcount[prn]++;
                     }
                 }
