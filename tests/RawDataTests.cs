@@ -69,15 +69,22 @@ namespace GnssSuite.Tests
             Assert.True(opened.loadFile(path));
             GPSRawData named = Record(new string('测', 24), 0.5, 2.0, 11);
             named.setDescription("tree");
+            GPSRawData described = Record("P3", 0.5, 2.0, 12);
+            described.setDescription("a" + new string('树', 25));
             Assert.True(opened.appendFile(named));
+            Assert.True(opened.appendFile(described));
             opened.Close();
 
             GPSRawdataCollection loaded = new GPSRawdataCollection();
             Assert.True(loaded.loadFile(path));
-            Assert.Equal(2, loaded.size());
+            Assert.Equal(3, loaded.size());
             // A name longer than its 24 bytes is cut at a whole character and leaves the description alone.
             Assert.StartsWith(loaded.get(1).getName(), named.getName());
             Assert.Equal("tree", loaded.get(1).getDescription());
+            // So is a description longer than its 60 bytes.
+            string description = loaded.get(2).getDescription();
+            Assert.True(description.Length >= 20);
+            Assert.StartsWith(description, described.getDescription(), StringComparison.Ordinal);
         }
 
         [Fact]

@@ -1837,6 +1837,10 @@ namespace BaseObsData
             {
                 str = str.Substring(0, DESCRIPT_MAXLENGTH);
             }
+            while (System.Text.Encoding.Default.GetByteCount(str) > DESCRIPT_MAXLENGTH)
+            {
+                str = str.Substring(0, str.Length - 1);
+            }
             bt = System.Text.Encoding.Default.GetBytes(str);
             Array.Copy(bt, 0, data, DESCRIPT_START_POS, bt.Length);
         }
@@ -2037,9 +2041,7 @@ namespace BaseObsData
             gpsData.setName(strTarPtName);
             //描述
             Array.Copy(bytes, DESCRIPT_START_POS, bt60, 0, DESCRIPT_MAXLENGTH);
-            // The description is decoded as UTF-8, while the other text fields use
-            // Encoding.Default.
-            String strOriDescription = System.Text.Encoding.UTF8.GetString(bt60);
+            String strOriDescription = System.Text.Encoding.Default.GetString(bt60);
             String strTarDescription = strOriDescription.Trim('\0').Trim();
             gpsData.setDescription(strTarDescription);
 

@@ -422,10 +422,11 @@ namespace BaseObsData
                 {
                     name = name.Substring(0, name.Length - 1);
                 }
-                // Shorter text does not clear bytes left over from a longer old value.
+                // The rest of the slot is cleared, so no bytes of a longer old value remain.
                 byte[] nameBytes = System.Text.Encoding.Default.GetBytes(name);//Other Chinese language
                 mRawFile.Seek(position * BaseObsData.GPSRawData.DATA_LENGTH[GPSRawData.VERSION - 1] + BaseObsData.GPSRawData.PTNAME_START_POS + HEAD_Length, SeekOrigin.Begin);
                 mRawFile.Write(nameBytes, 0, nameBytes.Length);
+                mRawFile.Write(new byte[BaseObsData.GPSRawData.PTNAME_MAXLENGTH - nameBytes.Length], 0, BaseObsData.GPSRawData.PTNAME_MAXLENGTH - nameBytes.Length);
                 mRawFile.Seek(mRawFile.Length, SeekOrigin.Begin);
             }
         }
@@ -435,7 +436,7 @@ namespace BaseObsData
             {
                 return;
             }
-            // A null description writes no bytes, so the old text stays in place.
+            // A null description clears the stored text.
             if (description == null)
             {
                 description = "";
@@ -444,9 +445,14 @@ namespace BaseObsData
             {//最多只取 DESCRIPT_MAXLENGTH 位字符
                 description = description.Substring(0, BaseObsData.GPSRawData.DESCRIPT_MAXLENGTH);
             }
+            while (System.Text.Encoding.Default.GetByteCount(description) > BaseObsData.GPSRawData.DESCRIPT_MAXLENGTH)
+            {
+                description = description.Substring(0, description.Length - 1);
+            }
             byte[] nameBytes = System.Text.Encoding.Default.GetBytes(description);//Other Chinese language
             mRawFile.Seek(position * BaseObsData.GPSRawData.DATA_LENGTH[GPSRawData.VERSION - 1] + BaseObsData.GPSRawData.DESCRIPT_START_POS + HEAD_Length, SeekOrigin.Begin);
             mRawFile.Write(nameBytes, 0, nameBytes.Length);
+            mRawFile.Write(new byte[BaseObsData.GPSRawData.DESCRIPT_MAXLENGTH - nameBytes.Length], 0, BaseObsData.GPSRawData.DESCRIPT_MAXLENGTH - nameBytes.Length);
             mRawFile.Seek(mRawFile.Length, SeekOrigin.Begin);
         }
         void reWriteTargetHeight(int position, double height)
