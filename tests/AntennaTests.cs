@@ -69,6 +69,11 @@ namespace GnssSuite.Tests
             Assert.Equal(0.06681, direct.B_N[0].biasU, 9);
             Assert.Equal(-0.00036, direct.B_N[1].biasE, 9);
             Assert.Equal(-0.0005, direct.B_N[1].NOAZI[5], 9);
+
+            // An antenna whose block cannot be read has no data, and the file can still be read.
+            File.WriteAllText(dir + "two.atx", Atx().Replace("TRM59800.00", "BROKEN.ANT ").Replace("1.06", "x.06") + Atx());
+            Assert.False(new Antenna(dir + "two.atx", "BROKEN.ANT").isHaveAntaData);
+            Assert.True(new Antenna(dir + "two.atx", "TRM59800.00").isHaveAntaData);
         }
 
         [Fact]

@@ -590,7 +590,8 @@ namespace AntennaAndReceiver
         {
             // Reads one antenna straight from the file, without Antcal. Every line starting with
             // type starts a new read, so a later match overwrites earlier values. Exceptions are
-            // swallowed, and fields keep whatever was read before the failure.
+            // swallowed; fields keep whatever was read before the failure, the object then
+            // reports no antenna data, and the file is closed.
             TYPE = type;//天线类型
             isHaveAntaData = false;
             if (type.Trim() == "unknown" || type.Trim() == "")
@@ -696,6 +697,9 @@ namespace AntennaAndReceiver
             }
             catch (Exception err)
             {
+                isHaveAntaData = false;
+                streamR?.Close();
+                fileStream?.Close();
             }
         }
 
