@@ -58,10 +58,7 @@ namespace GnssSuite.Tests
             }
             string path = System.IO.Path.GetTempFileName();
             System.IO.File.WriteAllText(path, sp3.Append("EOF\n").ToString());
-            PreciseSatellite.xlist = new SP3List();
-            PreciseSatellite.ylist = new SP3List();
-            PreciseSatellite.zlist = new SP3List();
-            PreciseSatellite.clist = new SP3List();
+            OrbitTests.ClearSp3();
             PreciseSatellite.LoadSp3File(path);
 
             GPStime t = new GPStime(SyntheticObservations.Week, SyntheticObservations.Toe + 600);

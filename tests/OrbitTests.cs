@@ -83,7 +83,7 @@ namespace GnssSuite.Tests
             return sb.Append("EOF\n").ToString();
         }
 
-        private static void ClearSp3()
+        internal static void ClearSp3()
         {
             PreciseSatellite.xlist = new SP3List();
             PreciseSatellite.ylist = new SP3List();
